@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class AnalyticsOnButtonPress : MonoBehaviour
+{
+    public void BuyTicketsPressed() {
+        UpsightJalrovex.TappedBuyTickets();
+    }
+}

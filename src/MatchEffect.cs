@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public enum MatchEffect
+{
+	/// <summary>
+	/// Regular is 0, so default(MatchEffect) is Regular.
+	/// </summary>
+	Regular,
+	RipHorizontal,
+	RipVertical,
+	Animation,
+	Swap
+}

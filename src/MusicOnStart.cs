@@ -1,0 +1,11 @@
+using UnityEngine;
+
+
+public class MusicOnStart : MonoBehaviour {
+
+	
+    void Awake()
+    {
+        AudioController.Play("Music_Time");
+    }
+}

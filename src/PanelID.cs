@@ -1,0 +1,75 @@
+/// <summary>
+/// This enum contains a list of all the panels in our game.
+/// </summary>
+public enum PanelID
+{
+	/// <summary>
+	/// This is a long implicit enum, so inserting anywhere but the end shifts every later ID and
+	/// any ints saved from it.
+	/// </summary>
+	GameBoard,
+	HUD,
+    CaptureGame,
+    CaptureResults,
+    Story,
+    Map,
+    CharacterSelect,
+    Allies,
+    AlliesEvolve,
+    Heroes,
+    LevelSelect,
+    LevelMid,
+    LevelComplete,
+    LevelUp,
+    Pause,
+    RefillEnergy,
+    DailyReward,
+    Store,
+    MenuBar,
+    Inventory,
+	Transition,
+	Title,
+	PuzzleBoard,
+	MapUI,
+	MusicPopup,
+	MusicResults,
+	PopupMusicGame,
+	PopupEnergyTutorial,
+    PopupOrigamiFailTutorial,
+	PopupGeneric,
+	PopupGate,
+    RefillBoosts,
+    PopupAge,
+    MoreJalrovex,
+    Settings,
+    PopupOpenGachabox,
+    PopupExistingBox,
+    PopupLockedBoosts,
+    PopupFacebook,
+    StoreCoins,
+    StoreGems,
+    FPPFacebook,
+    FPPFandango,
+    PopupRateGame,
+    FPPPromo0,
+    PopupConnecting,
+    Message,
+    PreUserPrize,
+    NewUserPrize,
+    KTPlay,
+    DeepLink,
+    FPPPromo1,
+    FPPPromo2,
+    FPPPromo3,
+    PopupAllyUpgrade,
+    PopupYesNo,
+    SpecialEvent,
+    PopupDailyShopInfo,
+    PopupEventFineprint,
+    SpecialEventHunt,
+	SpecialEventOffer,
+    /// <summary>
+    /// Add new panels after FPPKicker so existing numeric IDs stay the same.
+    /// </summary>
+    FPPKicker
+}
