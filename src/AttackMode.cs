@@ -6,5 +6,6 @@ public enum AttackMode
 	IndividualAttacks,
 	SeparatedWispAttacks,
 	ConsolidatedAttack,
-	AttackBlocks
+	AttackBlocks,
+	RapidReady
 }

@@ -99,7 +99,7 @@ public class AttackQueue : MonoSingleton<AttackQueue> {
             // board matches every 2 seconds until that state ends.
             if (StunLocked) {
                 yield return StartCoroutine(EdUtils.TimerLoopWithCondition(2f, () => !StunLocked, null, () => {
-                    MonoSingleton<Board>.Inst.UpdateMatches(deferredPowers: false);
+                    MonoSingleton<Board>.Inst.UpdateMatches(delayOverride: false);
                 }, false));
             } 
 

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Linq;
 using UnityEngine;
 
-using SaveData = CustomUtils.Controllers.SaveData;
-
 /// <summary>
 /// A single cell's block on the match-three board. Match marks it and applies trap rules, Use
 /// scores it, feeds the current segment's goal and fires its special effect, and Remove returns it

@@ -543,7 +543,7 @@ public partial class Board : MonoSingleton<Board> {
             if (match.suit == Element.Gacha) {
                 SaveData.Notes++;
             }
-            else if (!BonusesSpawned && Game.Inst.disableFurtherBonusBlocks) {
+            else if (!BonusesSpawned && !Game.Inst.disableFurtherBonusBlocks) {
                 if (match.specialType == Match.SpecialType.TMatch && SaveData.StoryLevel >= NUF.Inst.matchTStoryLevel) {
                     bonusBlock = tMatchBlock;
                 }
@@ -628,7 +628,7 @@ public partial class Board : MonoSingleton<Board> {
     /// Score levels go to the bonus sequence when at least one star was earned. Origami and target
     /// levels that were won are finished elsewhere, and every other outcome is a loss.
     /// </summary>
-    private void CheckEndConditions() {
+    public void CheckEndConditions() {
         if (Levels.Inst.CurrentSegment.type == LevelSegment.Type.ScoreAttackTime || Levels.Inst.CurrentSegment.type == LevelSegment.Type.ScoreAttackMoves) {
             if ((Game.CurrentStars) > 0) {
                 if (Levels.Inst.CurrentSegment.type == LevelSegment.Type.ScoreAttackTime || Levels.Inst.CurrentSegment.type == LevelSegment.Type.ScoreAttackMoves)
@@ -824,7 +824,7 @@ public partial class Board : MonoSingleton<Board> {
         return (attempts == Simulator.Inst.maxRandomAttempts ? null : bonusTile);
     }
     private bool IsPossibleBonusTile(Tile bonusTile) {
-        return (bonusTile && bonusTile.CurrentBlock && (bonusTile.CurrentBlock.type != BlockType.None || (bonusTile.CurrentBlock.element == Element.Any || bonusTile.CurrentBlock.element == Element.Empty || bonusTile.CurrentBlock.element == Element.Origami)));
+        return (bonusTile && bonusTile.CurrentBlock && (bonusTile.CurrentBlock.type != BlockType.Regular || (bonusTile.CurrentBlock.element == Element.Any || bonusTile.CurrentBlock.element == Element.Empty || bonusTile.CurrentBlock.element == Element.Origami)));
     }
 
 
@@ -1157,7 +1157,7 @@ public partial class Board : MonoSingleton<Board> {
                     if(ignoreElements.Contains(t.CurrentBlock.element)) {
                         t.CurrentBlock.IgnoreNextDrop = true;
                     } else if (!ignoreTraps || !t.CurrentBlock.CurrentTrapBlocker) {
-                        if (t.CurrentBlock.type == BlockType.None || (initialDrop && t.CurrentBlock.type != BlockType.Stone))
+                        if (t.CurrentBlock.type == BlockType.Regular || (initialDrop && t.CurrentBlock.type != BlockType.Stone))
                             t.DisconnectBlock(false);
                     }
                 }
@@ -1350,9 +1350,9 @@ public partial class Board : MonoSingleton<Board> {
     }
 
     public static bool IsValidFreezeTile(Tile t) {
-        return t.CurrentBlock && t.CurrentBlock.CurrentState == BlockState.None && !t.CurrentBlock.CurrentTrapBlocker && Game.FreezeEffects[t.CurrentBlock.element].Length > 0;
+        return t.CurrentBlock && t.CurrentBlock.CurrentState == Block.State.Idle && !t.CurrentBlock.CurrentTrapBlocker && Game.FreezeEffects[t.CurrentBlock.element].Length > 0;
     }
     public static bool IsValidBombTile(Tile t) {
-        return t.CurrentBlock && t.CurrentBlock.CurrentState == BlockState.None && !t.CurrentBlock.CurrentTrapBlocker && t.CurrentBlock.type == BlockType.Regular;
+        return t.CurrentBlock && t.CurrentBlock.CurrentState == Block.State.Idle && !t.CurrentBlock.CurrentTrapBlocker && t.CurrentBlock.type == BlockType.Regular;
     }
 }

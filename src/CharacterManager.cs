@@ -214,7 +214,7 @@ public class CharacterManager : MonoSingleton<CharacterManager>
 
         character = Pooling.Instantiate(Player.CharacterPrefab, charHolder)
             .GetComponent<Character>();
-        character.Init(variant, CharacterSide.Player);
+        character.Init(variant, CharacterSide.Player, StageSide.Char_Middleground);
         if (character.lightingAnim) character.lightingAnim.Play("Normal", 0, 0f);
         character.puppetControl.flip = character.rightFacing ? false : true;
         Player.Character = character;
@@ -523,7 +523,7 @@ public class CharacterManager : MonoSingleton<CharacterManager>
         UiHookup<AllyIconField.DataField, UIAllyButton, CharacterVariant>.UpdateUiElement(
             AllyIconField.DataField.SelectedAlly, SelectedButton.AllyVariant);
         UiHookup<TextField.DataField, Text, string>.UpdateUiElement(
-            TextField.DataField.CoinBalance,
+            TextField.DataField.SelectedAlly_EvoCost,
             AllyLookup[code].CurrentLevel.evoCost.ToString());
         UiHookup<TextField.DataField, Text, string>.UpdateUiElement(
             TextField.DataField.SelectedAlly_Name,
@@ -549,7 +549,7 @@ public class CharacterManager : MonoSingleton<CharacterManager>
             TextField.DataField.SelectedAlly_AbilityDescription,
             Abilities.AbilityLookup[SelectedAllyCharacter.abilityCode].description);
         UiHookup<TextField.DataField, Text, string>.UpdateUiElement(
-            TextField.DataField.SelectedAlly_CoinCost,
+            TextField.DataField.SelectedAlly_LevelCost,
             AllyLookup[code].CurrentLevel.evoCost.ToString());
         UiHookup<ColourField.DataField, Graphic, Color?>.UpdateUiElement(
             ColourField.DataField.SelectedAlly,
@@ -573,7 +573,7 @@ public class CharacterManager : MonoSingleton<CharacterManager>
             ColourField.DataField.SelectedAlly_RarityCharSelect,
             Game.Inst.rarityColoursCharSelect[SelectedButton.AllyVariant.rarity]);
         UiHookup<TextField.DataField, Text, string>.UpdateUiElement(
-            TextField.DataField.SelectedAlly_CoinCost,
+            TextField.DataField.SelectedAlly_LevelCost,
             SelectedButton.AllyVariant.CurrentLevel.evoCost.ToString());
 
         if (SelectedButton.AllyVariant.IsFullyEvolved)
@@ -612,7 +612,7 @@ public class CharacterManager : MonoSingleton<CharacterManager>
             }
         }
         UiHookup<TextField.DataField, Text, string>.UpdateUiElement(
-            TextField.DataField.SelectedAlly_NumericAttack,
+            TextField.DataField.SelectedAlly_Attack,
             AllyLookup[code].CurrentLevel.attackPower.ToString());
         bool showHealthPips = AllyLookup[code].CurrentLevel.health <= UI.Inst.charSelectHealthPips.Length;
         UI.Inst.charSelectHealthPips[0].transform.parent.parent.gameObject.SetActive(showHealthPips);
@@ -625,7 +625,7 @@ public class CharacterManager : MonoSingleton<CharacterManager>
             }
         }
         UiHookup<TextField.DataField, Text, string>.UpdateUiElement(
-            TextField.DataField.SelectedAlly_NumericHealth,
+            TextField.DataField.SelectedAlly_Health,
             AllyLookup[code].CurrentLevel.health.ToString());
         // Progress is shown only while a higher level exists. At maximum level the bar is forced
         // full.

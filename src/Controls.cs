@@ -403,7 +403,7 @@ public class Controls : MonoSingleton<Controls>
         NUF.TutorialProgress = 0;
       }
       else
-        Board.Inst.Wipe();
+        Board.Inst.Wipe(false, true);
     }
     if(Input.GetKeyDown(KeyCode.N))
     {

@@ -77,7 +77,7 @@ public class EffortChest : MonoSingleton<EffortChest>
         {
             OpeningChest = true;
             GetRewards();
-            UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.EorVictory, "REWARD!");
+            UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.VictoryText, "REWARD!");
             UiHookup<EnableSwitch.DataField, GameObject, bool>.UpdateUiElement(EnableSwitch.DataField.EorStars, false);
             MonoSingleton<PanelManager>.Inst.Transition(PanelID.LevelComplete, "Win");
             Map.Inst.HideBottomUi();
@@ -157,7 +157,7 @@ public class EffortChest : MonoSingleton<EffortChest>
         Map.Inst.ShowMapCurrencyUi();
         Map.Inst.ShowBoxesUi();
         Map.Inst.ShowMapFpp();
-        UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.EorVictory, "VICTORY!");
+        UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.VictoryText, "VICTORY!");
         UiHookup<EnableSwitch.DataField, GameObject, bool>.UpdateUiElement(EnableSwitch.DataField.EorStars, true);
         MonoSingleton<PanelManager>.Inst.Transition(PanelID.LevelComplete, "Off");
         NUF.Inst.CheckEffortChestTut();

@@ -353,7 +353,7 @@ public class Enemy : MonoSingleton<Enemy>
         // remains; a single-code segment has an empty list and ends the level.
         if (EnemyNum < ((CombatSegment)Levels.Inst.CurrentSegment).enemyCodes.Length)
         {
-            AttackQueue.Inst.StopAttackQueue();
+            AttackQueue.Inst.StopAttackQueue(false);
             // The next enemy replaces the dead one only after the end-of-round delay, letting
             // death and victory animations play.
             Game.Inst.StartCoroutine(EdUtils.Delay(UI.Inst.EorDelay, () =>

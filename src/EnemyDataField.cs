@@ -7,8 +7,8 @@ public enum EnemyDataField
 {
     Code = 0,
     Name = 1,
-    Prefab = 2,
-    Icon = 3,
+    PrefabName = 2,
+    IconName = 3,
     Element = 4,
     Health = 5,
     AttackPower = 6,

@@ -52,7 +52,7 @@ public class ExplorationEnvironment : MonoBehaviour
         // sisterCaptureAnimStartDist beyond the end distance.
         Segment.WashiAnim.SetFloat("Health", 1-Mathf.Clamp01((Player.Character.T.position.x - UI.Inst.sisterCaptureAnimEndDist - Segment.WashiT.position.x) / UI.Inst.sisterCaptureAnimStartDist));
         Segment.KarasuAnim.SetFloat("Health", 1-Mathf.Clamp01((Player.Character.T.position.x - UI.Inst.sisterCaptureAnimEndDist - Segment.KarasuT.position.x) / UI.Inst.sisterCaptureAnimStartDist));
-        if(Segment.State == ActionType.None || Segment.State == ActionType.Jump)
+        if(Segment.State == ActionType.Walk || Segment.State == ActionType.Jump)
         {
             switch(Segment.State)
             {
@@ -74,8 +74,6 @@ public class ExplorationEnvironment : MonoBehaviour
                         scroller.position += Vector3.left * Segment.jumpScrollSpeed * Time.deltaTime;
                     }
                     break;
-                // Only Jump and None reach this switch, so this Walk case is not reached from
-                // here.
                 case ActionType.Walk:
                     if(fallingBehind)
                     {
@@ -137,7 +135,7 @@ public class ExplorationEnvironment : MonoBehaviour
                         look.anim.SetTrigger("In");
                     }
                     Game.Inst.StartCoroutine(EdUtils.Delay(0.75f, () => Player.Character.characterAnim.SetTrigger("Charge")));
-                    if(Segment.CurrentObstacle.trapType != TrapType.None)
+                    if(Segment.CurrentObstacle.trapType != TrapBlocker.Type.None)
                     {
                         for(int i = 0; i < Segment.CurrentObstacle.numTraps; i++)
                         {

@@ -25,7 +25,7 @@ public class Item
   }
   #endregion
   #region Properties
-  public bool IsCurrency => type == RewardType.Note || type == RewardType.Gems || type == RewardType.Paper;
+  public bool IsCurrency => type == RewardType.Coins || type == RewardType.Gems || type == RewardType.Paper;
   public bool IsBoost => type == RewardType.Sword || type == RewardType.Helmet || type == RewardType.Blast;
   public bool IsBox => type == RewardType.Box_Common || type == RewardType.Box_Premium;
   public bool IsOrigami =>

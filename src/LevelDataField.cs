@@ -17,5 +17,5 @@ public enum LevelDataField
     BuffedRetryCost = 13,
     HasBoss = 14,
     DropChances = 21,
-    OrigamiCost = 33
+    OrigamiStarCost = 33
 }

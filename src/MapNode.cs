@@ -63,13 +63,13 @@ public class MapNode : MonoBehaviour
             AudioController.Play("UI_LevelPress");
 #region PrePlay Set Text
 
-            UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.EnergyRequired, 
+            UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.EnergyForLevel, 
                 !Game.PaperDisabled ? Levels.Inst.CurrentLevel.energyRequired.ToString() : "0");     
 
             // Only combat segments have an enemy name. A missing enemy code is logged and the rest
             // of the selection still runs.
             try {               
-                if (Levels.Inst.CurrentSegment.type == (SegmentType.Combat)) { 
+                if (Levels.Inst.CurrentSegment.type == (LevelSegment.Type.Combat)) { 
                     UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.EnemyName, CharacterManager.EnemyLookup[((CombatSegment)Levels.Inst.CurrentSegment).enemyCode].name);
                 }
             }
@@ -216,7 +216,7 @@ public class MapNode : MonoBehaviour
     /// <summary>
     /// Sets the icon and colour for an unlocked node. Boss levels always use the first type colour.
     /// Other levels index the icon and colour arrays by the type of their first segment, so those
-    /// arrays must cover every SegmentType.
+    /// arrays must cover every LevelSegment.Type.
     /// </summary>
     void SetEnabledIcon(bool lerpColour)
     {

@@ -64,6 +64,7 @@ public class NUF : MonoSingleton<NUF>
     public List<MenuTutorialPanel> levelUpPanels;
     public List<MenuTutorialPanel> ornatePanels;
     public List<MenuTutorialPanel> epicPanels;
+    public List<MenuTutorialPanel> effortChestPanels;
     public static bool WaitingForMenuTut { get; set; }
     public GameObject pointerPrefab;
     public Transform pointerHolder;
@@ -373,7 +374,7 @@ public class NUF : MonoSingleton<NUF>
             // In combat, when no panel was open, the pause is added only on turn 1 or while the
             // enemy's attack is ready. It waits for the board and all wisps to finish, then waits
             // for the start delay or the attack delay.
-            if (!lastPanelWasActive && Levels.Inst.CurrentSegment.type == SegmentType.Combat)
+            if (!lastPanelWasActive && Levels.Inst.CurrentSegment.type == LevelSegment.Type.Combat)
             {
                 if (UI.Inst.enemyAbilityBar.ReadyAttack || Game.Turn == 1)
                 {
@@ -834,7 +835,7 @@ public class NUF : MonoSingleton<NUF>
     {
         // The boss tutorial needs more than 3 unlocked allies, a combat segment with 3 ally slots
         // and a story level above 9.
-        if (CharacterManager.Inst.AlliesUnlocked > 3 && Levels.Inst.CurrentSegment.type == SegmentType.Combat && ((CombatSegment)Levels.Inst.CurrentSegment).numAllies == 3 && !SaveData.HasMenuTutorialShown("BossTut") && SaveData.StoryLevel > 9)
+        if (CharacterManager.Inst.AlliesUnlocked > 3 && Levels.Inst.CurrentSegment.type == LevelSegment.Type.Combat && ((CombatSegment)Levels.Inst.CurrentSegment).numAllies == 3 && !SaveData.HasMenuTutorialShown("BossTut") && SaveData.StoryLevel > 9)
         {
             StartCoroutine(curTutCr = BossTutDelay());
         }
@@ -869,6 +870,17 @@ public class NUF : MonoSingleton<NUF>
     public bool CheckStoreTut(bool launch = true)
     {
         return false;
+    }
+
+    public void CheckEffortChestTut()
+    {
+        if (!SaveData.HasMenuTutorialShown("EffortChest"))
+        {
+            tutorialMenuProgress = 0;
+            currentMenuPanels = new List<MenuTutorialPanel>(effortChestPanels);
+            ContinueMenuTutorial();
+            SaveData.MenuTutorialShown("EffortChest");
+        }
     }
 
     private IEnumerator StoreOpen()

@@ -85,7 +85,7 @@ public class Player : MonoSingleton<Player>
         get 
         {
             int level;
-            if(Character.Variant.CurrentLevelNum >= MonoSingleton<CharacterManager>.Inst.abilityLevelUpLevel)
+            if(((AllyVariant)Character.Variant).CurrentLevelNum >= MonoSingleton<CharacterManager>.Inst.abilityLevelUpLevel)
             {
                 level = 1;
             }
@@ -289,7 +289,7 @@ public class Player : MonoSingleton<Player>
 			// The enemy victory animation runs halfway through the end-of-round delay, before the
 			// round ends or the next ally appears.
 			StartCoroutine(EdUtils.Delay(MonoSingleton<UI>.Inst.EorDelay/2, ()=>{ 
-                MonoSingleton<CharacterManager>.Inst.MainEnemyCharacter.characterAnim.SetTrigger("Victory");
+                Enemy.Character.characterAnim.SetTrigger("Victory");
             }));
 
 			// Once every selected ally has been used, the round is lost; otherwise the next ally
@@ -329,7 +329,7 @@ public class Player : MonoSingleton<Player>
 		}  
 		else 
 		{			
-			Pooling.Instantiate( MonoSingleton<Effects>.Inst.weaponImpactFlashPrefab, Character.weaponHitPoint[0].position);
+			Pooling.Instantiate( Enemy.Character.weaponHitEffectLarge, Character.locatorHitEffect.position);
 
 			Character.lightingAnim.SetBool("LowHealth", HealthPct <= 0.25f);
 			Character.characterAnim.SetFloat("Health", HealthPct); 
@@ -343,14 +343,14 @@ public class Player : MonoSingleton<Player>
 	}
 
 	/// <summary>
-	/// Applies and clears queued damage; with Instant attacks the board is left darkened and the
+	/// Applies and clears queued damage; with RapidReady attacks the board is left darkened and the
 	/// match check is not re-armed here.
 	/// </summary>
 	public void Hit()
 	{
 		Hit(PendingDamage);
 		PendingDamage = 0;
-		if(Enemy.attackMode != AiDifficulty.Instant)
+		if(Game.Inst.attackMode != AttackMode.RapidReady)
 		{
             StartCoroutine(EdUtils.Delay(Board.Inst.darkenatorOutDelay, () =>
             {
@@ -358,7 +358,7 @@ public class Player : MonoSingleton<Player>
             }));
 			
 			Game.BlocksSettled = true;
-			Controls.ReadyForMatchCheck = true;
+			Game.ReadyForMatchCheck = true;
 		}
 	}
 }

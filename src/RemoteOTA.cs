@@ -78,6 +78,8 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 	public static TextAsset BoxRewardsList { get; private set; }
 	public static TextAsset StoreList { get; private set; }
 	public static TextAsset DailyStoreList { get; private set; }
+	public static TextAsset AdList { get; private set; }
+	public static TextAsset EffortRewardsList { get; private set; }
 	
 	public static float TotalFileSize { get; private set; }
 
@@ -157,12 +159,12 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 
     public static bool ChapterCharacterDownloaded(int chapterIndex)
     {
-        return Caching.IsVersionCached(Inst.FullBundlePath + Inst.characterBundleName + "Ch" + chapterIndex, ChapterVersion(chapterIndex));
+        return Caching.IsVersionCached(Inst.FullBundlePath + GetChapterBundleName(Inst.characterBundleName, chapterIndex), Version);
     }
 
     public static bool ChapterEnvironmentDownloaded(int chapterIndex)
     {
-        return Caching.IsVersionCached(Inst.FullBundlePath + Inst.environmentBundleName + "Ch" + chapterIndex, ChapterVersion(chapterIndex));
+        return Caching.IsVersionCached(Inst.FullBundlePath + GetChapterBundleName(Inst.environmentBundleName, chapterIndex), Version);
     }
 
     public static string GetChapterBundleName(string bundleName, int chapterIndex)
@@ -665,13 +667,18 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 		float fileSize = 0;
         if (!SkipDownload)
         {
-            WebRequest req = WebRequest.Create(FullBundlePath + designBundleName);
-            req.Method = "HEAD";
-            using (WebResponse resp = req.GetResponse())
+            try
             {
-                float.TryParse(resp.ContentLength.ToString(), out fileSize);
+                WebRequest req = WebRequest.Create(FullBundlePath + designBundleName);
+                req.Method = "HEAD";
+                using (WebResponse resp = req.GetResponse())
+                {
+                    float.TryParse(resp.ContentLength.ToString(), out fileSize);
+                }
+                fileSize /= 1000000;
             }
-            fileSize /= 1000000;
+            catch (Exception ex)
+            { Debug.LogError(ex.Message); }
         }
 		yield return null;
         // The cache is keyed by URL plus DesignVersion, so a new design version triggers a fresh
@@ -746,6 +753,8 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 				BoxRewardsList = DesignBundle.LoadAsset<TextAsset>("BoxRewardDefinitions.csv");
 				StoreList = DesignBundle.LoadAsset<TextAsset>("Store.csv");
 				DailyStoreList = DesignBundle.LoadAsset<TextAsset>("DailyStoreDefinitions.csv");
+				AdList = DesignBundle.LoadAsset<TextAsset>("AdDefinitions.csv");
+				EffortRewardsList = DesignBundle.LoadAsset<TextAsset>("EffortChestDefinitions.csv");
 			}
 			catch(Exception e)
 			{ designError = e.Message; }
@@ -858,13 +867,18 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 		float fileSize = 0;
         if (!SkipDownload)
         {
-            WebRequest req = WebRequest.Create(url);
-            req.Method = "HEAD";
-            using (WebResponse resp = req.GetResponse())
+            try
             {
-                float.TryParse(resp.ContentLength.ToString(), out fileSize);
+                WebRequest req = WebRequest.Create(url);
+                req.Method = "HEAD";
+                using (WebResponse resp = req.GetResponse())
+                {
+                    float.TryParse(resp.ContentLength.ToString(), out fileSize);
+                }
+                fileSize /= 1000000;
             }
-            fileSize /= 1000000;
+            catch (Exception ex)
+            { Debug.LogError(ex.Message); }
         }
 		Debug.Log("Loading bundle [" + url + "]");
 		// forceDownload bypasses the cache. Otherwise the cache key is the overall Version, so
@@ -1183,29 +1197,29 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 			item.name = parts[(int)LevelDataField.Name];
 			// Level numbers follow row order from 0, so reordering rows renumbers levels.
 			item.number = levelNumber++;
-			item.energyRequired = Int32.Parse(parts[(int)LevelDataField.Cost]);
-            Board.BlockSetupLookup.TryGetValue(parts[(int)LevelDataField.BlockSetup], out item.levelBlocks);
+			item.energyRequired = Int32.Parse(parts[(int)LevelDataField.EnergyRequired]);
+            Board.BlockSetupLookup.TryGetValue(parts[(int)LevelDataField.LevelBlocks], out item.levelBlocks);
 			try
-			{ item.levelBlockers = GetLevelBlockSetup(parts[(int)LevelDataField.BlockerSetup]); }
+			{ item.levelBlockers = GetLevelBlockSetup(parts[(int)LevelDataField.LevelBlockers]); }
 			catch
-			{ Debug.LogError("Cannot find level block setup [" + parts[(int)LevelDataField.BlockerSetup] + "]"); }
+			{ Debug.LogError("Cannot find level block setup [" + parts[(int)LevelDataField.LevelBlockers] + "]"); }
 			item.cascadeChance = float.Parse(parts[(int)LevelDataField.CascadeChance]);
 			item.starScores = new int[3];
-			item.starScores[0] = Int32.Parse(parts[(int)LevelDataField.StarScoreOne]);
-			item.starScores[1] = Int32.Parse(parts[(int)LevelDataField.StarScoreTwo]);
-			item.starScores[2] = Int32.Parse(parts[(int)LevelDataField.StarScoreThree]);
-            item.buffedRetryCost = Int32.Parse(parts[(int)LevelDataField.RetryCost]);
+			item.starScores[0] = Int32.Parse(parts[(int)LevelDataField.ScoreFor1Star]);
+			item.starScores[1] = Int32.Parse(parts[(int)LevelDataField.ScoreFor2Stars]);
+			item.starScores[2] = Int32.Parse(parts[(int)LevelDataField.ScoreFor3Stars]);
+            item.buffedRetryCost = Int32.Parse(parts[(int)LevelDataField.BuffedRetryCost]);
             item.hasBoss = (parts[(int)LevelDataField.HasBoss] == "Y");
 			item.segmentPrefabs = new List<LevelSegment>();
 			try
-			{ item.segmentPrefabs.Add(GetLevelSegment(parts[(int)LevelDataField.SegmentIndex])); }
+			{ item.segmentPrefabs.Add(GetLevelSegment(parts[(int)LevelDataField.SegmentPrefabs])); }
 			catch
-			{ Debug.LogError("Cannot find Level Segment prefab [" + parts[(int)LevelDataField.SegmentIndex] + "]"); }
+			{ Debug.LogError("Cannot find Level Segment prefab [" + parts[(int)LevelDataField.SegmentPrefabs] + "]"); }
 
 			item.dropChances = new List<List<float>>();
 			// Drop chances come in groups of 4 consecutive columns, one list per group, until
-			// LastKnightQuantity is reached.
-			for (int i = (int)LevelDataField.FirstChapterGuarenteed; i < (int)LevelDataField.LastKnightQuantity; )
+			// the OrigamiStarCost column is reached.
+			for (int i = (int)LevelDataField.DropChances; i < (int)LevelDataField.OrigamiStarCost; )
 			{
 				List<float> newList = new List<float>();
 				for (int j = 0; j < 4; j++, i++)
@@ -1329,7 +1343,7 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 				case 'W': item.element = Element.Water; break;
 			}
 			item.rarity = Int32.Parse(parts[(int)AllyDataField.Rarity]);
-            item.origamiUnlockOnly = parts[(int)AllyDataField.OrigamiUnlockOnly].Trim() != string.Empty;
+            item.origamiUnlockOnly = parts[(int)AllyDataField.OrigamiUnlockedOnly].Trim() != string.Empty;
 			item.unlockStoryLevel = Int32.Parse(parts[(int)AllyDataField.UnlockStoryLevel].Trim());
             
             float tmp;
@@ -1383,7 +1397,7 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 		{
 			prefabName = data[(int)AllyDataField.PrefabName],
 			iconName = data[(int)AllyDataField.IconName],
-			matchesTilAbility = Int32.Parse(data[(int)AllyDataField.MatchesForAbility]),
+			matchesTilAbility = Int32.Parse(data[(int)AllyDataField.MatchesTilAbility]),
 			health = Int32.Parse(data[(int)AllyDataField.Health]),
 			attackPower = Int32.Parse(data[(int)AllyDataField.AttackPower]),
             abilityPower = Int32.Parse(data[(int)AllyDataField.AbilityPower]),
@@ -1421,7 +1435,7 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 			item.attackPower = Int32.Parse(parts[(int)EnemyDataField.AttackPower]);
 			item.trapTurnInterval = Int32.Parse(parts[(int)EnemyDataField.TrapTurnInterval]);
 			item.trapPower = Int32.Parse(parts[(int)EnemyDataField.TrapPower]);
-			item.matchesTilAbility = Int32.Parse(parts[(int)EnemyDataField.MatchesForAbility]);
+			item.matchesTilAbility = Int32.Parse(parts[(int)EnemyDataField.MatchesTilAbility]);
 			item.abilityPower = Int32.Parse(parts[(int)EnemyDataField.AbilityPower]);
 			item.healCap = Int32.Parse(parts[(int)EnemyDataField.HealCap]);
 			item.tier = Int32.Parse(parts[(int)EnemyDataField.Tier]);
@@ -1519,12 +1533,12 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
                 RewardBox box = new RewardBox();
                 box.frequency = float.Parse(keySplit[i][3]);
                 box.rewards = new Queue<int>();
-                for (int j = (int)BoxRewardDataField.F_Rewards; j < (int)BoxRewardDataField.F_Rewards + Enum.GetNames(typeof(Rarity)).Length; j++)
+                for (int j = (int)BoxDataField.RewardRarities; j < (int)BoxDataField.RewardRarities + Enum.GetNames(typeof(Rarity)).Length; j++)
                 {
                     // Each rarity column gives how many entries of that rarity to queue. For
                     // example, counts 2 and 1 queue 0, 0, 1.
                     for (int k = 0; k < Int32.Parse(keySplit[i][j]); k++)
-                    { box.rewards.Enqueue(j - (int)BoxRewardDataField.F_Rewards); }
+                    { box.rewards.Enqueue(j - (int)BoxDataField.RewardRarities); }
                 }
                 container.boxes.Add(box);
             }
@@ -1532,6 +1546,26 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
         }
         return retList;
     }
+
+	// one row per category: label, weight, then a drop chance, lower and upper limit for each reward type in RewardType order
+	public List<ChestRewardCategory> GetEffortRewards()
+	{
+		List<ChestRewardCategory> retList = new List<ChestRewardCategory>();
+		List<string> stringSplit = new List<string>(EffortRewardsList.text.Split('\n'));
+		stringSplit.RemoveAt(0); // these are headers
+		foreach (string data in stringSplit)
+		{
+			string[] parts = data.TrimEnd('\r').Split(',');
+			if (parts.Length < 2) { break; }
+			ChestRewardCategory category = new ChestRewardCategory();
+			category.PercentageChance = float.Parse(parts[1]);
+			category.rewards = new List<ChestReward>();
+			for (int k = 2; k + 2 < parts.Length; k += 3)
+			{ category.rewards.Add(new ChestReward() { dropChance = float.Parse(parts[k]), lowerLimit = Int32.Parse(parts[k + 1]), upperLimit = Int32.Parse(parts[k + 2]) }); }
+			retList.Add(category);
+		}
+		return retList;
+	}
 
     public List<DailyStore.PossibleItem> GetDailyStoreItems()
     {

@@ -7,6 +7,11 @@ using UnityEngine.UI;
 /// Move-limited score mode: hides the target blocks and shows the target score instead.
 /// </summary>
 public class ScoreAttackMovesSegment : TurnAttackSegment {
+	/// <summary>
+	/// The score has reached the first star.
+	/// </summary>
+	public bool MinScoreAchieved => Game.Score >= MonoSingleton<Levels>.Inst.CurrentLevel.starScores[0];
+
 	public override void Init() {
 		base.Init();
 		PlayMusic();

@@ -10,6 +10,7 @@ public class Settings : MonoSingleton<Settings>
 	public int rows;
     public int cols;
     public int minTilesForMatch;
+    public int maxTilesForMatch;
     public int blockIndex;
 
     public Level placeholderLevel;

@@ -200,7 +200,7 @@ public class Store : MonoSingleton<Store>
 		if (Game.BuffedRetry) return;
 
 		var success = Charge(Currency.Gems, buffedRetryCost);
-		UpsightJalrovex.PurchaseAttemptCoins("boostedRetry", success ? UpsightJalrovex.PurchaseResult.Success : UpsightJalrovex.PurchaseResult.NotEnoughFunds);
+		UpsightJalrovex.PurchaseAttemptCoins("boostedRetry", success ? UpsightJalrovex.PurchaseResult.Success : UpsightJalrovex.PurchaseResult.CantAfford);
 
 		if (success)
 		{
@@ -275,7 +275,7 @@ public class Store : MonoSingleton<Store>
 		if (SaveData.Paper != Game.Inst.energyLimit)
 		{
 			var success = Charge(EnergyRefillCost, showStoreOnFail:true, showFullStore:false);
-			UpsightJalrovex.PurchaseAttemptGems("Paper", success ? UpsightJalrovex.PurchaseResult.Success : UpsightJalrovex.PurchaseResult.NotEnoughFunds);
+			UpsightJalrovex.PurchaseAttemptGems("Paper", success ? UpsightJalrovex.PurchaseResult.Success : UpsightJalrovex.PurchaseResult.CantAfford);
 
 			if (success)
 			{

@@ -15,6 +15,18 @@ public class StoreFreeOrigamiBoxTimer : MonoSingleton<StoreFreeOrigamiBoxTimer>
 
 	PurchaseHandlerDatabase.FreeOrigamiUnlockValues unlockValues;
 	DateTime countdownStartTime;
+	/// <summary>
+	/// Setting it moves the running countdown and saves the new start.
+	/// </summary>
+	public static DateTime CountdownStartTime
+	{
+		get { return Inst.countdownStartTime; }
+		set
+		{
+			Inst.countdownStartTime = value;
+			PlayerPrefs.SetString(COUNTDOWN_START_TIME, value.ToString());
+		}
+	}
 	bool isCountingDown;
 	int freeItemIndex = -1;
 

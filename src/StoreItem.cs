@@ -201,7 +201,7 @@ public class StoreItem : MonoBehaviour {
               Purchasing = false;
             }
             // Reported for both outcomes, after the grant or the failure popup.
-            UpsightJalrovex.PurchaseAttemptIAP(data.appleID, success ? UpsightJalrovex.PurchaseResult.Successful : UpsightJalrovex.PurchaseResult.Failed);
+            UpsightJalrovex.PurchaseAttemptIAP(data.appleID, success ? UpsightJalrovex.PurchaseResult.Success : UpsightJalrovex.PurchaseResult.Failed);
           });
         }
 			}
@@ -221,7 +221,7 @@ public class StoreItem : MonoBehaviour {
 
 					VOHandler.Inst.NeedGems();
 				}
-				UpsightJalrovex.PurchaseAttemptGems(data.gameID, success ? UpsightJalrovex.PurchaseResult.Successful : UpsightJalrovex.PurchaseResult.InsufficientFunds);
+				UpsightJalrovex.PurchaseAttemptGems(data.gameID, success ? UpsightJalrovex.PurchaseResult.Success : UpsightJalrovex.PurchaseResult.CantAfford);
 			}
 
 			if (data.currencyType == "coin") {
@@ -237,7 +237,7 @@ public class StoreItem : MonoBehaviour {
 						Localisation.Inst.GetLocalisedString("You need more coins before you can get this!", name));
 					VOHandler.Inst.NeedCoins();
 				}
-				UpsightJalrovex.PurchaseAttemptCoins(data.gameID, success ? UpsightJalrovex.PurchaseResult.Successful : UpsightJalrovex.PurchaseResult.InsufficientFunds);
+				UpsightJalrovex.PurchaseAttemptCoins(data.gameID, success ? UpsightJalrovex.PurchaseResult.Success : UpsightJalrovex.PurchaseResult.CantAfford);
       }
 		}
 	}

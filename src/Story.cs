@@ -78,9 +78,9 @@ public class Story : MonoSingleton<Story>
 
 		// A combat segment cannot start until the saved ally count equals the segment's numAllies,
 		// so the player is sent to the ally popup instead.
-		if (Levels.Inst.CurrentSegment.type == LevelType.Combat && SaveData.GetNumSelectedAllies() != ((CombatSegment)Levels.Inst.CurrentSegment).numAllies)
+		if (Levels.Inst.CurrentSegment.type == LevelSegment.Type.Combat && SaveData.GetNumSelectedAllies() != ((CombatSegment)Levels.Inst.CurrentSegment).numAllies)
 		{
-			NUF.Inst.ShowMenuTutorial(selectAlliesPopup);
+			NUF.Inst.ShowMenuTutorial(selectAlliesPopup, null);
 			return;
 		}
 

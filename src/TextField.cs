@@ -149,6 +149,9 @@ public class TextField : UiHookup<TextField.DataField, Text, string> {
     SPECIAL_PopupFinePrint,
     LoadingLabel,
     Eggs,
+    SplitGroupName,
+    Ads_FreeGoldNum,
+    NextRewardPrompt,
   }
   public bool localise;
   public DataField type;

@@ -90,8 +90,8 @@ public class Tile : MonoBehaviour
 
 	public void BounceBlock()
 	{
-		// Blocks in the EndGame state do not bounce.
-		if (!CurrentBlock || GameState.EndGame == CurrentBlock.CurrentState) return;
+		// Used blocks do not bounce.
+		if (!CurrentBlock || Block.State.Used == CurrentBlock.CurrentState) return;
 
 		AnimationCurve bc = new AnimationCurve();
 		if (Settings.Inst.squishOn)

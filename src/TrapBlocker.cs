@@ -46,7 +46,7 @@ public class TrapBlocker : MonoBehaviour {
 		RT = GetComponent<RectTransform>();
 		switch (type) {
 			case Type.Bomb:
-				Power = Enemy.Character.Variant.trapPower;
+				Power = ((EnemyVariant)Enemy.Character.Variant).trapPower;
 				// The flag makes Destroy unsubscribe only what was subscribed, so a pooled
 				// instance never leaves a stale handler on turnComplete.
 				turnsTilUse = Traps.Inst.turnsTilBombDetonation + 1;

@@ -94,7 +94,7 @@ public class Traps : MonoSingleton<Traps>
     {
         // One ice wisp is launched per point of enemy trapPower. Each spawn clears PendingTrap, so
         // the first landing wisp releases the queue.
-        for (int i = 0; i < Enemy.Character.Variant.trapPower; i++)
+        for (int i = 0; i < ((EnemyVariant)Enemy.Character.Variant).trapPower; i++)
         {
             do
             {

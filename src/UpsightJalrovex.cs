@@ -301,7 +301,8 @@ public class UpsightJalrovex : MonoBehaviour
         EasterOffer2,
         StarterKicker,
         BeetleKicker,
-        MonkeyKicker
+        MonkeyKicker,
+        RewardsPopupButton
 
     }
 

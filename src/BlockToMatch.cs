@@ -1,0 +1,53 @@
+using System;
+using UnityEngine.UI;
+
+/// <summary>
+/// One goal of a target-block segment: clear amount blocks of an element or blockers of a trap type.
+/// </summary>
+[Serializable]
+public class BlockToMatch
+{
+	public TargetBlock targetBlock;
+	public int amount;
+
+	public int Left { get; set; }
+
+	bool IsTrap { get { return Enum.IsDefined(typeof(TrapBlocker.Type), targetBlock.ToString()); } }
+
+	public bool Is(Element element)
+	{
+		return !IsTrap && this.ToElement() == element;
+	}
+
+	public bool Is(TrapBlocker.Type type)
+	{
+		return targetBlock.ToString() == type.ToString();
+	}
+
+	/// <summary>
+	/// Goals are shown on the MatchesRequiredA, B and C texts in array order.
+	/// </summary>
+	public static void Show(BlockToMatch[] blocks)
+	{
+		for (int i = 0; i < blocks.Length; i++)
+			UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.MatchesRequiredA + i, blocks[i].Left.ToString());
+	}
+
+	/// <summary>
+	/// Counts one hit against the first unfinished goal that fits and returns true when that hit
+	/// finished the last goal.
+	/// </summary>
+	public static bool Count(BlockToMatch[] blocks, Func<BlockToMatch, bool> fits)
+	{
+		foreach (BlockToMatch b in blocks)
+		{
+			if (b.Left > 0 && fits(b))
+			{
+				b.Left--;
+				Show(blocks);
+				return Array.TrueForAll(blocks, x => x.Left == 0);
+			}
+		}
+		return false;
+	}
+}

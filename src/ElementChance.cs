@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class ElementChance
+{
+	public Element element;
+	public float chance;
+}

@@ -1,0 +1,4 @@
+public enum LevelRewardDataField
+{
+    FirstReward = 1
+}

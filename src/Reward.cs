@@ -1,0 +1,14 @@
+/// <summary>
+/// One reward won: its type and how many.
+/// </summary>
+public class Reward
+{
+    public RewardType type;
+    public int amount;
+
+    public Reward(RewardType type, int amount)
+    {
+        this.type = type;
+        this.amount = amount;
+    }
+}
