@@ -24,6 +24,8 @@ public static class GameHost
 	static readonly Assembly game = typeof(RemoteOTA).Assembly;
 	static Dictionary<string, JsonNode> descriptions;
 	static Dictionary<string, GameObject> templates;
+	static List<KeyValuePair<FieldInfo, object>> statics;
+	static HashSet<string> keepNull;
 
 	/// <summary>Starts the game as a fresh process would and runs it until the download and set-up
 	/// finish (or maxSeconds of game time pass). Returns what was printed.</summary>
@@ -55,30 +57,30 @@ public static class GameHost
 		return s;
 	}
 
-	/// <summary>Builds the scene from scene.json: the roots are built inactive and then activated in
-	/// file order (so an Awake finds the singletons listed before it); blanks are filled in before
-	/// the first frame.</summary>
+	/// <summary>Builds the scene from scene.json: its roots are activated in file order (so an Awake
+	/// finds the singletons listed before it), then blanks are filled in before the first frame.
+	/// Entries marked "prefab" are templates that {"ref":"Name"} reaches.</summary>
 	static void LoadScene()
 	{
-		var roots = JsonNode.Parse(File.ReadAllText(ScenePath)).AsArray();
+		var scene = new JsonArray();
 		descriptions = new Dictionary<string, JsonNode>();
 		templates = new Dictionary<string, GameObject>();
-		var scene = new List<KeyValuePair<GameObject, bool>>();
-		foreach (JsonNode root in roots)
+		foreach (JsonNode root in JsonNode.Parse(File.ReadAllText(ScenePath)).AsArray())
 		{
-			if (root["prefab"] != null && (bool)root["prefab"])
-			{ descriptions[(string)root["name"]] = root; continue; }
-			foreach (JsonNode c in FindComponents(root, "RemoteOTA"))
-			{ c["fields"]["bundlePath"] = BundleUrl; }
-			bool active = root["active"] == null || (bool)root["active"];
-			root["active"] = false;
-			GameObject go = Prefabs.Build(root.ToJsonString(), ResolveRef);
-			scene.Add(new KeyValuePair<GameObject, bool>(go, active));
+			if (root["prefab"] != null) descriptions[(string)root["name"]] = root;
+			else scene.Add(root.DeepClone());
 		}
-		foreach (var pair in scene)
-		{ pair.Key.SetActive(pair.Value); }
-		foreach (var pair in scene)
-		{ FillBlanks(pair.Key); }
+		foreach (JsonNode c in scene.SelectMany(root => FindComponents(root, "RemoteOTA")))
+		{ c["fields"]["bundlePath"] = BundleUrl; }
+		// A field the scene sets to null on purpose (e.g. a debug override) stays null.
+		keepNull = new HashSet<string>(descriptions.Values.Concat(scene).SelectMany(root => FindComponents(root, null))
+			.Where(c => c["fields"] != null).SelectMany(c => c["fields"].AsObject().Where(f => f.Value == null).Select(f => (string)c["type"] + "." + f.Key)));
+		Prefabs.Build(scene.ToJsonString(), ResolveRef);
+		foreach (JsonNode root in scene)
+		{
+			GameObject go = GameObject.Find("/" + (string)root["name"]);
+			if (go) FillBlanks(go);
+		}
 	}
 
 	static IEnumerable<JsonNode> FindComponents(JsonNode node, string type)
@@ -86,7 +88,7 @@ public static class GameHost
 		if (node["components"] != null)
 		{
 			foreach (JsonNode c in node["components"].AsArray())
-			{ if ((string)c["type"] == type) yield return c; }
+			{ if (type == null || (string)c["type"] == type) yield return c; }
 		}
 		if (node["children"] != null)
 		{
@@ -104,9 +106,12 @@ public static class GameHost
 		if (templates.TryGetValue(name, out go)) return go;
 		JsonNode d;
 		if (!descriptions.TryGetValue(name, out d)) throw new Exception("scene.json: no prefab named " + name);
-		var holder = new JsonObject { ["name"] = "Prefab " + name, ["active"] = false, ["children"] = new JsonArray(d.DeepClone()) };
-		go = Prefabs.Build(holder.ToJsonString(), ResolveRef).transform.GetChild(0).gameObject;
-		templates[name] = go;
+		d["active"] = false;
+		var holder = new GameObject("Prefab " + name);
+		holder.SetActive(false);
+		templates[name] = go = Prefabs.Build(d.ToJsonString(), ResolveRef);
+		go.transform.SetParent(holder.transform, false);
+		go.SetActive(true);
 		FillBlanks(go);
 		return go;
 	}
@@ -131,7 +136,7 @@ public static class GameHost
 				if (f.IsNotSerialized || f.IsInitOnly || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
 				Type ft = f.FieldType;
 				object value = f.GetValue(target);
-				if (IsPresentation(ft))
+				if (IsPresentation(ft) && !keepNull.Contains(t.Name + "." + f.Name))
 				{
 					if (value == null || (value is Object && !(Object)value)) f.SetValue(target, Blank(ft, f.Name, owner));
 				}
@@ -198,41 +203,58 @@ public static class GameHost
 		catch (Exception e)
 		{
 			if (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
-			Print("error: " + e.GetType().Name + ": " + e.Message);
+			Print("error: " + e.GetType().Name + ": " + e.Message + "\n" + (e.StackTrace ?? "").Split('\n')[0]);
 		}
 		return Take();
 	}
 
+	const BindingFlags All = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy;
+
 	/// <summary>TARGET is a type of the game (its singleton instance, or its statics) or the path of
-	/// a scene object (the first of its components that has the member).</summary>
+	/// a scene object (the first of its components that has the member), then maybe members of it
+	/// (e.g. PopupGeneric.instance.header).</summary>
 	static void Resolve(string expr, out object target, out Type type, out string member)
 	{
-		int dot = expr.LastIndexOf('.');
-		string name = expr.Substring(0, dot);
-		member = expr.Substring(dot + 1);
-		type = game.GetType(name) ?? typeof(Object).Assembly.GetType("UnityEngine." + name);
+		string[] parts = expr.Split('.');
+		member = parts[parts.Length - 1];
+		type = game.GetType(parts[0]) ?? typeof(Object).Assembly.GetType("UnityEngine." + parts[0]);
 		target = null;
 		if (type != null)
 		{
 			if (typeof(Component).IsAssignableFrom(type)) target = Object.FindObjectOfType(type);
-			return;
 		}
-		GameObject go = GameObject.Find(name);
-		if (!go) throw new Exception("no type or scene object " + name);
-		foreach (Component c in go.GetComponents<Component>())
+		else
 		{
-			if (c.GetType().GetMember(member, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).Length > 0)
-			{ target = c; type = c.GetType(); return; }
+			GameObject go = GameObject.Find(parts[0]);
+			if (!go) throw new Exception("no type or scene object " + parts[0]);
+			target = go.GetComponents<Component>().FirstOrDefault(c => c.GetType().GetMember(parts[1], All).Length > 0) ?? (object)go;
+			type = target.GetType();
 		}
-		target = go;
-		type = typeof(GameObject);
+		for (int i = 1; i < parts.Length - 1; i++)
+		{
+			target = Get(target, type, parts[i]);
+			if (target == null) throw new Exception(parts[i] + " is null");
+			type = target.GetType();
+		}
+	}
+
+	static object Get(object target, Type type, string member)
+	{
+		// A UI field key (e.g. TextField.Coins): the value last sent to the fields under it.
+		Type keys = type.GetNestedType("DataField");
+		if (keys != null && Enum.IsDefined(keys, member)) return type.GetMethod("GetValue", All).Invoke(null, new[] { Enum.Parse(keys, member) });
+		PropertyInfo pi = type.GetProperty(member, All);
+		if (pi != null) return pi.GetValue(pi.GetGetMethod(true).IsStatic ? null : target);
+		FieldInfo fi = type.GetField(member, All);
+		if (fi != null) return fi.GetValue(fi.IsStatic ? null : target);
+		throw new Exception("no field or property " + member + " on " + type.Name);
 	}
 
 	static void Call(string expr, string[] args)
 	{
 		object target; Type type; string member;
 		Resolve(expr, out target, out type, out member);
-		MethodInfo m = type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy)
+		MethodInfo m = type.GetMethods(All)
 			.Where(x => x.Name == member && x.GetParameters().Count(q => !q.IsOptional) <= args.Length && x.GetParameters().Length >= args.Length)
 			.OrderBy(x => x.GetParameters().Length != args.Length).ThenBy(x => x.GetParameters().Any(q => q.ParameterType == typeof(string)))
 			.FirstOrDefault();
@@ -259,12 +281,7 @@ public static class GameHost
 		if (expr.StartsWith("PlayerPrefs.")) return PlayerPrefsValue(expr.Substring("PlayerPrefs.".Length));
 		object target; Type type; string member;
 		Resolve(expr, out target, out type, out member);
-		const BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy;
-		PropertyInfo pi = type.GetProperty(member, all);
-		if (pi != null) return pi.GetValue(pi.GetGetMethod(true).IsStatic ? null : target);
-		FieldInfo fi = type.GetField(member, all);
-		if (fi != null) return fi.GetValue(fi.IsStatic ? null : target);
-		throw new Exception("no field or property " + member + " on " + type.Name);
+		return Get(target, type, member);
 	}
 
 	static string PlayerPrefsValue(string key)
@@ -277,14 +294,20 @@ public static class GameHost
 		return PlayerPrefs.GetFloat(key, 0f).ToString(CultureInfo.InvariantCulture);
 	}
 
-	static string Format(object v)
+	static string Format(object v) { return Format(v, 0); }
+
+	static string Format(object v, int depth)
 	{
 		if (v == null || (v is Object && !(Object)v)) return "null";
 		if (v is Panel) return ((Panel)v).id + ":" + (((Panel)v).gameObject.activeSelf ? AnimState(((Panel)v).anim) : "inactive");
+		if (v is Tile) return ((Tile)v).CurrentBlock ? ((Tile)v).CurrentBlock.element + (((Tile)v).CurrentBlock.type != BlockType.Regular ? "/" + ((Tile)v).CurrentBlock.type : "") : "-";
 		if (v is Object) return ((Object)v).name;
 		if (v is string) return (string)v;
-		if (v is IEnumerable) return "[" + string.Join(", ", ((IEnumerable)v).Cast<object>().Select(Format)) + "]";
+		if (v is IEnumerable) return "[" + string.Join(", ", ((IEnumerable)v).Cast<object>().Select(x => Format(x, depth + 1))) + "]";
 		if (v is IFormattable) return ((IFormattable)v).ToString(null, CultureInfo.InvariantCulture);
+		// The game's own data (an item, a grid position...): its public fields.
+		if (v.GetType().Assembly == game && !v.GetType().IsEnum && depth < 4)
+			return "{" + string.Join(", ", v.GetType().GetFields().Where(f => !f.IsStatic && !f.FieldType.IsArray).Select(f => f.Name + "=" + Format(f.GetValue(v), depth + 1))) + "}";
 		return v.ToString();
 	}
 
@@ -293,17 +316,17 @@ public static class GameHost
 		return anim ? anim.LastPlayed : "-";
 	}
 
-	/// <summary>Drags the block of one tile onto a neighbour through the tiles' own touch handlers,
-	/// with a finger on the screen moving the way the drag goes.</summary>
+	/// <summary>Drags the block of one tile onto a neighbour through the tiles' own touch handlers:
+	/// a finger goes down on the tile, rests a moment, moves most of the way to the neighbour and
+	/// lifts there.</summary>
 	static void Touch(int r1, int c1, int r2, int c2)
 	{
 		Tile from = Board.Inst.Tiles[r1][c1], to = Board.Inst.Tiles[r2][c2];
-		Vector2 start = new Vector2(Screen.width / 2f, Screen.height / 2f);
-		// Screen y grows upward while rows grow downward.
-		Vector2 end = start + new Vector2(c2 - c1, r1 - r2) * 40f;
-		Engine.SetTouch(start);
+		Vector2 a = ToScreen(from.transform.position), b = ToScreen(to.transform.position);
+		Engine.SetTouch(a);
 		from.TouchDown();
-		Engine.SetTouch(end);
+		Engine.RunSeconds(0.3f);
+		Engine.SetTouch(a + (b - a) * 0.9f);
 		Engine.RunFrames(1);
 		to.TouchEnter();
 		to.TouchUp();
@@ -311,17 +334,36 @@ public static class GameHost
 		Engine.RunFrames(1);
 	}
 
-	/// <summary>Static state of the game's classes outlives a scene in one process; a fresh boot
-	/// starts it over as a new process would.</summary>
+	// Where the main camera shows a world point (the inverse of its ScreenToWorldPoint).
+	static Vector2 ToScreen(Vector3 world)
+	{
+		Camera cam = Camera.main;
+		Vector3 o = cam.ScreenToWorldPoint(Vector3.zero), x = cam.ScreenToWorldPoint(Vector3.right) - o, y = cam.ScreenToWorldPoint(Vector3.up) - o;
+		return new Vector2((world.x - o.x) / x.x, (world.y - o.y) / y.y);
+	}
+
+	/// <summary>Static state of the game's classes outlives a scene in one process; a later boot puts
+	/// it back as it was before the first (collections emptied in place), as a new process would.</summary>
 	static void ResetGameStatics()
 	{
+		if (statics != null)
+		{
+			foreach (var s in statics)
+			{
+				if (s.Value is IList && !(s.Value is Array)) { ((IList)s.Value).Clear(); }
+				else if (s.Value is IDictionary) { ((IDictionary)s.Value).Clear(); }
+				s.Key.SetValue(null, s.Value);
+			}
+			return;
+		}
+		statics = new List<KeyValuePair<FieldInfo, object>>();
 		var types = game.GetTypes().Where(t => !t.ContainsGenericParameters).ToList();
 		types.AddRange(game.GetTypes().Select(t => t.BaseType).Where(b => b != null && b.IsConstructedGenericType && b.Assembly == game && !b.ContainsGenericParameters).Distinct());
 		foreach (Type t in types)
 		{
+			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(t.TypeHandle);
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{ if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null); }
-			if (t.TypeInitializer != null) t.TypeInitializer.Invoke(null, null);
+			{ if (!f.IsLiteral && !f.IsInitOnly) statics.Add(new KeyValuePair<FieldInfo, object>(f, f.GetValue(null))); }
 		}
 	}
 }

@@ -55,9 +55,11 @@ namespace UnityEngine
 			foreach (AnimatorEvent e in list) pending.Add(new KeyValuePair<float, string>(Time.time + e.time, e.method));
 		}
 
+		// Unity rewinds an animator that is disabled or whose object is deactivated.
+		internal void Rewind() { pending.Clear(); }
+
 		internal void Tick()
 		{
-			// Unity rewinds an animator that is disabled or whose object is deactivated.
 			if (!isActiveAndEnabled) { pending.Clear(); return; }
 			while (pending.Count > 0)
 			{

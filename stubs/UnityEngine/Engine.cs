@@ -187,15 +187,20 @@ namespace UnityStandIn
 			List<GameObject> tree = new List<GameObject>();
 			Collect(go.transform, tree);
 			foreach (GameObject g in tree)
+			{
+				// Unity rewinds an animator whose object is deactivated: its clip events are dropped.
+				if (!now) foreach (Animator a in g.components.OfType<Animator>()) a.Rewind();
 				foreach (MonoBehaviour b in g.components.OfType<MonoBehaviour>().ToArray())
 				{
 					if (now && g.activeInHierarchy && !b.destroyed) Wake(b);
 					if (!now && !g.activeInHierarchy) Sleep(b);
 				}
+			}
 		}
 
 		internal static void EnabledChanged(Behaviour behaviour)
 		{
+			if (behaviour is Animator && !behaviour.enabled) ((Animator)behaviour).Rewind();
 			MonoBehaviour b = behaviour as MonoBehaviour;
 			if (b == null || b.go == null || !b.go.activeInHierarchy || b.destroyed) return;
 			if (b.enabled) Wake(b);
