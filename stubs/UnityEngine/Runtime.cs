@@ -46,7 +46,7 @@ namespace UnityEngine
 		public static void LogWarning(object message, Object context) { Log(message); }
 		public static void LogError(object message) { Log(message); }
 		public static void LogError(object message, Object context) { Log(message); }
-		public static void LogException(Exception exception) { Log(exception); }
+		public static void LogException(Exception exception) { Log(exception.ToString()); }
 		public static void Break() { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 	}

@@ -1,0 +1,52 @@
+// Issue 2: the game boots from its download server to the map, and its three error paths.
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class BootTests
+{
+	[Fact]
+	public void FirstStartDownloadsEverythingAndOpensTheMap()
+	{
+		TestGame.Boot(TestGame.NewDir());
+		Assert.True(RemoteOTA.InitComplete);
+		Assert.True(PanelManager.Inst.Initialized);
+		Assert.True(SaveData.AllOtaLoaded);
+		Assert.NotEmpty(Levels.LevelLookup);
+		Assert.NotEmpty(CharacterManager.AllyLookup);
+		Assert.Equal(2, Map.MapScrolls.Length);
+	}
+
+	[Fact]
+	public void SecondStartWithTheServerUnreachableGoesOnFromTheCache()
+	{
+		string dir = TestGame.NewDir();
+		string ota = TestGame.CopyOta(dir);
+		TestGame.Boot(dir, ota);
+		Directory.Move(ota, ota + "-gone");
+		string log = TestGame.Boot(dir, ota);
+		Assert.Contains("continuing with old data", log);
+		Assert.True(RemoteOTA.InitComplete);
+		Assert.NotEmpty(Levels.LevelLookup);
+	}
+
+	[Fact]
+	public void FirstStartWithTheServerUnreachableStopsAtConnectionRequired()
+	{
+		string dir = TestGame.NewDir();
+		TestGame.Boot(dir, Path.Combine(dir, "nowhere"), 5f);
+		Assert.False(RemoteOTA.InitComplete);
+		Assert.Equal("Internet Connection Required", PopupGeneric.instance.header.text);
+	}
+
+	[Fact]
+	public void AnotherBinaryNumberStopsAtUpdateRequired()
+	{
+		string dir = TestGame.NewDir();
+		string ota = TestGame.CopyOta(dir);
+		File.WriteAllText(Path.Combine(ota, "binary.txt"), "2\n");
+		TestGame.Boot(dir, ota, 5f);
+		Assert.False(RemoteOTA.InitComplete);
+		Assert.Equal("Update Required", PopupGeneric.instance.header.text);
+	}
+}

@@ -1,0 +1,53 @@
+// Boots the game the way the host does, with its own PlayerPrefs file, its own copy of the server
+// folder where a test changes it, and a fixed random seed.
+using System;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public static class TestGame
+{
+	public static readonly string Ota = FindOta();
+
+	/// <summary>A new empty folder for one test: its PlayerPrefs file is Dir/prefs.txt.</summary>
+	public static string NewDir()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		return dir;
+	}
+
+	/// <summary>A copy of ota/ under dir, for a test that changes what the server serves.</summary>
+	public static string CopyOta(string dir)
+	{
+		string copy = Path.Combine(dir, "ota");
+		foreach (string f in Directory.GetFiles(Ota, "*", SearchOption.AllDirectories))
+		{
+			string to = Path.Combine(copy, Path.GetRelativePath(Ota, f));
+			Directory.CreateDirectory(Path.GetDirectoryName(to));
+			File.Copy(f, to);
+		}
+		return copy;
+	}
+
+	public static string Boot(string dir, string ota = null, float maxSeconds = 60f)
+	{
+		return GameHost.Boot(Path.Combine(dir, "prefs.txt"), ota ?? Ota, 1, maxSeconds);
+	}
+
+	/// <summary>Runs host commands, one a line, and returns what they printed.</summary>
+	public static string Run(params string[] lines)
+	{
+		string printed = "";
+		foreach (string line in lines) printed += GameHost.Execute(line);
+		return printed;
+	}
+
+	static string FindOta()
+	{
+		for (DirectoryInfo d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
+		{ if (File.Exists(Path.Combine(d.FullName, "ota", "binary.txt"))) return Path.Combine(d.FullName, "ota"); }
+		throw new DirectoryNotFoundException("ota/");
+	}
+}
