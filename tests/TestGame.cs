@@ -2,6 +2,7 @@
 // folder where a test changes it, and a fixed random seed.
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -44,10 +45,12 @@ public static class TestGame
 		return printed;
 	}
 
-	static string FindOta()
+	// The project's ota/: above the test's output folder, or beside this file's folder when the
+	// build writes its output elsewhere (--artifacts-path).
+	static string FindOta([CallerFilePath] string source = "")
 	{
 		for (DirectoryInfo d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
 		{ if (File.Exists(Path.Combine(d.FullName, "ota", "binary.txt"))) return Path.Combine(d.FullName, "ota"); }
-		throw new DirectoryNotFoundException("ota/");
+		return Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(source)), "ota");
 	}
 }
