@@ -75,12 +75,22 @@ public static class GameHost
 		// A field the scene sets to null on purpose (e.g. a debug override) stays null.
 		keepNull = new HashSet<string>(descriptions.Values.Concat(scene).SelectMany(root => FindComponents(root, null))
 			.Where(c => c["fields"] != null).SelectMany(c => c["fields"].AsObject().Where(f => f.Value == null).Select(f => (string)c["type"] + "." + f.Key)));
+		// So does one inside a nested serializable value (e.g. a tutorial panel's buttonToPress).
+		keepNull.UnionWith(descriptions.Values.Concat(scene).SelectMany(root => FindComponents(root, null))
+			.Where(c => c["fields"] != null).SelectMany(c => c["fields"].AsObject().Where(f => f.Value != null).SelectMany(f => NestedNulls(f.Value))));
 		Prefabs.Build(scene.ToJsonString(), ResolveRef);
 		foreach (JsonNode root in scene)
 		{
 			GameObject go = GameObject.Find("/" + (string)root["name"]);
 			if (go) FillBlanks(go);
 		}
+	}
+
+	static IEnumerable<string> NestedNulls(JsonNode n)
+	{
+		if (n is JsonArray) return n.AsArray().Where(e => e != null).SelectMany(NestedNulls);
+		if (!(n is JsonObject)) return Enumerable.Empty<string>();
+		return n.AsObject().SelectMany(p => p.Value == null ? new[] { "." + p.Key } : NestedNulls(p.Value));
 	}
 
 	static IEnumerable<JsonNode> FindComponents(JsonNode node, string type)
@@ -136,7 +146,7 @@ public static class GameHost
 				if (f.IsNotSerialized || f.IsInitOnly || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
 				Type ft = f.FieldType;
 				object value = f.GetValue(target);
-				if (IsPresentation(ft) && !keepNull.Contains(t.Name + "." + f.Name))
+				if (IsPresentation(ft) && !keepNull.Contains(t.Name + "." + f.Name) && !(depth > 0 && keepNull.Contains("." + f.Name)))
 				{
 					if (value == null || (value is Object && !(Object)value)) f.SetValue(target, Blank(ft, f.Name, owner));
 				}
@@ -217,7 +227,7 @@ public static class GameHost
 	{
 		string[] parts = expr.Split('.');
 		member = parts[parts.Length - 1];
-		type = game.GetType(parts[0]) ?? typeof(Object).Assembly.GetType("UnityEngine." + parts[0]);
+		type = game.GetType(parts[0]) ?? typeof(Object).Assembly.GetType("UnityEngine." + parts[0]) ?? typeof(Upsight).Assembly.GetType(parts[0]);
 		target = null;
 		if (type != null)
 		{
@@ -303,6 +313,7 @@ public static class GameHost
 		if (v is Tile) return ((Tile)v).CurrentBlock ? ((Tile)v).CurrentBlock.element + (((Tile)v).CurrentBlock.type != BlockType.Regular ? "/" + ((Tile)v).CurrentBlock.type : "") : "-";
 		if (v is Object) return ((Object)v).name;
 		if (v is string) return (string)v;
+		if (v is System.Runtime.CompilerServices.ITuple tuple) return "(" + string.Join(", ", Enumerable.Range(0, tuple.Length).Select(i => Format(tuple[i], depth + 1))) + ")";
 		if (v is IEnumerable) return "[" + string.Join(", ", ((IEnumerable)v).Cast<object>().Select(x => Format(x, depth + 1))) + "]";
 		if (v is IFormattable) return ((IFormattable)v).ToString(null, CultureInfo.InvariantCulture);
 		// The game's own data (an item, a grid position...): its public fields.

@@ -18,16 +18,6 @@ public class Ability : MonoBehaviour
 
 	protected bool ByPlayer { get { return user.characterSide == CharacterSide.Player; } }
 
-	protected int Power
-	{
-		get
-		{
-			if (user.Variant is AllyVariant)
-				return ((AllyVariant)user.Variant).CurrentLevel.abilityPower;
-			return ((EnemyVariant)user.Variant).abilityPower;
-		}
-	}
-
 	protected void Awake()
 	{
 		Abilities.AbilityLookup[code] = this;

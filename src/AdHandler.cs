@@ -110,14 +110,13 @@ public class AdHandler : MonoSingleton<AdHandler>
 	}
 
 	/// <summary>
-	/// Any rewarded ad also restarts the interstitial counter, using the rewarded type's own
-	/// cooldown value.
+	/// Any rewarded ad also restarts the interstitial counter.
 	/// </summary>
 	void ResetCooldown(AdType type)
 	{
 		AdHandler.S_SetCurrentCooldownsRemaining(type, PaidPlayer ? Cooldowns[type].paid : Cooldowns[type].nonPaid);
 		if (type != AdType.Interstitial)
-			AdHandler.S_SetCurrentCooldownsRemaining(AdType.Interstitial, PaidPlayer ? Cooldowns[type].paid : Cooldowns[type].nonPaid);
+			AdHandler.S_SetCurrentCooldownsRemaining(AdType.Interstitial, PaidPlayer ? Cooldowns[AdType.Interstitial].paid : Cooldowns[AdType.Interstitial].nonPaid);
 	}
 
 	/// <summary>

@@ -309,7 +309,7 @@ public class Controls : MonoSingleton<Controls>
       }
     }
     Board.TileSwapped1 = fromTile;
-    Board.TileSwapped2 = toTile;
+    Board.TileSwapped2 = Game.Inst.LastToTile;
     fromTile = toTile = null;
     fromBlockT = null;
     lockDir = Direction.None;

@@ -145,9 +145,9 @@ public class DailyRewards : MonoSingleton<DailyRewards>
 
             if (i == S_NextRewardToClaim && IsLaterDay)
                 buttons[i].anim.SetTrigger("ACTIVE");
-            else if (i <= S_NextRewardToClaim)
+            else if (i < S_NextRewardToClaim)
                 buttons[i].anim.SetTrigger("CLAIMED");
-            else if (i > S_NextRewardToClaim)
+            else
                 buttons[i].anim.SetTrigger("INACTIVE");
 
             buttons[i].SetItem(RewardsLookup[i]);

@@ -116,7 +116,7 @@ public class DailyStore : MonoSingleton<DailyStore>
                 item = PossibleItems.ToArray().GetWeightedRandomItem<PossibleItem>().item;
             // When no valid item is found within the limit, a fixed pool entry is used, whether or
             // not it is valid for this slot.
-            if (attempts == Simulator.Inst.maxRandomAttempts) item = PossibleItems[13].item;
+            if (!IsValidReward(item, i)) item = PossibleItems[13].item;
 
             // The ally code is picked here and not in IsValidReward, so a shown ally is guaranteed
             // to pass the slot's checks.

@@ -5,9 +5,10 @@ public class DamageAbility : Ability
 {
 	protected override void Apply()
 	{
+		int power = user.Variant is AllyVariant ? ((AllyVariant)user.Variant).CurrentLevel.abilityPower : ((EnemyVariant)user.Variant).abilityPower;
 		if (ByPlayer)
-			Enemy.Inst.Hit(Power);
+			Enemy.Inst.Hit(power);
 		else
-			Player.Inst.Hit(Power);
+			Player.Inst.Hit(power);
 	}
 }

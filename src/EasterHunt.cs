@@ -133,6 +133,6 @@ public class EasterHunt : MonoSingleton<EasterHunt>
 
 	public void ClosePopup()
 	{
-		PanelManager.Inst.Transition(PanelID.DailyReward, "Off");
+		PanelManager.Inst.Transition(PanelID.SpecialEventHunt, "Off");
 	}
 }

@@ -146,6 +146,28 @@ public class EffortChest : MonoSingleton<EffortChest>
     }
 
     /// <summary>
+    /// Sent by the reward art's opening clip (through its AnimationEventRelay): grants the next
+    /// drawn reward and shows it on the level complete screen, one every EorDelay, then closes.
+    /// </summary>
+    public void ShowNextReward()
+    {
+        if (CurrentRewards.Count == 0)
+        {
+            AllRewardsShown();
+            return;
+        }
+        Reward reward = CurrentRewards.Dequeue();
+        Item item = new Item { type = reward.type, quantity = reward.amount };
+        // Boxes go to the box slots; everything else is credited as a store item.
+        if (item.IsBox)
+            for (int n = 0; n < reward.amount; n++) Gatcha.Inst.AddChest((Rarity)(reward.type - RewardType.Box_Common));
+        else Store.Inst.AwardItem(item);
+        UiHookup<ImageField.DataField, Image, Sprite>.UpdateUiElement(ImageField.DataField.RewardCurrency, DailyRewards.Inst.rewardSprites[(int)reward.type]);
+        UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.RewardAmount, reward.amount.ToString());
+        StartCoroutine(EdUtils.Delay(UI.Inst.EorDelay, ShowNextReward));
+    }
+
+    /// <summary>
     /// Reverses the UI changes made when the chest opened and restores the normal level complete
     /// panel.
     /// </summary>

@@ -115,6 +115,7 @@ public class Enemy : MonoSingleton<Enemy>
         Health = MaxHealth = variant.health;
         ResetHealthBar();
         isDead = false;
+        StunnedTurnsLeft = 0;
         Character.lightingAnim.SetFloat("Health", 1);
         Character.lightingAnim.SetBool("LowHealth", false);
 

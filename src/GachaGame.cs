@@ -454,15 +454,15 @@ public class GachaGame : MonoSingleton<GachaGame>
 		{
 			case Currency.Coins:
 				MonoSingleton<Map>.Inst.uiElementAnims[1].SetTrigger("PaperGlow");
-				prev = SaveData.Paper;
+				prev = SaveData.Coins;
 				yield return StartCoroutine(EdUtils.TimerLoop(fillCurve.Duration(), f =>
 				{
 					UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.GachaReward, ((int)Mathf.Lerp(rewardAmount, 0, fillCurve.Evaluate(f))).ToString());
-					UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.Paper, ((int)Mathf.Lerp(prev, rewardAmount + prev, fillCurve.Evaluate(f))).ToString());
+					UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.Coins, ((int)Mathf.Lerp(prev, rewardAmount + prev, fillCurve.Evaluate(f))).ToString());
 				}, () =>
 				{
 					UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.GachaReward, 0.ToString());
-					SaveData.Paper = rewardAmount + prev;
+					SaveData.Coins = rewardAmount + prev;
 					rewardsAnim.SetTrigger("Button");
 				}, false));
 				break;
@@ -493,7 +493,9 @@ public class GachaGame : MonoSingleton<GachaGame>
 		float rand = UnityEngine.Random.Range(0f, 1f);
 
 		// Reward chances are cumulative in list order; if they sum below the random roll the last
-		// reward is used. currentStars must be at least 1 here.
+		// reward is used. No stars earn an empty reward.
+		if (currentStars == 0)
+			return new GachaReward();
 		for (int i = 0; i < rewardsPerStar[currentStars - 1].possibleRewards.Length; i++)
 		{
 			pctForReward += rewardsPerStar[currentStars - 1].possibleRewards[i].pctChance;

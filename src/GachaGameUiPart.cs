@@ -27,7 +27,7 @@ public class GachaGameUiPart : MonoBehaviour {
 		StartCoroutine(CustomUtils.EdUtils.PausableTimerLoop(time, f =>
 		{
 			outerT.localScale = Vector3.one * Mathf.Lerp(1, size, f);
-			// TimeLeft counts up from 0 to time here, not down.
+			// The loop runs reversed (f goes from 1 to 0), so TimeLeft counts down from time to 0.
 			TimeLeft = time * f;
 		}, () => {
 			Active = false;

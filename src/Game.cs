@@ -124,6 +124,7 @@ public class Game : MonoSingleton<Game>
 
 	IEnumerator timer;
 	PossibleMatch hint;
+	bool inGameOfferChecked;
 
 	/// <summary>
 	/// Called by RemoteOTA once the design data is loaded, on every load of the scene.
@@ -135,7 +136,26 @@ public class Game : MonoSingleton<Game>
 		DailyStore.PossibleItems = RemoteOTA.Inst.GetDailyStoreItems();
 		MonoSingleton<EffortChest>.Inst.Init();
 		MonoSingleton<AdHandler>.Inst.StartHeyzap();
+		// The server answered at boot unless the game went on offline from its saved data.
+		ConnectionMonitor.UpdateConnection(!RemoteOTA.SkipDownload);
 		MonoSingleton<AdHandler>.Inst.Init();
+		ShowAdOffers();
+	}
+
+	/// <summary>
+	/// The map's ad offers, each while its cooldown allows; back from a level, the interstitial
+	/// comes before the map's own offer.
+	/// </summary>
+	void ShowAdOffers()
+	{
+		bool freeCoins = AdHandler.ReadyForAd(AdHandler.AdType.FreeCoins);
+		UiHookup<EnableSwitch.DataField, GameObject, bool>.UpdateUiElement(EnableSwitch.DataField.FreeCoinsRewardAd, freeCoins);
+		UiHookup<EnableSwitch.DataField, GameObject, bool>.UpdateUiElement(EnableSwitch.DataField.FreeCoinsRewardAdNotification, freeCoins);
+		UiHookup<EnableSwitch.DataField, GameObject, bool>.UpdateUiElement(EnableSwitch.DataField.FreePaperRewardAd, AdHandler.ReadyForAd(AdHandler.AdType.FreePaper));
+		UiHookup<EnableSwitch.DataField, GameObject, bool>.UpdateUiElement(EnableSwitch.DataField.SpeedUpBoxTimerRewardAd, AdHandler.ReadyForAd(AdHandler.AdType.SpeedUpBoxTimer));
+		UiHookup<EnableSwitch.DataField, GameObject, bool>.UpdateUiElement(EnableSwitch.DataField.SpeedUpFreeBoxRewardAd, AdHandler.ReadyForAd(AdHandler.AdType.SpeedUpFreeBox));
+		if (SceneReload && AdHandler.ReadyForAd(AdHandler.AdType.Interstitial)) MonoSingleton<AdHandler>.Inst.ShowInterstitial();
+		else if (AdHandler.ReadyForAd(AdHandler.AdType.MapGame)) MonoSingleton<AdHandler>.Inst.ShowMapGameOffer();
 	}
 
 	void Update()
@@ -145,6 +165,23 @@ public class Game : MonoSingleton<Game>
 			ReadyForMatchCheck = false;
 			UpdateHint();
 		}
+		if (GameStarted && !EndOfRound && !inGameOfferChecked && InGameOfferDue())
+		{
+			inGameOfferChecked = true;
+			if (AdHandler.ReadyForAd(AdHandler.AdType.InGameGame)) MonoSingleton<AdHandler>.Inst.ShowInGameGameOffer();
+		}
+	}
+
+	/// <summary>
+	/// The in-game ad offer is due once the time, moves or health left fall to the ad table's
+	/// thresholds.
+	/// </summary>
+	bool InGameOfferDue()
+	{
+		LevelSegment segment = Levels.Inst.CurrentSegment;
+		if (segment is TimeAttackSegment) return timer != null && MonoSingleton<Board>.Inst.TimeLeft <= AdHandler.InGameGameTriggerTimeThreshold;
+		if (segment is TurnAttackSegment) return MonoSingleton<Board>.Inst.TurnsLeft <= AdHandler.InGameGameTriggerMovesThreshold;
+		return segment is CombatSegment && Player.HealthPct <= AdHandler.InGameGameTriggerHealthThreshold;
 	}
 
 	/// <summary>
@@ -228,7 +265,7 @@ public class Game : MonoSingleton<Game>
 		CurrentLevelSegment = 0;
 		LevelSegment segment = Levels.Inst.CurrentSegment;
 		Board board = MonoSingleton<Board>.Inst;
-		EndOfRound = EorScreenOn = Paused = false;
+		EndOfRound = EorScreenOn = Paused = inGameOfferChecked = false;
 		GameStarted = SelectionLocked = InitialAttack = true;
 		MatchMade = UserSelection = false;
 		State = GameState.WaitingForInput;
@@ -249,6 +286,9 @@ public class Game : MonoSingleton<Game>
 
 		PanelManager.Inst.Transition(PanelID.Story, "Off");
 		PanelManager.Inst.Transition(PanelID.LevelSelect, "Off");
+		// The level select stays at the bottom of the back stack when it closes; in a round the
+		// back button pauses instead, and resumes once the stack is empty again.
+		PanelManager.Inst.BackStack.Clear();
 		PanelManager.Inst.Transition(PanelID.GameBoard, "On");
 		PanelManager.Inst.Transition(PanelID.HUD, "On");
 
@@ -319,6 +359,8 @@ public class Game : MonoSingleton<Game>
 	{
 		SelectionLocked = false;
 		UpdateHint();
+		// A tutorial panel waiting for a match moves on once the board is ready again.
+		if (NUF.Inst.ContinueTutorialOnNextTurn && NUF.Inst.TutorialPlaying) NUF.Inst.ContinueTutorial();
 	}
 
 	public void TurnComplete()
@@ -355,6 +397,8 @@ public class Game : MonoSingleton<Game>
 	public void SetPause(bool paused)
 	{
 		Paused = paused;
+		if (paused) MonoSingleton<AudioPauseHandler>.Inst.PauseAudio();
+		else MonoSingleton<AudioPauseHandler>.Inst.UnpauseAudio();
 	}
 	#endregion
 
@@ -383,7 +427,7 @@ public class Game : MonoSingleton<Game>
 		while (board.TimeLeft > 0)
 		{
 			yield return null;
-			if (Paused) continue;
+			if (Paused || AdHandler.AdActive) continue;
 			board.TimeLeft -= Time.deltaTime;
 			UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.LimitLeft, TimeString(board.TimeLeft));
 			if (!flashed && board.TimeLeft <= flashTime)
@@ -473,18 +517,33 @@ public class Game : MonoSingleton<Game>
 		StopTimers();
 		HideHint();
 		int level = CurrentMapNode.LevelNumber;
+		bool firstPlay = Levels.Inst.CurrentLevel.IsFirstPlay;
 		if (Score > SaveData.GetHiScore(level)) SaveData.SetHiScore(level, Score);
 		SaveData.Inst.IncrementStory();
+		if (Levels.Inst.CurrentSegment is OrigamiSegment) SaveData.SetCaptured(((OrigamiSegment)Levels.Inst.CurrentSegment).rewardAllyCode);
 		EasterHunt.AwardEggs();
 		MonoSingleton<EffortChest>.Inst.S_Progress++;
-		if (LevelRewards != null)
+		// The level's drop chances for the stars earned pick the container; each of its rewards,
+		// in RewardType order, is then rolled with the first-clear or the replay values.
+		LevelRewards = RemoteOTA.Inst.GetLevelRewards().Select(c => new LevelRewardCategory { rewards = c.Select(r => firstPlay
+			? new ChestReward { dropChance = r.dropChanceFirst, lowerLimit = r.lowerLimitFirst, upperLimit = r.upperLimitFirst }
+			: new ChestReward { dropChance = r.dropChanceReplay, lowerLimit = r.lowerLimitReplay, upperLimit = r.upperLimitReplay }).ToList() }).ToArray();
+		CurrentRewardContainer = (RewardContainer)EdUtils.GetWeightedRandomIndex(Levels.Inst.CurrentLevel.dropChances[Mathf.Max(CurrentStars, 1) - 1]);
+		prevReward = new Reward(RewardType.Coins, 0);
+		List<ChestReward> rewards = LevelRewards[(int)CurrentRewardContainer].rewards;
+		for (int i = 0; i < rewards.Count; i++)
 		{
-			CurrentRewardContainer = (RewardContainer)EdUtils.GetWeightedRandomIndex(LevelRewards);
-			ChestReward coins = LevelRewards[(int)CurrentRewardContainer].rewards[(int)RewardType.Coins];
-			prevReward = new Reward(RewardType.Coins, UnityEngine.Random.Range(coins.lowerLimit, coins.upperLimit + 1));
-			SaveData.Coins += prevReward.amount;
-			UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.RewardAmount, prevReward.amount.ToString());
+			if (UnityEngine.Random.value > rewards[i].dropChance) continue;
+			var reward = new Item { type = (RewardType)i, quantity = UnityEngine.Random.Range(rewards[i].lowerLimit, rewards[i].upperLimit + 1) };
+			if (reward.type >= RewardType.Box_Common)
+				for (int n = 0; n < reward.quantity; n++) MonoSingleton<Gatcha>.Inst.AddChest((Rarity)(reward.type - RewardType.Box_Common));
+			else Store.Inst.AwardItem(reward);
+			if (reward.type == RewardType.Coins) prevReward.amount = reward.quantity;
 		}
+		UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.RewardAmount, prevReward.amount.ToString());
+		UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.RewardNotes, NotesWonInRound.ToString());
+		UiHookup<EnableSwitch.DataField, GameObject, bool>.UpdateUiElement(EnableSwitch.DataField.EorStars, true);
+		UiHookup<EnableSwitch.DataField, GameObject, bool>.UpdateUiElement(EnableSwitch.DataField.BonusCoinsRewardAd, AdHandler.ReadyForAd(AdHandler.AdType.BonusCoins));
 		UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.HighScore, SaveData.GetHiScore(level).ToString());
 		PanelManager.Inst.Transition(PanelID.LevelComplete, "Win");
 	}

@@ -1,26 +1,27 @@
 using UnityEngine;
 
 /// <summary>
-/// Scales the damage the caster's side takes for as many turns as the caster's ability power;
-/// every blocked hit shows blockEffectPrefab.
+/// Scales the damage the caster's side takes for some turns; every hit taken meanwhile shows
+/// blockEffectPrefab.
 /// </summary>
 public class GuardAbility : Ability
 {
 	public GameObject blockEffectPrefab;
 	public float damageMultiplier = 0.5f;
+	public int turns = 2;
 
 	protected override void Apply()
 	{
 		if (ByPlayer)
 		{
 			Player.DamageMultiplier = damageMultiplier;
-			Player.TurnsTilDamageMultiplerReset = Power;
+			Player.TurnsTilDamageMultiplerReset = turns;
 			UI.Inst.playerStatusAnim.SetTrigger("Up_On");
 		}
 		else
 		{
 			Enemy.DamageMultiplier = damageMultiplier;
-			Enemy.TurnsTilDamageMultiplerReset = Power;
+			Enemy.TurnsTilDamageMultiplerReset = turns;
 			UI.Inst.enemyStatusAnim.SetTrigger("Up_On");
 		}
 	}

@@ -46,7 +46,6 @@ public class Map : MonoSingleton<Map>
 
 	public void Init()
 	{
-		MapOn = PreGameOn = false;
 		foreach (MapArt art in MapScrolls) art.Init();
 		UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.TotalStars, TotalStars.ToString());
 	}
@@ -57,10 +56,16 @@ public class Map : MonoSingleton<Map>
 	}
 
 	/// <summary>
-	/// Opens a chapter whose bundles are ready; the map reopens on it after a level.
+	/// Opens a chapter whose bundles are ready; the map reopens on it after a level. A chapter whose
+	/// stars are not reached stays shut and shows the stars it needs.
 	/// </summary>
 	public void SelectChapter(int chapterIndex)
 	{
+		if (TotalStars < MapScrolls[chapterIndex].starsToUnlock)
+		{
+			UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.StarsRequired, MapScrolls[chapterIndex].starsToUnlock.ToString());
+			return;
+		}
 		Game.Inst.currentChapter = SaveData.PrevChapter = chapterIndex;
 		SaveData.PrevUnlockedChapters = Levels.Inst.UnlockedChapters;
 		PanelManager.Inst.Transition(PanelID.Map, "Scroll_Idle");
@@ -72,11 +77,11 @@ public class Map : MonoSingleton<Map>
 	}
 
 	/// <summary>
-	/// A newly downloaded chapter becomes the one the map opens on.
+	/// A newly downloaded chapter opens at once if its stars are reached.
 	/// </summary>
 	public void UnlockChapter(int chapterIndex)
 	{
-		SaveData.PrevChapter = chapterIndex;
+		SelectChapter(chapterIndex);
 	}
 
 	/// <summary>
@@ -89,15 +94,32 @@ public class Map : MonoSingleton<Map>
 		MapArt art = MapInstance.GetComponent<MapArt>();
 		art.Init();
 		foreach (MapNode node in art.nodes) node.Init();
+		if (FacebookJalrovex.isLoggedIn) JalrovexSocial.Inst.OnMapLoaded(Game.Inst.currentChapter, art);
 		UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.ChapterName, art.chapterName);
 		UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.TotalStars, TotalStars.ToString());
 		MapOn = true;
 		PreGameOn = false;
+		// The one-time kicker after a promo purchase comes first; ShowPopup waits until it has shown.
+		if (SaveData.ShowKickerOnMapOpen)
+		{
+			SaveData.ShowKickerOnMapOpen = false;
+			MonoSingleton<PromoLadder>.Inst.SetKickerStoreItem();
+			PanelManager.Inst.Transition(PanelID.FPPKicker, "On");
+		}
+		else if (SaveData.ShowPromoPackOnMapOpen)
+		{
+			SaveData.ShowPromoPackOnMapOpen = false;
+			MonoSingleton<PromoLadder>.Inst.ShowPopup();
+		}
 	}
 
 	public void DestroyMapInstance()
 	{
-		if (MapInstance) Pooling.Destroy(MapInstance.gameObject);
+		if (MapInstance)
+		{
+			JalrovexSocial.OnMapDestroyed();
+			Pooling.Destroy(MapInstance.gameObject);
+		}
 		MapInstance = null;
 	}
 
@@ -109,6 +131,7 @@ public class Map : MonoSingleton<Map>
 		if (PreGameOn)
 		{
 			PanelManager.Inst.Transition(PanelID.LevelSelect, "Off");
+			NUF.Inst.CloseAllNuf();
 			Levels.LevelSelected = PreGameOn = false;
 			anim.Play("Scroll_Idle", 0, 0f);
 			ShowBottomUi();

@@ -82,6 +82,11 @@ public class MapNode : MonoBehaviour
 
             NUF.Inst.CheckAllyAssignTut();
             NUF.Inst.CheckElementalTut();
+            NUF.Inst.CheckAllySelect1Tut();
+            NUF.Inst.CheckAllySelect2Tut();
+            NUF.Inst.CheckAllySelect3Tut();
+            NUF.Inst.Check2ndAllyTut();
+            NUF.Inst.CheckBossTut();
         }
     }
 

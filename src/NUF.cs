@@ -427,6 +427,7 @@ public class NUF : MonoSingleton<NUF>
             }
             ts.panels[TutorialProgress - 1].panel.SetActive(false);
             TutorialPlaying = false;
+            SaveData.TutorialShown(SaveData.StoryLevel);
             // Hints restart on the next frame, after the last panel has closed, so a stale hint
             // from before the tutorial is replaced.
             Game.Inst.StartCoroutine(EdUtils.NextFrame (() =>

@@ -88,7 +88,7 @@ public class OrigamiSegment : TurnAttackSegment {
 	float noMatchDelay = 1.75f;
 	/// <summary>
 	/// Counts matches separately from MatchMade; when UsedMatches reaches the current quota it
-	/// resets and re-enables matching after noMatchDelay.
+	/// resets, stops counting, and re-enables matching after noMatchDelay.
 	/// </summary>
 	public void RegisterMatch()
 	{
@@ -100,6 +100,7 @@ public class OrigamiSegment : TurnAttackSegment {
 		if (UsedMatches == matchesNeededForRarity[0].matchesNeeded[currentFold])
 		{
 			UsedMatches = 0; 
+			ReadyForMatch = false;
 			Game.Inst.StartCoroutine(CustomUtils.EdUtils.Delay(noMatchDelay, delegate {
 				MonoSingleton<UI>.Inst.origamiBlockCounterAnim.SetTrigger("Bump");
 				// The fold may have finished during the delay, so the bound is checked again

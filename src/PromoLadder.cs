@@ -46,12 +46,9 @@ public class PromoLadder : MonoSingleton<PromoLadder>
     /// </summary>
     public static bool CalendarDayAdvanced { get { return System.DateTime.Now.Date > SaveData.PromoExpiry.Date; } }
 
-    /// <summary>
-    /// This fires on pause, not on resume, so each backgrounding counts as a session.
-    /// </summary>
     void OnApplicationPause(bool paused)
     {   
-        if (paused == true)  
+        if (paused == false)  
         {
             AppResumeCheck();
         }

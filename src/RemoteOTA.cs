@@ -1191,7 +1191,7 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 			string[] parts = entry.TrimEnd('\r').Split(',');
 			// Reading stops at the first row with too few fields, such as a trailing blank line,
 			// and nothing after it is parsed.
-			if (parts.Length < Enum.GetValues(typeof(LevelDataField)).Length) { break; }
+			if (parts.Length <= (int)LevelDataField.OrigamiStarCost) { break; }
 			Level item = new Level();
 			item.code = parts[(int)LevelDataField.Code];
 			item.name = parts[(int)LevelDataField.Name];

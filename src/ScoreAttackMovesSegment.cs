@@ -23,8 +23,8 @@ public class ScoreAttackMovesSegment : TurnAttackSegment {
 		UiHookup<AnimationField.DataField, Animator, string>.UpdateUiElement(AnimationField.DataField.TargetBlockC, "Off");
 		UiHookup<AnimationField.DataField, Animator, string>.UpdateUiElement(AnimationField.DataField.TargetBlockHolder, "3");
 		MonoSingleton<UI>.Inst.fillerTargetScore.SetActive(true);
-		// Shows the first star threshold as the target; starScores needs at least one entry.
-		UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.TargetMaxScore, MonoSingleton<Levels>.Inst.CurrentLevel.starScores[0].ToString());
+		// Shows the third star threshold as the target, as the time mode does.
+		UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.TargetMaxScore, MonoSingleton<Levels>.Inst.CurrentLevel.starScores[2].ToString());
 		// The score starts at zero for each run of this mode.
 		Game.SetScore(0, false);
 	}

@@ -345,7 +345,7 @@ public class Simulator : MonoSingleton<Simulator>
     {
         var p = pos + backDir;
 
-        return (backDir.x > 0 && p.X == 0) || (backDir.x < 0 && p.X == Settings.Inst.cols - 1) || (backDir.y > 0 && p.Y == 0) || (backDir.y < 0 && p.Y == Settings.Inst.rows - 1);
+        return (backDir.x < 0 && p.X == 0) || (backDir.x > 0 && p.X == Settings.Inst.cols - 1) || (backDir.y < 0 && p.Y == 0) || (backDir.y > 0 && p.Y == Settings.Inst.rows - 1);
     }
 
     /// <summary>

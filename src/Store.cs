@@ -195,7 +195,7 @@ public class Store : MonoSingleton<Store>
 		}
 	}
 
-	public void BuyBuffedRetry(PanelNotifier successfulTransition)
+	public void BuyBuffedRetry(PanelNotifier successfulTransition = null)
 	{
 		if (Game.BuffedRetry) return;
 
@@ -211,7 +211,7 @@ public class Store : MonoSingleton<Store>
 		}
 	}
 
-	public void HelmetBuffedRetry(PanelNotifier successfulTransition)
+	public void HelmetBuffedRetry(PanelNotifier successfulTransition = null)
 	{
 		if (Game.BuffedRetry) return;
 
@@ -224,7 +224,7 @@ public class Store : MonoSingleton<Store>
 	{
 		Game.BuffedRetry = true;
 		PanelManager.Inst.Transition(PanelID.LevelComplete, "Off");
-		Game.Inst.EndOfRound = false;
+		Game.Inst.EndOfRound = Game.EorScreenOn = false;
 		Game.SelectionLocked = false;
 		Game.State = GameState.WaitingForInput;
 		Board.Inst.SetDarken(DarkenatorType.Board, false);

@@ -26,8 +26,7 @@ public class StoreItem : MonoBehaviour {
 	public bool isPurchasing = false;
 	/// <summary>
 	/// Static, so it is shared by every StoreItem. It is set at the start of any purchase and
-	/// cleared when PurchaseComplete runs or an IAP fails. A gem or coin purchase with too few
-	/// funds leaves it true.
+	/// cleared when PurchaseComplete runs or the purchase fails.
 	/// </summary>
 	public static bool Purchasing { get; private set; }
 	/// <summary>
@@ -153,12 +152,11 @@ public class StoreItem : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Nothing happens at all while Gatcha.Inst.isCapturing is true, although Purchasing is still
-	/// set to true.
+	/// Nothing happens at all while Gatcha.Inst.isCapturing is true.
 	/// </summary>
 	public void PurchaseItem() {
-		Purchasing = true;
 		if (!Gatcha.Inst.isCapturing) {
+			Purchasing = true;
 			freePurchase = false;			
 			if (data.currencyType == "iap") {
 				PanelManager.Inst.Transition(PanelID.PopupConnecting, "On");
@@ -220,6 +218,7 @@ public class StoreItem : MonoBehaviour {
 						Localisation.Inst.GetLocalisedString("You need more gems before you can get this!", name));
 
 					VOHandler.Inst.NeedGems();
+					Purchasing = false;
 				}
 				UpsightJalrovex.PurchaseAttemptGems(data.gameID, success ? UpsightJalrovex.PurchaseResult.Success : UpsightJalrovex.PurchaseResult.CantAfford);
 			}
@@ -236,6 +235,7 @@ public class StoreItem : MonoBehaviour {
 					PopupGeneric.Trigger(Localisation.Inst.GetLocalisedString("Need More Coins", name),
 						Localisation.Inst.GetLocalisedString("You need more coins before you can get this!", name));
 					VOHandler.Inst.NeedCoins();
+					Purchasing = false;
 				}
 				UpsightJalrovex.PurchaseAttemptCoins(data.gameID, success ? UpsightJalrovex.PurchaseResult.Success : UpsightJalrovex.PurchaseResult.CantAfford);
       }

@@ -335,6 +335,8 @@ public class Story : MonoSingleton<Story>
 
 	public void FinishStory()
 	{
+		NUF.Inst.ResetFlags();
+		Levels.LevelSelected = false;
 		Game.Inst.StartRoundWithTransition();
 		PromoLadder.LevelFails = 0;
 		AudioController.Stop("Music_Map");

@@ -1,11 +1,12 @@
 using UnityEngine;
 
 /// <summary>
-/// The other side loses its next turns, as many as the caster's ability power.
+/// The other side loses its next turns.
 /// </summary>
 public class StunAbility : Ability
 {
 	public GameObject stunEffectPrefab;
+	public int turns = 1;
 
 	/// <summary>
 	/// Removed when the stun runs out (Board for a stunned player, EnemyAttack for an enemy).
@@ -14,11 +15,10 @@ public class StunAbility : Ability
 
 	protected override void Apply()
 	{
-		Character target = ByPlayer ? Enemy.Character : Player.Character;
 		if (ByPlayer)
-			Enemy.StunnedTurnsLeft = Power;
+			Enemy.StunnedTurnsLeft = turns;
 		else
-			Player.StunnedTurnsLeft = Power;
-		stunEffectInstance = Pooling.Instantiate(stunEffectPrefab, target.locatorStunEffect);
+			Player.StunnedTurnsLeft = turns;
+		stunEffectInstance = Pooling.Instantiate(stunEffectPrefab, (ByPlayer ? Enemy.Character : Player.Character).locatorStunEffect);
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine (Unity 5): Animator - keeps its parameters and the state last played, and fires the
-// animation events of its clips (the `events` table: state or trigger name -> time and method) through SendMessage.
+// animation events of its clips (the `events` table: state or trigger name -> time, method and string parameter) through SendMessage.
 using System;
 using System.Collections.Generic;
 using UnityStandIn;
@@ -10,7 +10,7 @@ namespace UnityEngine
 	{
 		public Dictionary<string, List<AnimatorEvent>> events = new Dictionary<string, List<AnimatorEvent>>();
 		[NonSerialized] Dictionary<int, object> parameters = new Dictionary<int, object>();
-		[NonSerialized] List<KeyValuePair<float, string>> pending = new List<KeyValuePair<float, string>>();
+		[NonSerialized] List<KeyValuePair<float, AnimatorEvent>> pending = new List<KeyValuePair<float, AnimatorEvent>>();
 		[NonSerialized] string state;
 
 		static Dictionary<int, string> names = new Dictionary<int, string>();
@@ -52,7 +52,7 @@ namespace UnityEngine
 			List<AnimatorEvent> list;
 			if (events == null || !events.TryGetValue(name, out list)) return;
 			pending.Clear();
-			foreach (AnimatorEvent e in list) pending.Add(new KeyValuePair<float, string>(Time.time + e.time, e.method));
+			foreach (AnimatorEvent e in list) pending.Add(new KeyValuePair<float, AnimatorEvent>(Time.time + e.time, e));
 		}
 
 		// Unity rewinds an animator that is disabled or whose object is deactivated.
@@ -66,9 +66,9 @@ namespace UnityEngine
 				int next = 0;
 				for (int i = 1; i < pending.Count; i++) if (pending[i].Key < pending[next].Key) next = i;
 				if (pending[next].Key > Time.time + 1e-4f) break;
-				string method = pending[next].Value;
+				AnimatorEvent e = pending[next].Value;
 				pending.RemoveAt(next);
-				SendMessage(method, null, SendMessageOptions.DontRequireReceiver);
+				SendMessage(e.method, e.parameter, SendMessageOptions.DontRequireReceiver);
 				if (destroyed) break;
 			}
 		}

@@ -15,6 +15,8 @@ namespace UnityStandIn
 	{
 		public float time;
 		public string method;
+		// The clip event's string parameter, if it has one.
+		public string parameter;
 	}
 
 	public static class Engine
