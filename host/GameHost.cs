@@ -183,6 +183,8 @@ public static class GameHost
 
 	static object Blank(Type t, string name, GameObject owner)
 	{
+		// An animator, image or text on the object itself is the one a script there drives.
+		if (t != typeof(Transform) && typeof(Component).IsAssignableFrom(t) && owner.GetComponent(t)) return owner.GetComponent(t);
 		var go = new GameObject(name);
 		go.transform.SetParent(owner.transform, false);
 		if (t == typeof(GameObject)) return go;

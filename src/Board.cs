@@ -330,7 +330,7 @@ public partial class Board : MonoSingleton<Board> {
 
         //Revert if player swap caused no valid match
         if ((currentMatches.Count == 0 || !CheckTutorialElementMatched()) &&
-            !InitialDrop && !BonusesSpawned && !Game.MatchMade && !Game.Inst.allowCheating && !Controls.SwordPowerUp && !Controls.BombPowerUp) {
+            !InitialDrop && !BonusesSpawned && !Game.MatchMade && !Game.Inst.allowCheating && !Controls.SwordPowerUp && !Controls.BombPowerUp && !Boosts.Inst.TurnAfterBoost) {
             Game.Inst.RevertSelection();
             Game.ReadyForMatchCheck = true;
             PlayerMatchMade = false;

@@ -38,6 +38,9 @@ public class MapStoryTests
 		Assert.Equal(new[] { "Complete", "Complete", "Complete", "Available", "Unavailable" }, nodes.Take(5).Select(n => StateOf(n).ToString()));
 		Assert.Equal(new[] { true, true, false }, nodes[1].starAnims.Select(s => s.transform.GetChild(1).gameObject.activeSelf));
 		Assert.False(nodes[4].starAnims[0].gameObject.activeSelf);
+		Assert.Equal(new[] { "node_score_moves", "node_combat", "node_score_moves_off", "node_boss_off" }, new[] { 0, 2, 4, 9 }.Select(i => nodes[i].iconImage.sprite.name));
+		Assert.Equal(Map.Inst.levelTypeColours[(int)LevelSegment.Type.Combat], nodes[2].nodeImage.color);
+		Assert.Equal(Map.Inst.levelNodeColorDisabled, nodes[4].nodeImage.color);
 		Assert.Equal("6", TextField.GetValue(TextField.DataField.TotalStars));
 		Assert.Equal("The Green Valley", TextField.GetValue(TextField.DataField.ChapterName));
 
