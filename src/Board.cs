@@ -471,9 +471,9 @@ public partial class Board : MonoSingleton<Board> {
                         }
                         Game.ReadyForMatchCheck = true;
                     }
-                    if (Traps.Inst.Clouds != null && Traps.Inst.Clouds.Count > 0 && !InitialDrop && !BonusesSpawned)
+                    if (Traps.Inst.Clouds != null && Traps.Inst.Clouds.Count > 0 && !InitialDrop && !BonusesSpawned && !Traps.CloudDestroyed)
                         SpawnRandomCloud();
-                    Traps.CloudDestroyed = false;
+                    Traps.CloudDestroyed = CloudSpawned = false;
                 }
                 if(!PlayerMatchMade) {
                     Game.SelectionLocked = false;

@@ -150,6 +150,7 @@ public class TrapBlocker : MonoBehaviour {
 					case Type.Chain:
 						anim.SetTrigger("Destroyed");
 						AudioController.Play("Bomb_Explo");
+						Traps.Inst.Chains.Remove(this);
 						// A chain is shared by every block in its row or column, so each reference
 						// to it is cleared across the whole board.
 						foreach (Tile[] row in Board.Inst.Tiles) {

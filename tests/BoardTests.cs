@@ -117,7 +117,7 @@ public class BoardTests
 	}
 
 	[Fact]
-	public void CrossingRunsMergeIntoTAndLBlocks()
+	public void CrossingRunsMergeIntoTAndLBlocksAndFiveInARowMakeABomb()
 	{
 		Tile[][] t = Start(3, cascades: false);
 		Paint("", "", "", ".E", ".E", "E.E", ".E");
@@ -126,6 +126,9 @@ public class BoardTests
 		Paint("", "", "", "....M", "....M", ".....MM", "....M");
 		TestGame.Run("touch 6 4 5 4", "wait 2");
 		Assert.Equal(BlockType.MatchL, t[5][4].CurrentBlock.type);
+		Paint("", "", "..F", "FF.FF");
+		TestGame.Run("touch 2 2 3 2", "wait 2");
+		Assert.Equal(BlockType.Bomb, t[3][2].CurrentBlock.type);
 	}
 
 	[Fact]

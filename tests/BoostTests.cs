@@ -220,4 +220,31 @@ public class BoostTests
 		t[6][5].CurrentBlock.Match(t[6][5]);
 		Assert.Empty(traps.IceBlocks);
 	}
+
+	[Fact]
+	public void CloudsSpreadEachTurnUnlessOneWentAndTheSwampCapturesWhatFallsIn()
+	{
+		Tile[][] t = Start("Node04");
+		Traps traps = Traps.Inst;
+		// Two moves away from the cloud: it spreads at the end of each.
+		for (int i = 1; i <= 2; i++)
+		{
+			Paint("", "", "", "", "", "", "EEFE");
+			TestGame.Run("touch 6 2 6 3", "wait 3");
+			Assert.Equal(1 + i, traps.Clouds.Count);
+		}
+		// A run through the swamp's block: the block that falls into the cell is captured.
+		Block sunk = t[4][3].CurrentBlock;
+		Paint("", "", "", "", ".FMM", ".M");
+		TestGame.Run("touch 5 1 4 1", "wait 3");
+		Assert.NotSame(sunk, t[4][3].CurrentBlock);
+		Assert.Same(traps.SwampTiles[0], t[4][3].CurrentBlock.CurrentTrapBlocker);
+		Assert.Equal(4, traps.Clouds.Count);
+		// A cloud swept away during a move: no cloud spreads at its end.
+		Paint("", "", "", "", "", "", "EEFE");
+		t[2][5].CurrentBlock.Match(t[2][5], MatchEffect.Regular, false, true);
+		TestGame.Run("touch 6 2 6 3", "wait 3");
+		Assert.Equal(3, traps.Clouds.Count);
+		Assert.Equal(5, Game.Turn);
+	}
 }
