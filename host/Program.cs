@@ -15,6 +15,8 @@ public static class Program
 		string line;
 		while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
 		{ GameHost.Execute(line); }
+		// The player quits: Unity writes the PlayerPrefs out.
+		UnityEngine.PlayerPrefs.Save();
 	}
 
 	// The ota/ folder of the project: from the working directory or the program's, upward.

@@ -60,7 +60,8 @@ public class Ability : MonoBehaviour
 	/// <summary>
 	/// A player's special takes the place of the player's move, so the enemy moves next, unless
 	/// the hit already queued that. An enemy's special takes the place of its move: the turn goes
-	/// back to the player, or the enemy moves again while the player is stunned.
+	/// back to the player (a fallen ally's successor gets it when it arrives), or the enemy moves
+	/// again while the player is stunned.
 	/// </summary>
 	void End()
 	{
@@ -69,6 +70,7 @@ public class Ability : MonoBehaviour
 			if (Game.State == GameState.SpecialAttack)
 			{
 				Game.State = GameState.WaitingForInput;
+				Game.SelectionLocked = true;
 				if (Enemy.Health > 0 && !AttackQueue.Inst.ContainsEnemyAttack)
 				{
 					AttackQueue.Inst.EnqueueAttack(new EnemyAttack());
@@ -86,8 +88,11 @@ public class Ability : MonoBehaviour
 			else
 			{
 				AttackQueue.EnemyTurn = false;
-				Board.Inst.SetDarken(DarkenatorType.Board, false);
-				Game.Inst.SelectionReady();
+				if (Player.Health > 0)
+				{
+					Board.Inst.SetDarken(DarkenatorType.Board, false);
+					Game.Inst.SelectionReady();
+				}
 			}
 			AttackQueue.AttackInProgress = false;
 		}

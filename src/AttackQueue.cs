@@ -82,6 +82,7 @@ public class AttackQueue : MonoSingleton<AttackQueue> {
         CurrentDamageWisps = new List<Effects.DamageWisp>();
         d_mb = this; 
         EnemyTurn = false;
+        AttackInProgress = false;
         Enemy.SpecialAttacking = false; 
 
         StartCoroutine(monitorCoroutine = MonitorQueue());
@@ -132,6 +133,7 @@ public class AttackQueue : MonoSingleton<AttackQueue> {
 
         while (Queue.Count > 0) {
 			CurrentAttack = Queue.Dequeue ();
+			Debug.Log("TMP attack " + CurrentAttack.GetType().Name);
 			QueueActive = false;
 			AttackInProgress = true;
 

@@ -112,6 +112,7 @@ public class Character : MonoBehaviour
     /// </summary>
     public void HitEnd()
     {
+        Debug.Log("TMP HitEnd " + name);
         switch (characterSide)
         {
             case CharacterSide.Player:
@@ -141,6 +142,7 @@ public class Character : MonoBehaviour
 
     public void AttackImpact()
     {
+        Debug.Log("TMP AttackImpact " + name);
         if (GachaGame.Inst.Active)
             return;
 

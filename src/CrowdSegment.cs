@@ -3,9 +3,10 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Crowd mode: each crowd member in turn asks for matchesRequired matches of its element, and the
-/// level is won when the last member is satisfied.
+/// level is won when the last member is satisfied before the timer runs out. Once the last one is
+/// satisfied no element is required.
 /// </summary>
-public class CrowdSegment : LevelSegment
+public class CrowdSegment : TimeAttackSegment
 {
 	public CrowdMember[] crowdMembers;
 
@@ -13,11 +14,12 @@ public class CrowdSegment : LevelSegment
 	public int UsedMatches { get; set; }
 	int matchesMade;
 
-	public Element CurrentElementRequired { get { return crowdMembers[CurrentMember].matchElement; } }
+	public Element CurrentElementRequired { get { return CurrentMember < crowdMembers.Length ? crowdMembers[CurrentMember].matchElement : Element.Empty; } }
 	public bool MatchAvailable { get { return CurrentMember < crowdMembers.Length && UsedMatches < crowdMembers[CurrentMember].matchesRequired; } }
 
 	public override void Init()
 	{
+		base.Init();
 		PlayMusic();
 		SpawnEnvironment();
 		CurrentMember = UsedMatches = matchesMade = 0;
@@ -34,6 +36,7 @@ public class CrowdSegment : LevelSegment
 		}
 		CrowdEnvironment env = EnvT.GetComponent<CrowdEnvironment>();
 		if (env && CurrentMember < env.crowdAnims.Count) env.crowdAnims[CurrentMember].SetTrigger("Happy");
+		Player.Character.characterAnim.SetTrigger("Attack");
 		CurrentMember++;
 		UsedMatches = matchesMade = 0;
 		if (CurrentMember == crowdMembers.Length) MonoSingleton<Board>.Inst.LevelEndBonus();

@@ -115,7 +115,10 @@ public class Enemy : MonoSingleton<Enemy>
         Health = MaxHealth = variant.health;
         ResetHealthBar();
         isDead = false;
+        // A stun or guard on the fallen enemy ends with it.
         StunnedTurnsLeft = 0;
+        DamageMultiplier = 1f;
+        TurnsTilDamageMultiplerReset = 0;
         Character.lightingAnim.SetFloat("Health", 1);
         Character.lightingAnim.SetBool("LowHealth", false);
 
@@ -262,6 +265,7 @@ public class Enemy : MonoSingleton<Enemy>
 
     public void Hit(int damage, bool hitAnimInterrupt = true, bool killOverride = false)
     {
+        Debug.Log("TMP Enemy.Hit " + damage);
         // Hits after death are ignored so Kill and its follow-ups do not run twice.
         if (isDead) return;
         if (TurnsTilDamageMultiplerReset > 0)
@@ -298,6 +302,8 @@ public class Enemy : MonoSingleton<Enemy>
             Pooling.Instantiate(Player.Character.weaponHitEffect, Character.locatorBarChargeEffect.position);
         }
         UI.Inst.ShowHitPopup();
+        if (MultiStageSpecialAttacking)
+            Character.Ability.CancelMultiTurn();
         if (Health <= 0)
         {
             Kill();
@@ -305,8 +311,6 @@ public class Enemy : MonoSingleton<Enemy>
         }
         else
         {
-            if (MultiStageSpecialAttacking)
-                Character.Ability.CancelMultiTurn();
             // Low-health lighting turns on at a quarter of MaxHealth or below.
             Character.lightingAnim.SetBool("LowHealth", HealthPct <= 0.25f);
             if(StunnedTurnsLeft > 0)

@@ -3,9 +3,10 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Chase mode: the character runs through the environment and stops at each obstacle, which is
-/// passed by matching its element matchesRequired times before the timer runs out. The pursuers,
-/// their spots and the fog are children of the environment named Washi, Karasu, WashiLoc,
-/// KarasuLoc and Fog; obstacle i is child i of the environment's obstacles.
+/// passed by matching its element matchesRequired times before the timer runs out; the time left
+/// carries on to the next obstacle. The pursuers and the fog are children of the environment named
+/// Washi, Karasu and Fog, the pursuers' spots WashiLoc and KarasuLoc ride on the fog; obstacle i is
+/// child i of the environment's obstacles.
 /// </summary>
 public class ExplorationSegment : TimeAttackSegment
 {
@@ -42,8 +43,8 @@ public class ExplorationSegment : TimeAttackSegment
 		FogT = EnvT.Find("Fog");
 		WashiT = EnvT.Find("Washi");
 		KarasuT = EnvT.Find("Karasu");
-		WashiLoc = EnvT.Find("WashiLoc");
-		KarasuLoc = EnvT.Find("KarasuLoc");
+		WashiLoc = FogT.Find("WashiLoc");
+		KarasuLoc = FogT.Find("KarasuLoc");
 		WashiAnim = WashiT.GetComponent<Animator>();
 		KarasuAnim = KarasuT.GetComponent<Animator>();
 		for (int i = 0; i < obstacles.Length; i++)
@@ -75,6 +76,7 @@ public class ExplorationSegment : TimeAttackSegment
 	public void PassObstacle()
 	{
 		ReadyForMatch = false;
+		TimeLeftAtNextObstacle = MonoSingleton<Board>.Inst.TimeLeft;
 		Game.Inst.StopTimers();
 		if (ExpEnv.MovementCoroutine != null) ExpEnv.StopMovement();
 		State = ActionType.Attack;

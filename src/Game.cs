@@ -324,6 +324,7 @@ public class Game : MonoSingleton<Game>
 	/// </summary>
 	public void ActionSwap(Tile from, Tile to)
 	{
+		Debug.Log("TMP swap " + from.row + "," + from.col + " " + to.row + "," + to.col + " enemy=" + AttackQueue.EnemyTurn);
 		LastFromTile = from;
 		LastToTile = to;
 		UserSelection = true;

@@ -101,16 +101,17 @@ public class Gatcha : MonoSingleton<Gatcha>
 	public void Capture(string origamiCode)
 	{
 		CaptureAlly(origamiCode);
-		StartCoroutine(ShowCaptures(new List<string> { origamiCode }));
+		StartCoroutine(ShowCaptures(new List<string> { origamiCode }, false));
 	}
 
 	/// <summary>
-	/// Box index 0..3 runs from the simple to the legendary box, the order of BoxRewardDefinitions.
+	/// A box from the store or a reward goes to the slot of its kind: index 0..3 runs from the
+	/// simple to the legendary box, the order of Rarity and of BoxRewardDefinitions.
 	/// </summary>
 	public void CaptureFromStore(UpsightJalrovex.OrigamiCaptureSource source, int index)
 	{
 		captureSource = source;
-		OpenBox(index);
+		AddChest((Rarity)index);
 	}
 
 	public void CaptureFromStorePlaceholder(int index)
@@ -145,8 +146,7 @@ public class Gatcha : MonoSingleton<Gatcha>
 			UpsightJalrovex.OrigamiCaptured(code, captureSource);
 			codes.Add(code);
 		}
-		PanelManager.Inst.Transition(PanelID.CaptureResults, "On");
-		StartCoroutine(ShowCaptures(codes));
+		StartCoroutine(ShowCaptures(codes, true));
 	}
 
 	/// <summary>
@@ -178,9 +178,20 @@ public class Gatcha : MonoSingleton<Gatcha>
 		}
 	}
 
-	IEnumerator ShowCaptures(List<string> codes)
+	/// <summary>
+	/// A box shows its opening first, then each captured ally in turn; the results stay up until
+	/// the player closes them.
+	/// </summary>
+	IEnumerator ShowCaptures(List<string> codes, bool box)
 	{
 		isCapturing = true;
+		if (box)
+		{
+			PanelManager.Inst.Transition(PanelID.PopupOpenGachabox, "On");
+			yield return new WaitForSeconds(captureShowTime);
+			PanelManager.Inst.Transition(PanelID.PopupOpenGachabox, "Off");
+		}
+		PanelManager.Inst.Transition(PanelID.CaptureResults, "On");
 		foreach (var code in codes)
 		{
 			AllyVariant ally = CharacterManager.AllyLookup[code];
@@ -188,6 +199,7 @@ public class Gatcha : MonoSingleton<Gatcha>
 			UiHookup<CharacterField.DataField, Character, GameObject>.UpdateUiElement(CharacterField.DataField.CapturedAllyWin, ally.CurrentLevel.LoadPrefab());
 			UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.CapturedAlly_Name, ally.name);
 			UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.CapturedAlly_Rarity, ((Rarity)ally.rarity).ToString());
+			UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.CapturedAlly_LevelProgress, ally.IsFullyEvolved ? "Level Maxed" : SaveData.GetAllyLevelProgress(code) + "/" + ally.CurrentLevel.dupesForLevel);
 			yield return new WaitForSeconds(captureShowTime);
 		}
 		isCapturing = false;

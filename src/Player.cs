@@ -219,6 +219,7 @@ public class Player : MonoSingleton<Player>
 	private GameObject healEffect;
 	public void Hit(int damage)
 	{
+		Debug.Log("TMP Player.Hit " + damage);
 		// Every hit deals at least 1 before the multiplier; a multiplier below 1 can still
 		// truncate the result to 0.
 		damage = Mathf.Max(damage, 1);
@@ -312,6 +313,9 @@ public class Player : MonoSingleton<Player>
 					float cache = MonoSingleton<UI>.Inst.playerAbilityBar.NormalisedValue;
 
 					Pooling.Destroy(Character.gameObject);
+					// A guard ends with the ally that raised it.
+					DamageMultiplier = 1;
+					TurnsTilDamageMultiplerReset = 0;
 
 					CharacterManager.Inst.SpawnPlayerCharacter();
 					// Called after spawning because the pip or bar choice depends on the new

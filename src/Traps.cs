@@ -256,8 +256,7 @@ public class Traps : MonoSingleton<Traps>
         Direction dir = Direction.Horizontal;
         int dirIndex = 0;
         // Only the last column (for a row) or the first row (for a column) is checked for a free
-        // block. Range's exclusive upper bound means the last row or column index is never picked.
-        // If no attempt succeeds, nothing spawns but PendingTrap stays true.
+        // block. If no attempt succeeds, nothing spawns and no trap is pending.
         for (int i = 0; i < Simulator.Inst.maxRandomAttempts && !canTrap; i++)
         {
             dir = (Direction)UnityEngine.Random.Range(0, 2);
@@ -265,14 +264,14 @@ public class Traps : MonoSingleton<Traps>
             {
                 case Direction.Horizontal:
                 default:
-                    dirIndex = UnityEngine.Random.Range(0, Settings.Inst.rows - 1);
+                    dirIndex = UnityEngine.Random.Range(0, Settings.Inst.rows);
                         if (Board.Inst.Tiles[dirIndex][Settings.Inst.cols - 1].CurrentBlock && !Board.Inst.Tiles[dirIndex][Settings.Inst.cols - 1].CurrentBlock.CurrentTrapBlocker)
                     {
                         canTrap = true;
                     }
                     break;
                 case Direction.Vertical:
-                    dirIndex = UnityEngine.Random.Range(0, Settings.Inst.cols - 1);
+                    dirIndex = UnityEngine.Random.Range(0, Settings.Inst.cols);
                     if (Board.Inst.Tiles[0][dirIndex].CurrentBlock && !Board.Inst.Tiles[0][dirIndex].CurrentBlock.CurrentTrapBlocker)
                     {
                         canTrap = true;
@@ -285,7 +284,7 @@ public class Traps : MonoSingleton<Traps>
             SpawnChain(dir, dirIndex);
             UpdatePossibleMoves();
         }
-        AttackQueue.PendingTrap = true;
+        AttackQueue.PendingTrap = canTrap;
     }
 
     public void SpawnChain(Direction dir, int index) {

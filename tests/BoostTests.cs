@@ -8,7 +8,7 @@ using Xunit;
 public class BoostTests
 {
 	// Boots fresh with one of each boost past their story levels and starts a first-chapter level
-	// (L001 moves, L002 time, L005 every blocker) with no cascade rolls.
+	// (L001 moves, L002 time, L003 combat, L005 every blocker) with no cascade rolls.
 	static Tile[][] Start(string node = "Node00")
 	{
 		TestGame.Boot(TestGame.NewDir());
@@ -68,6 +68,13 @@ public class BoostTests
 		float left = Board.Inst.TimeLeft;
 		TestGame.Run("call Boosts.CandleTrigger", "wait 7");
 		Assert.InRange(Board.Inst.TimeLeft, left + 14f, left + 15f);
+
+		SaveData.Helmets = 1;
+		TestGame.Run("call Game.ReturnToMap", "wait 3", "call Map.SelectChapter 0", "call Node02.Selected", "call Game.StartRoundWithTransition", "wait 3", "call Player.Hit 30", "wait 2");
+		int health = Player.Health;
+		TestGame.Run("call Boosts.CandleTrigger", "wait 6");
+		Assert.Equal(health + Mathf.CeilToInt(0.25f * Player.MaxHealth), Player.Health);
+		Assert.False(Boosts.Inst.HelmActive);
 	}
 
 	[Fact]
@@ -226,25 +233,23 @@ public class BoostTests
 	{
 		Tile[][] t = Start("Node04");
 		Traps traps = Traps.Inst;
-		// Two moves away from the cloud: it spreads at the end of each.
-		for (int i = 1; i <= 2; i++)
-		{
-			Paint("", "", "", "", "", "", "EEFE");
-			TestGame.Run("touch 6 2 6 3", "wait 3");
-			Assert.Equal(1 + i, traps.Clouds.Count);
-		}
-		// A run through the swamp's block: the block that falls into the cell is captured.
+		// A run through the swamp's block, away from the cloud: the block that falls into the cell
+		// is captured, and the cloud spreads.
 		Block sunk = t[4][3].CurrentBlock;
-		Paint("", "", "", "", ".FMM", ".M");
-		TestGame.Run("touch 5 1 4 1", "wait 3");
+		Paint("", "", "", "..M", ".MFM");
+		TestGame.Run("touch 3 2 4 2", "wait 3");
 		Assert.NotSame(sunk, t[4][3].CurrentBlock);
 		Assert.Same(traps.SwampTiles[0], t[4][3].CurrentBlock.CurrentTrapBlocker);
-		Assert.Equal(4, traps.Clouds.Count);
-		// A cloud swept away during a move: no cloud spreads at its end.
+		Assert.Equal(2, traps.Clouds.Count);
+		// It spreads again at the end of the next move.
+		Paint("", "", "", "", "", "", "EEFE");
+		TestGame.Run("touch 6 2 6 3", "wait 3");
+		Assert.Equal(3, traps.Clouds.Count);
+		// A cloud swept away during a move: none spreads at its end.
 		Paint("", "", "", "", "", "", "EEFE");
 		t[2][5].CurrentBlock.Match(t[2][5], MatchEffect.Regular, false, true);
 		TestGame.Run("touch 6 2 6 3", "wait 3");
-		Assert.Equal(3, traps.Clouds.Count);
-		Assert.Equal(5, Game.Turn);
+		Assert.Equal(2, traps.Clouds.Count);
+		Assert.Equal(4, Game.Turn);
 	}
 }

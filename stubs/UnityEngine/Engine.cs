@@ -90,6 +90,7 @@ namespace UnityStandIn
 				if (!d.destroyed) DestroyNow(d);
 			}
 			Input.EndFrame();
+			PlayerPrefs.Flush();
 			if (sceneLoadRequested)
 			{
 				sceneLoadRequested = false;
