@@ -133,7 +133,6 @@ public class AttackQueue : MonoSingleton<AttackQueue> {
 
         while (Queue.Count > 0) {
 			CurrentAttack = Queue.Dequeue ();
-			Debug.Log("TMP attack " + CurrentAttack.GetType().Name);
 			QueueActive = false;
 			AttackInProgress = true;
 

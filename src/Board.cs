@@ -524,11 +524,9 @@ public partial class Board : MonoSingleton<Board> {
         if (InitialDrop) StartCoroutine(EdUtils.Delay(0.5f, () => { InitialDrop = false; }));
     }
 
-    static float tmpFrame; static int tmpCount;
     private void ActionMatches() {
         // Matches found during the initial fill are never cleared or scored.
         if (InitialDrop) return;
-        if (tmpFrame == Time.time) { if (++tmpCount > 20) { foreach (var mm in currentMatches) foreach (var tt in mm.tiles) Debug.Log("TMP loop " + tt.row + "," + tt.col + " " + (tt.CurrentBlock ? tt.CurrentBlock.element + " " + tt.CurrentBlock.CurrentState + " act=" + tt.CurrentBlock.gameObject.activeInHierarchy + " trap=" + tt.CurrentBlock.CurrentTrapBlocker : "none")); throw new System.Exception("TMP loop"); } } else { tmpFrame = Time.time; tmpCount = 0; }
         Simulator.Inst.HasMatches();
         if (currentMatches.Count > 0) {
             // After a pause longer than matchSoundResetTime, the match sound variation restarts

@@ -112,7 +112,6 @@ public class Character : MonoBehaviour
     /// </summary>
     public void HitEnd()
     {
-        Debug.Log("TMP HitEnd " + name);
         switch (characterSide)
         {
             case CharacterSide.Player:
@@ -142,7 +141,6 @@ public class Character : MonoBehaviour
 
     public void AttackImpact()
     {
-        Debug.Log("TMP AttackImpact " + name);
         if (GachaGame.Inst.Active)
             return;
 

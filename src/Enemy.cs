@@ -265,7 +265,6 @@ public class Enemy : MonoSingleton<Enemy>
 
     public void Hit(int damage, bool hitAnimInterrupt = true, bool killOverride = false)
     {
-        Debug.Log("TMP Enemy.Hit " + damage);
         // Hits after death are ignored so Kill and its follow-ups do not run twice.
         if (isDead) return;
         if (TurnsTilDamageMultiplerReset > 0)

@@ -82,19 +82,11 @@ public class Game : MonoSingleton<Game>
 	public static Reward prevReward;
 
 	/// <summary>
-	/// Nothing is animating, moving or waiting to explode. Setting it true forgets whatever is
-	/// still tracked.
+	/// Nothing is animating, moving or waiting to explode.
 	/// </summary>
 	public static bool BlocksSettled
 	{
 		get { return AnimatingBlocks.Count == 0 && MovingBlocks.Count == 0 && PendingExplosions == 0; }
-		set
-		{
-			if (!value) return;
-			AnimatingBlocks.Clear();
-			MovingBlocks.Clear();
-			PendingExplosions = 0;
-		}
 	}
 
 	static int turn;
@@ -324,7 +316,6 @@ public class Game : MonoSingleton<Game>
 	/// </summary>
 	public void ActionSwap(Tile from, Tile to)
 	{
-		Debug.Log("TMP swap " + from.row + "," + from.col + " " + to.row + "," + to.col + " enemy=" + AttackQueue.EnemyTurn);
 		LastFromTile = from;
 		LastToTile = to;
 		UserSelection = true;

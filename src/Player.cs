@@ -219,7 +219,6 @@ public class Player : MonoSingleton<Player>
 	private GameObject healEffect;
 	public void Hit(int damage)
 	{
-		Debug.Log("TMP Player.Hit " + damage);
 		// Every hit deals at least 1 before the multiplier; a multiplier below 1 can still
 		// truncate the result to 0.
 		damage = Mathf.Max(damage, 1);
@@ -361,7 +360,7 @@ public class Player : MonoSingleton<Player>
                 Board.Inst.SetDarken(DarkenatorType.Board, false, false);
             }));
 			
-			Game.BlocksSettled = true;
+			Game.AnimatingBlocks.Clear(); Game.MovingBlocks.Clear();
 			Game.ReadyForMatchCheck = true;
 		}
 	}

@@ -91,7 +91,6 @@ public class TrapBlocker : MonoBehaviour {
 	/// Only bombs react. The counter also runs for other types, but no other branch reads it.
 	/// </summary>
 	public void TurnDown() {
-		Debug.Log("TMP TurnDown " + type + " " + turnsTilUse);
 		turnsTilUse--;
 		switch (type) {
 			case Type.Bomb:

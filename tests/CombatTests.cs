@@ -1,10 +1,12 @@
+// Issue 6: combat. Allies against a line of enemies: attacks, heals, specials, enemy traps; a fight
+// won and one lost, and the heal cap and turn order they rest on.
 using System;
-using System.IO;
+using System.Collections.Generic;
 using System.Linq;
+using CustomUtils;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
-using CustomUtils;
 
 public class CombatTests
 {
@@ -19,34 +21,15 @@ public class CombatTests
 		TestGame.Run("wait 2");
 	}
 
-	static string State()
+	// A swap the board offers (away from traps), its blocks turned into the given element, made
+	// through the tiles' touch handlers; then the round runs until the player may move again.
+	static void Move(Element e, bool settle = true)
 	{
-		return "turn=" + Game.Turn + " E#" + Enemy.EnemyNum + " EH=" + Enemy.Health + "/" + Enemy.MaxHealth + " A#" + CharacterManager.Inst.AllyNum + " PH=" + Player.Health + "/" + Player.MaxHealth
-			+ " enemyTurn=" + AttackQueue.EnemyTurn + " locked=" + Game.SelectionLocked + " q=" + AttackQueue.Queue.Count + " inProg=" + AttackQueue.AttackInProgress
-			+ " state=" + Game.State + " trap=" + Game.TurnsTilTrap + " pbar=" + UI.Inst.playerAbilityBar.NormalisedValue + " ebar=" + UI.Inst.enemyAbilityBar.NormalisedValue
-			+ " bombs=" + UnityEngine.Object.FindObjectsOfType<TrapBlocker>().Count(t => t.type == TrapBlocker.Type.Bomb) + " end=" + Game.Inst.EndOfRound + " cur=" + AttackQueue.CurrentAttack?.GetType().Name + " pd=" + UI.Inst.playerAbilityBar.PendingDamage + "/" + UI.Inst.enemyAbilityBar.PendingDamage + " ph=" + Player.PendingHealMatches + "/" + Enemy.PendingHealMatches;
-	}
-
-	static PossibleMatch Arrange(Element e)
-	{
-		PossibleMatch m = Simulator.Inst.possibleMatches[0];
+		Func<GridPos, bool> free = g => !Board.Inst.Tiles[g.r][g.c].CurrentBlock.CurrentTrapBlocker;
+		PossibleMatch m = Simulator.Inst.possibleMatches.First(p => free(p.fromTile) && free(p.toTile) && p.fromTileMatchPositions.Concat(p.toTileMatchPositions).All(free));
 		bool to = m.toTileMatchPositions.Count > 0;
 		foreach (GridPos g in (to ? m.toTileMatchPositions : m.fromTileMatchPositions).Append(to ? m.toTile : m.fromTile))
 			Board.Inst.Tiles[g.r][g.c].CurrentBlock.element = e;
-		return m;
-	}
-
-	static bool Wait(Func<bool> done, float seconds = 20)
-	{
-		for (float t = 0; t < seconds && !done(); t += 0.1f) Engine.RunSeconds(0.1f);
-		return done();
-	}
-
-	// A swap the board offers, its blocks turned into the given element first; then the round runs
-	// until the player may move again.
-	static void Move(Element e, bool settle = true)
-	{
-		PossibleMatch m = Arrange(e);
 		TestGame.Run("touch " + m.fromTile.r + " " + m.fromTile.c + " " + m.toTile.r + " " + m.toTile.c);
 		if (settle) Settle();
 	}
@@ -57,7 +40,21 @@ public class CombatTests
 		Assert.True(Wait(() => Game.Inst.EndOfRound || (!Game.SelectionLocked && !AttackQueue.EnemyTurn && !AttackQueue.AttackInProgress && AttackQueue.Queue.Count == 0)));
 	}
 
+	static bool Wait(Func<bool> done, float seconds = 20)
+	{
+		for (float t = 0; t < seconds && !done(); t += 0.1f) Engine.RunSeconds(0.1f);
+		return done();
+	}
+
 	static string Screen() { return PanelManager.Inst.GetPanel(PanelID.LevelComplete).anim.LastPlayed; }
+
+	static TrapBlocker Bomb()
+	{
+		foreach (Tile[] row in Board.Inst.Tiles)
+			foreach (Tile t in row)
+				if (t.CurrentBlock && t.CurrentBlock.CurrentTrapBlocker && t.CurrentBlock.CurrentTrapBlocker.type == TrapBlocker.Type.Bomb) return t.CurrentBlock.CurrentTrapBlocker;
+		return null;
+	}
 
 	[Fact]
 	public void FightWonAgainstTheEnemyLine()
@@ -73,7 +70,7 @@ public class CombatTests
 		Assert.True(30 - Enemy.Health >= 6 && (30 - Enemy.Health) % 2 == 0);
 		Settle();
 
-		var healths = new System.Collections.Generic.List<int> { 30 };
+		var healths = new List<int> { 30 };
 		for (int i = 0; i < 12 && !Game.Inst.EndOfRound; i++)
 		{
 			Enemy.Health = Math.Min(Enemy.Health, 2);
@@ -116,7 +113,7 @@ public class CombatTests
 		TestGame.Run("call UI/Bars/Player.Pressed");
 		Assert.Equal(GameState.WaitingForInput, Game.State);
 
-		// Ember Fox's bar is full after six ability blocks.
+		// Ember Fox's bar is full after six ability blocks; its special deals 8.
 		Move(Element.Ability);
 		Assert.Equal(0.5f, UI.Inst.playerAbilityBar.NormalisedValue);
 		Move(Element.Ability);
@@ -127,17 +124,34 @@ public class CombatTests
 		Assert.Equal(0f, UI.Inst.playerAbilityBar.NormalisedValue);
 		Assert.True(Wait(() => Enemy.Health < health));
 		Assert.Equal(health - 8, Enemy.Health);
+		// It takes the place of the player's move: the enemy answers before the player moves again.
 		Assert.True(Game.SelectionLocked);
 		Assert.True(Wait(() => AttackQueue.EnemyTurn));
 		Settle();
 	}
 
-	static TrapBlocker Bomb()
+	[Fact]
+	public void EnemyTwoStageSpecialStrikesNextTurnUnlessItsUserFalls()
 	{
-		foreach (Tile[] row in Board.Inst.Tiles)
-			foreach (Tile t in row)
-				if (t.CurrentBlock && t.CurrentBlock.CurrentTrapBlocker && t.CurrentBlock.CurrentTrapBlocker.type == TrapBlocker.Type.Bomb) return t.CurrentBlock.CurrentTrapBlocker;
-		return null;
+		TestGame.Boot(TestGame.NewDir());
+		Play("Node09", 9, "A01F", "A02W");
+		Enemy.Character.abilityCode = "Blizzard";
+		UI.Inst.enemyAbilityBar.Fill();
+		Move(Element.Fire);
+		Assert.True(Enemy.MultiStageSpecialAttacking);
+		Assert.Equal(60, Player.Health);
+		Move(Element.Fire);
+		Assert.False(Enemy.MultiStageSpecialAttacking);
+		Assert.Equal(54, Player.Health);
+
+		// Charging again, then killed: the next enemy does not release a storm it never gathered.
+		UI.Inst.enemyAbilityBar.Fill();
+		Move(Element.Fire);
+		Assert.True(Enemy.MultiStageSpecialAttacking);
+		Enemy.Health = 1;
+		Move(Element.Attack);
+		Assert.Equal(2, Enemy.EnemyNum);
+		Assert.False(Enemy.MultiStageSpecialAttacking);
 	}
 
 	[Fact]
@@ -153,6 +167,7 @@ public class CombatTests
 		Tile tile = bomb.CurrentBlock.CurrentTile;
 		int turn = Game.Turn;
 
+		// It goes off at the end of the third enemy turn after it was laid, for its trap power (2).
 		Move(Element.Fire); Move(Element.Fire); Move(Element.Fire, false);
 		Assert.True(Wait(() => bomb.anim.LastPlayed == "Explosion"));
 		Assert.Equal(turn + 3, Game.Turn);
@@ -169,7 +184,7 @@ public class CombatTests
 	{
 		TestGame.Boot(TestGame.NewDir());
 		Play("Node02", 3, "A01F");
-		// Heal: matches x 10% of 40, at most 50% of it and at most 10.
+		// A heal is matches x 10% of the ally's 40 health, at most half of it and at most 10.
 		Player.Health = 5;
 		TestGame.Run("call Player.Heal 1", "wait 0.5");
 		Assert.Equal(9, Player.Health);
@@ -177,65 +192,26 @@ public class CombatTests
 		Assert.True(Wait(() => Player.Health != 9));
 		Assert.Equal(19, Player.Health);
 		Settle();
-		// The enemy's heal is capped by its own heal cap (5).
+		// The enemy's heal stops at its own heal cap (5).
 		Enemy.Health = 10;
 		TestGame.Run("call Enemy.Heal 3", "wait 0.5");
 		Assert.Equal(15, Enemy.Health);
 
-		// Order: the player's hit, then the enemy's move, then the turn comes back.
-		int turn = Game.Turn, trap = Game.TurnsTilTrap, health = Enemy.Health;
+		// The enemy's last attack may still be on its way when the player moves; then come the
+		// player's hit and the enemy's move, and the turn comes back.
+		int turn = Game.Turn, trap = Game.TurnsTilTrap, health = Enemy.Health, playerHealth = Player.Health;
 		string order = "";
+		UI.Inst.enemyAbilityBar.PendingDamage = 1;
+		Game.Inst.EnemyAttack();
 		Move(Element.Attack, false);
 		for (int f = 0; f < 900 && !(order.EndsWith("E") && !AttackQueue.EnemyTurn && !Game.SelectionLocked); f++)
 		{
 			Engine.RunFrames(1);
+			if (Player.Health < playerHealth && !order.Contains("P")) order += "P";
 			if (Enemy.Health < health && !order.Contains("H")) order += "H";
 			if (AttackQueue.EnemyTurn && !order.Contains("E")) { order += "E"; Assert.True(Game.SelectionLocked); }
 		}
-		Assert.Equal("HE", order);
+		Assert.Equal("PHE", order);
 		Assert.Equal(new[] { turn + 1, trap - 1 }, new[] { Game.Turn, Game.TurnsTilTrap });
-	}
-
-	class Log { public void AppendLine(string s) { File.AppendAllText("/tmp/combat/scratch.txt", s + "\n"); } }
-	static Log log;
-
-	static void MoveS(Element e, int max = 40)
-	{
-		PossibleMatch m = Arrange(e);
-		log.AppendLine("MOVE " + e + " " + m.fromTile.r + "," + m.fromTile.c + "->" + m.toTile.r + "," + m.toTile.c + " " + State());
-		TestGame.Run("touch " + m.fromTile.r + " " + m.fromTile.c + " " + m.toTile.r + " " + m.toTile.c);
-		Settle(max);
-	}
-
-	static void Settle(int max = 40)
-	{
-		string last = "";
-		for (int k = 0; k < max; k++) { TestGame.Run("wait 0.25"); string st = State(); if (st != last) log.AppendLine("  t" + k + " " + st); last = st; if (k > 4 && !Game.SelectionLocked && !AttackQueue.EnemyTurn && !AttackQueue.AttackInProgress) break; }
-	}
-
-	[Fact]
-	public void Scratch()
-	{
-		if (Environment.GetEnvironmentVariable("COMBAT_SCRATCH") == null) return;
-		File.WriteAllText("/tmp/combat/scratch.txt", ""); log = new Log();
-		GameHost.Echo = s => { if (s.StartsWith("TMP") || s.Contains("Exception") || s.StartsWith("   at") || s.StartsWith("error")) log.AppendLine(s); };
-		TestGame.Boot(TestGame.NewDir());
-		string sc = Environment.GetEnvironmentVariable("COMBAT_SCRATCH");
-		if (sc == "1") {
-		Play("Node09", 9, "A01F", "A02W");
-		log.AppendLine("ALLIES " + PlayerPrefs.GetString("SelectedAlly0") + " " + PlayerPrefs.GetString("SelectedAlly1") + " " + Player.Character.Variant.name);
-		for (int i = 0; i < 3 && !Game.Inst.EndOfRound; i++) { Player.Health = 1; UI.Inst.enemyAbilityBar.Fill(); MoveS(Element.Fire, 80); }
-		} else {
-		Play("Node02", 3, "A01F");
-		log.AppendLine("START " + State());
-		MoveS(Element.Ability); MoveS(Element.Ability);
-		log.AppendLine("PRESS");
-		TestGame.Run("call UI/Bars/Player.Pressed");
-		Settle(60);
-		log.AppendLine("LOSE PHASE");
-		for (int i = 0; i < 2 && !Game.Inst.EndOfRound; i++) { Player.Health = 1; UI.Inst.enemyAbilityBar.Fill(); MoveS(Element.Fire, 80); }
-		}
-		log.AppendLine("END " + State() + " panel=" + PanelManager.Inst.GetPanel(PanelID.LevelComplete).anim.LastPlayed);
-		GameHost.Echo = null;
 	}
 }
