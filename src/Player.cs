@@ -360,7 +360,6 @@ public class Player : MonoSingleton<Player>
                 Board.Inst.SetDarken(DarkenatorType.Board, false, false);
             }));
 			
-			Game.AnimatingBlocks.Clear(); Game.MovingBlocks.Clear();
 			Game.ReadyForMatchCheck = true;
 		}
 	}
