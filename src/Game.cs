@@ -48,6 +48,8 @@ public class Game : MonoSingleton<Game>
 	public float popUpTime;
 	public float bonusBlockSpawnInterval;
 	public float minEorTime;
+	/// <summary>Per RewardContainer, the share of the level's coins a watched bonus ad adds.</summary>
+	public float[] adRewardBonusGold;
 
 	public static Dictionary<Element, GameObject[]> FreezeEffects { get; set; }
 	public static bool SceneReload { get; set; }
@@ -517,7 +519,7 @@ public class Game : MonoSingleton<Game>
 		MonoSingleton<EffortChest>.Inst.S_Progress++;
 		// The level's drop chances for the stars earned pick the container; each of its rewards,
 		// in RewardType order, is then rolled with the first-clear or the replay values.
-		LevelRewards = RemoteOTA.Inst.GetLevelRewards().Select(c => new LevelRewardCategory { rewards = c.Select(r => firstPlay
+		LevelRewards = RemoteOTA.Inst.GetLevelRewards().Select((c, i) => new LevelRewardCategory { adRewardBonusGold = adRewardBonusGold[i], rewards = c.Select(r => firstPlay
 			? new ChestReward { dropChance = r.dropChanceFirst, lowerLimit = r.lowerLimitFirst, upperLimit = r.upperLimitFirst }
 			: new ChestReward { dropChance = r.dropChanceReplay, lowerLimit = r.lowerLimitReplay, upperLimit = r.upperLimitReplay }).ToList() }).ToArray();
 		CurrentRewardContainer = (RewardContainer)EdUtils.GetWeightedRandomIndex(Levels.Inst.CurrentLevel.dropChances[Mathf.Max(CurrentStars, 1) - 1]);

@@ -48,6 +48,20 @@ public class ServicesTests
 	}
 
 	[Fact]
+	public void BonusCoinsAdAddsTheContainersShareOfTheLevelsCoins()
+	{
+		TestGame.Boot(TestGame.NewDir());
+		PlayRounds(3, false);
+		TestGame.Run("call Game.SetScore 1000", "call Game.EndRound true", "wait 15");
+		Assert.True(Offered(EnableSwitch.DataField.BonusCoinsRewardAd));
+		int coins = SaveData.Coins, won = Game.prevReward.amount;
+		float share = Game.Inst.adRewardBonusGold[(int)Game.CurrentRewardContainer];
+		TestGame.Run("call AdHandler.AcceptBonusCoinsOffer", "call Game.ReturnToMap", "wait 1");
+		Assert.Equal(coins + Mathf.CeilToInt(won * share), SaveData.Coins);
+		Assert.True(won > 0 && share > 0);
+	}
+
+	[Fact]
 	public void InterstitialWaitsForItsStoryLevelAndNoAdIsOfferedOffline()
 	{
 		string dir = TestGame.NewDir();
