@@ -171,6 +171,9 @@ public class Gatcha : MonoSingleton<Gatcha>
 		{
 			SaveData.AddPendingOrigamiDuplicate(code);
 			SaveData.ApplyPendingCharacterDuplicates();
+			NUF.Inst.CheckXpUpTut();
+			if (CharacterManager.AllyLookup[code].IsReadyForEvo)
+				NUF.Inst.CheckLevelUpTut();
 		}
 		else
 		{

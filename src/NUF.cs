@@ -462,7 +462,7 @@ public class NUF : MonoSingleton<NUF>
                 currentMenuPanels = null;
                 // The fusion flags stay set for half a second, so a ContinueTutorial arriving in
                 // the same moment is still sent to the menu path.
-                Game.Inst.StartCoroutine(EdUtils.Delay(.5f, () => { levelUpTutPlaying = epicTutPlaying = rareTutPlaying = false; }));
+                Game.Inst.StartCoroutine(EdUtils.Delay(.5f, () => { xpTutPlaying = levelUpTutPlaying = epicTutPlaying = rareTutPlaying = false; }));
             }
         }
     }
@@ -1034,6 +1034,7 @@ public class NUF : MonoSingleton<NUF>
     private IEnumerator LevelUpTut()
     {
         levelUpTutPlaying = true;
+        SaveData.MenuTutorialShown("LevelUpTut");
         while (!OrigamiUnlocked)
             yield return null;
         OrigamiUnlocked = false;
@@ -1049,7 +1050,6 @@ public class NUF : MonoSingleton<NUF>
         tutorialMenuProgress = 1;
         currentMenuPanels = new List<MenuTutorialPanel>(levelUpPanels);
         ContinueMenuTutorial();
-        SaveData.MenuTutorialShown("LevelUpTut");
         levelUpTutPlaying = false;
     }
 

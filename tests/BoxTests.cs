@@ -166,6 +166,8 @@ public class BoxTests
 		SaveData.SetCaptured("A02W");
 		SaveData.SetCaptured("A04W");
 		SaveData.StoryLevel = 10;
+		// The level-up tutorial's gift of coins would pay the first level.
+		SaveData.MenuTutorialShown("LevelUpTut");
 		for (int i = 0; i < 3; i++) Gatcha.Inst.Capture("A01F");
 		TestGame.Run("wait 8", "call CharacterManager.set_ShowSpecificAllyCode A01F", "call CharacterManager.OpenCharSelect 0", "frames 1");
 		Assert.Equal(EnableStateSwitch.State.Enabled, UiHookup<EnableStateSwitch.DataField, GameObject, EnableStateSwitch.State>.GetValue(EnableStateSwitch.DataField.AllyEvolvable));

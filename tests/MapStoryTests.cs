@@ -204,4 +204,33 @@ public class MapStoryTests
 			FacebookWrapper.currentUser = null;
 		}
 	}
+
+	[Fact]
+	public void DuplicateCaptureShowsTheXpUpTutorialOnceAndTheLevelUpOnePaysTheFirstLevel()
+	{
+		TestGame.Boot(TestGame.NewDir());
+		GameObject xp = NUF.Inst.transform.Find("Menu_XpUp").gameObject, up = NUF.Inst.transform.Find("Menu_LevelUp").gameObject, done = NUF.Inst.transform.Find("Menu_LevelUpDone").gameObject;
+		Gatcha.Inst.Capture("A01F");
+		Assert.True(xp.activeSelf);
+		NUF.Inst.ContinueTutorial(xp);
+		TestGame.Run("wait 3");
+		Assert.True(up.activeSelf);
+		Assert.Equal(100, SaveData.Coins);
+		NUF.Inst.ContinueTutorial(up);
+
+		// The second duplicate shows neither tutorial again.
+		Gatcha.Inst.Capture("A01F");
+		TestGame.Run("wait 3");
+		Assert.False(xp.activeSelf || up.activeSelf);
+		Assert.Equal(100, SaveData.Coins);
+
+		SaveData.SetCaptured("A02W");
+		SaveData.SetCaptured("A04W");
+		SaveData.StoryLevel = 10;
+		TestGame.Run("call CharacterManager.set_ShowSpecificAllyCode A01F", "call CharacterManager.OpenCharSelect 0", "frames 1", "call CharacterManager.LevelCharacter", "wait 5");
+		Assert.Equal(1, SaveData.GetAllyLevel("A01F"));
+		Assert.True(done.activeSelf);
+		NUF.Inst.ContinueTutorial(done);
+		Assert.False(done.activeSelf);
+	}
 }
