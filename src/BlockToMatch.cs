@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
@@ -25,6 +26,23 @@ public class BlockToMatch
 	}
 
 	/// <summary>
+	/// Sets every goal to its full amount at the start of the segment.
+	/// </summary>
+	public static void Reset(BlockToMatch[] blocks)
+	{
+		foreach (BlockToMatch b in blocks) b.Left = b.amount;
+		Show(blocks);
+	}
+
+	/// <summary>
+	/// Blocks of an element with an unfinished goal fly to the score holder.
+	/// </summary>
+	public static Transform WispTarget(BlockToMatch[] blocks, Element element)
+	{
+		return Array.Exists(blocks, b => b.Left > 0 && b.Is(element)) ? MonoSingleton<UI>.Inst.scoreHolder.transform : null;
+	}
+
+	/// <summary>
 	/// Goals are shown on the MatchesRequiredA, B and C texts in array order.
 	/// </summary>
 	public static void Show(BlockToMatch[] blocks)
@@ -34,10 +52,10 @@ public class BlockToMatch
 	}
 
 	/// <summary>
-	/// Counts one hit against the first unfinished goal that fits and returns true when that hit
-	/// finished the last goal.
+	/// Counts one hit against the first unfinished goal that fits; the hit that finishes the last
+	/// goal starts the level-end bonus.
 	/// </summary>
-	public static bool Count(BlockToMatch[] blocks, Func<BlockToMatch, bool> fits)
+	public static void Count(BlockToMatch[] blocks, Func<BlockToMatch, bool> fits)
 	{
 		foreach (BlockToMatch b in blocks)
 		{
@@ -45,9 +63,9 @@ public class BlockToMatch
 			{
 				b.Left--;
 				Show(blocks);
-				return Array.TrueForAll(blocks, x => x.Left == 0);
+				if (Array.TrueForAll(blocks, x => x.Left == 0)) MonoSingleton<Board>.Inst.LevelEndBonus();
+				return;
 			}
 		}
-		return false;
 	}
 }

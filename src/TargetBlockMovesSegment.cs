@@ -15,23 +15,22 @@ public class TargetBlockMovesSegment : TurnAttackSegment, TargetBlockSegment
 		base.Init();
 		PlayMusic();
 		SpawnEnvironment();
-		foreach (BlockToMatch b in blocksToMatch) b.Left = b.amount;
-		BlockToMatch.Show(blocksToMatch);
+		BlockToMatch.Reset(blocksToMatch);
 	}
 
 	public Transform GetWispTarget(Element element)
 	{
-		return Array.Exists(blocksToMatch, b => b.Left > 0 && b.Is(element)) ? MonoSingleton<UI>.Inst.scoreHolder.transform : null;
+		return BlockToMatch.WispTarget(blocksToMatch, element);
 	}
 
 	public void BlockMatched(Element element)
 	{
-		if (BlockToMatch.Count(blocksToMatch, b => b.Is(element))) MonoSingleton<Board>.Inst.LevelEndBonus();
+		BlockToMatch.Count(blocksToMatch, b => b.Is(element));
 	}
 
 	public void TrapRemoved(TrapBlocker.Type type)
 	{
-		if (BlockToMatch.Count(blocksToMatch, b => b.Is(type))) MonoSingleton<Board>.Inst.LevelEndBonus();
+		BlockToMatch.Count(blocksToMatch, b => b.Is(type));
 	}
 
 	/// <summary>

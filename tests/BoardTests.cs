@@ -13,11 +13,7 @@ public class BoardTests
 	{
 		TestGame.Boot(TestGame.NewDir());
 		SaveData.StoryLevel = storyLevel;
-		TestGame.Run("call Map.SelectChapter 0", "call " + node + ".Selected", "call Game.StartRoundWithTransition", "wait 3");
-		Level level = Levels.Inst.CurrentLevel;
-		if (!cascades) level.cascadeChance = 0;
-		Levels.LevelLookup[level.code] = level;
-		return Board.Inst.Tiles;
+		return TestGame.StartLevel(node, cascades);
 	}
 
 	// Lays plain blocks out as (row + col) % 5, which has no run and no move; a letter of a row

@@ -14,11 +14,7 @@ public class BoostTests
 		TestGame.Boot(TestGame.NewDir());
 		SaveData.StoryLevel = 7;
 		SaveData.Helmets = SaveData.Swords = SaveData.Blasts = 1;
-		TestGame.Run("call Map.SelectChapter 0", "call " + node + ".Selected", "call Game.StartRoundWithTransition", "wait 3");
-		Level level = Levels.Inst.CurrentLevel;
-		level.cascadeChance = 0;
-		Levels.LevelLookup[level.code] = level;
-		return Board.Inst.Tiles;
+		return TestGame.StartLevel(node, false);
 	}
 
 	// Sets the element of every plain block, covered or not: a letter of a row (E F M S W), else

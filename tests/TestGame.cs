@@ -37,6 +37,18 @@ public static class TestGame
 		return GameHost.Boot(Path.Combine(dir, "prefs.txt"), ota ?? Ota, 1, maxSeconds);
 	}
 
+	/// <summary>Starts the level of a first-chapter map node the way the map does and returns the
+	/// board; with cascades off, the level's refills roll no cascade.</summary>
+	public static Tile[][] StartLevel(string node, bool cascades = true)
+	{
+		Run("call Map.SelectChapter 0", "call " + node + ".Selected", "call Game.StartRoundWithTransition", "wait 3");
+		Level level = Levels.Inst.CurrentLevel;
+		if (!cascades) level.cascadeChance = 0;
+		// Level is a struct: the changed copy goes back into the lookup.
+		Levels.LevelLookup[level.code] = level;
+		return Board.Inst.Tiles;
+	}
+
 	/// <summary>Runs host commands, one a line, and returns what they printed.</summary>
 	public static string Run(params string[] lines)
 	{
