@@ -206,7 +206,7 @@ public static class GameHost
 			case "frames": Engine.RunFrames(int.Parse(p[1])); break;
 			case "call": Call(p[1], p.Skip(2).ToArray()); break;
 			case "show": Print(p[1] + " = " + Format(Show(p[1]))); break;
-			case "touch": Touch(int.Parse(p[1]), int.Parse(p[2]), int.Parse(p[3]), int.Parse(p[4])); break;
+			case "touch": if (p[1] == "part") TouchPart(); else Touch(int.Parse(p[1]), int.Parse(p[2]), int.Parse(p[3]), int.Parse(p[4])); break;
 			case "pause": Engine.SendPause(true); break;
 			case "resume": Engine.SendPause(false); break;
 			default: Print("unknown command: " + p[0]); break;
@@ -343,6 +343,21 @@ public static class GameHost
 		Engine.RunFrames(1);
 		to.TouchEnter();
 		to.TouchUp();
+		Engine.SetTouch(null);
+		Engine.RunFrames(1);
+	}
+
+	// A finger on the music game's active part nearest its end, slid from its start point to its end
+	// point, then lifted: the game scores it by its timing.
+	static void TouchPart()
+	{
+		GachaGameUiPart part = Object.FindObjectsOfType<GachaGameUiPart>().Where(x => x.Active).OrderBy(x => x.TimeLeft).FirstOrDefault();
+		if (!part) { Print("no active part"); return; }
+		foreach (Transform t in new[] { part.touchStartPoint, part.touchEndPoint, part.touchEndPoint })
+		{
+			Engine.SetTouch(ToScreen(t.position));
+			Engine.RunFrames(1);
+		}
 		Engine.SetTouch(null);
 		Engine.RunFrames(1);
 	}

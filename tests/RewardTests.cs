@@ -4,7 +4,6 @@ using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityStandIn;
 using Xunit;
 
 public class RewardTests
@@ -127,26 +126,16 @@ public class RewardTests
 		Assert.True(Slots().Distinct().Count() > 1);
 	}
 
-	// Plays one music game: each part is touched (start, then end) once hit(part) says so.
+	// Plays one music game from the host: the part nearest its end is touched once hit(part) says so.
 	static void PlayMusic(Func<GachaGameUiPart, bool> hit)
 	{
 		TestGame.Run("call Store.BuyGatchaGame", "wait 1");
 		while (GachaGame.Inst.Active)
 		{
-			GachaGameUiPart part = UnityEngine.Object.FindObjectsOfType<GachaGameUiPart>().FirstOrDefault(p => p.Active && hit(p));
-			if (part) foreach (Transform t in new[] { part.touchStartPoint, part.touchEndPoint, part.touchEndPoint })
-				{ Engine.SetTouch(ToScreen(t.position)); Engine.RunFrames(1); }
-			Engine.SetTouch(null);
-			Engine.RunFrames(1);
+			GachaGameUiPart part = UnityEngine.Object.FindObjectsOfType<GachaGameUiPart>().Where(p => p.Active).OrderBy(p => p.TimeLeft).FirstOrDefault();
+			TestGame.Run(part && hit(part) ? "touch part" : "frames 1");
 		}
 		TestGame.Run("wait 8");
-	}
-
-	static Vector2 ToScreen(Vector3 w)
-	{
-		Camera cam = UI.Inst.cam;
-		Vector3 o = cam.ScreenToWorldPoint(Vector3.zero), x = cam.ScreenToWorldPoint(Vector3.right) - o, y = cam.ScreenToWorldPoint(Vector3.up) - o;
-		return new Vector2((w.x - o.x) / x.x, (w.y - o.y) / y.y);
 	}
 
 	[Fact]
