@@ -207,6 +207,7 @@ public static class GameHost
 			case "call": Call(p[1], p.Skip(2).ToArray()); break;
 			case "show": Print(p[1] + " = " + Format(Show(p[1]))); break;
 			case "touch": if (p[1] == "part") TouchPart(); else Touch(int.Parse(p[1]), int.Parse(p[2]), int.Parse(p[3]), int.Parse(p[4])); break;
+			case "back": Back(); break;
 			case "pause": Engine.SendPause(true); break;
 			case "resume": Engine.SendPause(false); break;
 			default: Print("unknown command: " + p[0]); break;
@@ -266,6 +267,8 @@ public static class GameHost
 	{
 		object target; Type type; string member;
 		Resolve(expr, out target, out type, out member);
+		// Only a test's own call may make a purchase paid or sign a user in.
+		if (type.Assembly == typeof(Upsight).Assembly) throw new Exception("call does not reach the SDK stand-ins: " + type.Name);
 		MethodInfo m = type.GetMethods(All)
 			.Where(x => x.Name == member && x.GetParameters().Count(q => !q.IsOptional) <= args.Length && x.GetParameters().Length >= args.Length)
 			.OrderBy(x => x.GetParameters().Length != args.Length).ThenBy(x => x.GetParameters().Any(q => q.ParameterType == typeof(string)))
@@ -345,6 +348,14 @@ public static class GameHost
 		to.TouchUp();
 		Engine.SetTouch(null);
 		Engine.RunFrames(1);
+	}
+
+	// The Android back button: Escape held for one frame.
+	static void Back()
+	{
+		Engine.SetKey(KeyCode.Escape, true);
+		Engine.RunFrames(1);
+		Engine.SetKey(KeyCode.Escape, false);
 	}
 
 	// A finger on the music game's active part nearest its end, slid from its start point to its end

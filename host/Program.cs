@@ -1,5 +1,5 @@
 // The start: boots the game the way Unity would start its one scene, then reads one command a line
-// from standard input (wait, frames, call, touch, show, pause, resume, quit) and prints the game's
+// from standard input (wait, frames, call, touch, show, back, pause, resume, quit) and prints the game's
 // log as it goes. Arguments (or GAME_PREFS / GAME_OTA): the PlayerPrefs file and the ota/ folder.
 using System;
 using System.IO;
@@ -13,9 +13,9 @@ public static class Program
 		GameHost.Echo = Console.WriteLine;
 		GameHost.Boot(prefs, ota);
 		string line;
-		while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+		while (!UnityStandIn.Engine.QuitRequested && (line = Console.ReadLine()) != null && line.Trim() != "quit")
 		{ GameHost.Execute(line); }
-		// The player quits: Unity writes the PlayerPrefs out.
+		// The player quits (or the game calls Application.Quit): Unity writes the PlayerPrefs out.
 		UnityEngine.PlayerPrefs.Save();
 	}
 

@@ -557,12 +557,9 @@ public class Game : MonoSingleton<Game>
 		SceneManager.LoadScene(0);
 	}
 
-	/// <summary>
-	/// The engine stand-in has no Application.Quit; the request is logged.
-	/// </summary>
 	public void Quit()
 	{
-		Debug.Log("Game.Quit: the application closes");
+		Application.Quit();
 	}
 	#endregion
 }

@@ -48,5 +48,23 @@ public class BootTests
 		TestGame.Boot(dir, ota, 5f);
 		Assert.False(RemoteOTA.InitComplete);
 		Assert.Equal("Update Required", PopupGeneric.instance.header.text);
+		// Its button sends the player to the app store and quits.
+		TestGame.Run("call PopupGeneric.OnDismissButtonPressed", "wait 1");
+		Assert.True(UnityStandIn.Engine.QuitRequested);
+		Assert.False(RemoteOTA.InitComplete);
+	}
+
+	[Fact]
+	public void BackOnTheMapAsksToQuitAndYesEndsTheRunWithTheSavedValuesKept()
+	{
+		string dir = TestGame.NewDir();
+		TestGame.Boot(dir);
+		SaveData.Coins = 1234;
+		TestGame.Run("back", "frames 30");
+		Assert.Equal("Do you wish to quit the game?", UiHookup<TextField.DataField, UnityEngine.UI.Text, string>.GetValue(TextField.DataField.PopupYesNoText));
+		TestGame.Run("call UI.PopupYes", "frames 1");
+		Assert.True(UnityStandIn.Engine.QuitRequested);
+		TestGame.Boot(dir);
+		Assert.Equal(1234, SaveData.Coins);
 	}
 }

@@ -39,10 +39,7 @@ public class LevelTests
 
 	static void Back()
 	{
-		Engine.SetKey(KeyCode.Escape, true);
-		Engine.RunFrames(1);
-		Engine.SetKey(KeyCode.Escape, false);
-		Engine.RunFrames(1);
+		TestGame.Run("back", "frames 1");
 	}
 
 	[Fact]

@@ -118,6 +118,9 @@ public class StoreTests
 		Assert.Equal(0f, SaveData.TotalSpend);
 		Assert.Empty(GoogleIAB.consumed);
 		Assert.False(StoreItem.Purchasing);
+		// The host's call reaches no SDK stand-in: only a test's own call makes a purchase paid.
+		Assert.Contains("does not reach the SDK stand-ins", TestGame.Run("call IAP.SetNextPurchaseResult true", "call UI/Panel_StoreGems/Item_gems_100.PurchaseItem", "frames 2"));
+		Assert.Equal(0, SaveData.Gems);
 
 		IAP.SetNextPurchaseResult(true);
 		TestGame.Run("call UI/Panel_StoreGems/Item_gems_100.PurchaseItem", "frames 2");

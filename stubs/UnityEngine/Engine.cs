@@ -33,6 +33,8 @@ namespace UnityStandIn
 
 		public static Action<string> Log = Console.WriteLine;
 		public static Action SceneLoader;
+		// Set by Application.Quit: no frame runs after the one that asked.
+		public static bool QuitRequested { get; internal set; }
 
 		public static string PlayerPrefsPath
 		{
@@ -50,6 +52,7 @@ namespace UnityStandIn
 			destroyQueue.Clear();
 			Coroutines.running.Clear();
 			sceneLoadRequested = false;
+			QuitRequested = false;
 			fixedAccumulator = 0;
 			Time.Reset();
 			Input.Reset();
@@ -60,7 +63,7 @@ namespace UnityStandIn
 
 		public static void RunFrames(int n)
 		{
-			for (int i = 0; i < n; i++) Frame();
+			for (int i = 0; i < n && !QuitRequested; i++) Frame();
 		}
 
 		static void Frame()
@@ -91,6 +94,7 @@ namespace UnityStandIn
 			}
 			Input.EndFrame();
 			PlayerPrefs.Flush();
+			if (QuitRequested) return;
 			if (sceneLoadRequested)
 			{
 				sceneLoadRequested = false;

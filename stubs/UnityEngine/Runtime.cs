@@ -58,6 +58,8 @@ namespace UnityEngine
 		public static bool isEditor { get { return false; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
+		// The player ends after this frame; the PlayerPrefs are written out.
+		public static void Quit() { UnityStandIn.Engine.QuitRequested = true; }
 	}
 
 	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
