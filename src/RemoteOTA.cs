@@ -319,6 +319,13 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
             // With SkipTitle the store database is not read again.
             MonoSingleton<PurchaseHandlerDatabase>.Inst.ReadStoreDatabase(StoreList);
         }
+        else
+        {
+            // The database is static and survives the reload; the handler and timer the reload
+            // built again take up the kept products and the saved countdown.
+            PurchaseHandler.instance.Init();
+            MonoSingleton<StoreFreeOrigamiBoxTimer>.Inst.Init();
+        }
         MonoSingleton<Board>.Inst.Init();
         MonoSingleton<Levels>.Inst.Init();
         MonoSingleton<CharacterManager>.Inst.Init();

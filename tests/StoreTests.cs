@@ -193,4 +193,19 @@ public class StoreTests
 		Assert.True(timer.storeItems[index].paidNode.activeSelf);
 		Assert.Equal("4:00:00", timer.countdownDisplayText.text);
 	}
+
+	[Fact]
+	public void FreeBoxCountdownRunsOnAfterALevelAndTheReturnToTheMap()
+	{
+		TestGame.Boot(TestGame.NewDir());
+		DateTime start = StoreFreeOrigamiBoxTimer.CountdownStartTime;
+		TestGame.StartLevel("Node00");
+		TestGame.Run("call Game.EndRound true", "call Game.ReturnToMap", "wait 5", "call AdHandler.AcceptSpeedUpFreeBoxOffer", "frames 1");
+		Assert.InRange((start - StoreFreeOrigamiBoxTimer.CountdownStartTime).TotalMinutes, 29.9, 30.1);
+		Assert.StartsWith("3:2", StoreFreeOrigamiBoxTimer.Inst.countdownDisplayText.text);
+
+		StoreFreeOrigamiBoxTimer.CountdownStartTime = DateTime.Now.AddHours(-4);
+		TestGame.Run("frames 1");
+		Assert.True(UiHookup<EnableSwitch.DataField, GameObject, bool>.GetValue(EnableSwitch.DataField.FreeBoxAvailable));
+	}
 }
