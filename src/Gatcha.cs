@@ -105,13 +105,14 @@ public class Gatcha : MonoSingleton<Gatcha>
 	}
 
 	/// <summary>
-	/// A box from the store or a reward goes to the slot of its kind: index 0..3 runs from the
-	/// simple to the legendary box, the order of Rarity and of BoxRewardDefinitions.
+	/// A box from the store or a reward opens at once, its captures reported with the source given:
+	/// index 0..3 runs from the simple to the legendary box, the order of Rarity and of
+	/// BoxRewardDefinitions.
 	/// </summary>
 	public void CaptureFromStore(UpsightJalrovex.OrigamiCaptureSource source, int index)
 	{
 		captureSource = source;
-		AddChest((Rarity)index);
+		OpenBox(index);
 	}
 
 	public void CaptureFromStorePlaceholder(int index)

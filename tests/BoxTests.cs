@@ -26,13 +26,17 @@ public class BoxTests
 		return Upsight.customEvents.Skip(mark).Where(e => e.name == "econ.origami.earned").Select(e => (int)e.properties["tier"]).ToList();
 	}
 
+	static List<string> Sources(int mark)
+	{
+		return Upsight.customEvents.Skip(mark).Where(e => e.name == "econ.origami.earned").Select(e => (string)e.properties["source_name"]).ToList();
+	}
+
 	[Fact]
 	public void BoxGoesFromAddToOpenAndItsTimerSurvivesARestart()
 	{
 		string dir = TestGame.NewDir();
 		TestGame.Boot(dir);
-		DailyRewards.S_NextRewardToClaim = 4;
-		TestGame.Run("call DailyRewards.ClaimReward", "call Gatcha.CaptureFromStorePlaceholder 0", "frames 1");
+		TestGame.Run("call Gatcha.AddChest Common", "call Gatcha.AddChest Common", "frames 1");
 		Assert.Equal(2, Gatcha.Inst.GetNumChests(Rarity.Common));
 		Assert.Equal("2", Text(TextField.DataField.NumCommonChests));
 		// Locked below the origami story level.
@@ -70,6 +74,25 @@ public class BoxTests
 		Assert.Equal(1, Gatcha.Inst.GetNumChests(Rarity.Common));
 		// The next box waits for its own tap.
 		Assert.Equal(BoxButtonState.Ready, Common.State);
+	}
+
+	[Fact]
+	public void BoxBoughtInTheStoreOrTheDailyStoreOpensAtOnceWithItsSource()
+	{
+		TestGame.Boot(TestGame.NewDir());
+		SaveData.Coins = 250;
+		int mark = Upsight.customEvents.Count;
+		TestGame.Run("call PanelManager.Transition Store On", "frames 2", "call UI/Panel_Store/Item_origami_simple.PurchaseItem", "wait 10");
+		Assert.True(IsOn(PanelID.CaptureResults));
+		Assert.Equal(new[] { "StoreCoins", "StoreCoins", "StoreCoins" }, Sources(mark));
+		Assert.Equal(0, Gatcha.Inst.GetNumChests(Rarity.Common));
+
+		// The daily reward's box is granted as the daily store's.
+		DailyRewards.S_NextRewardToClaim = 4;
+		mark = Upsight.customEvents.Count;
+		TestGame.Run("call DailyRewards.ClaimReward", "wait 10");
+		Assert.Equal(new[] { "DailyStore", "DailyStore", "DailyStore" }, Sources(mark));
+		Assert.Equal(0, Gatcha.Inst.GetNumChests(Rarity.Common));
 	}
 
 	[Fact]
