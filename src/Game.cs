@@ -127,6 +127,9 @@ public class Game : MonoSingleton<Game>
 	{
 		GameStarted = Paused = EorScreenOn = false;
 		State = GameState.WaitingForInput;
+		// The map's counters show the saved amounts; paper is shown by SaveData.Start.
+		UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.Coins, SaveData.Coins.ToString());
+		UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.Gems, SaveData.Gems.ToString());
 		DailyStore.PossibleItems = RemoteOTA.Inst.GetDailyStoreItems();
 		MonoSingleton<EffortChest>.Inst.Init();
 		MonoSingleton<AdHandler>.Inst.StartHeyzap();
