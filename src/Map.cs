@@ -99,6 +99,8 @@ public class Map : MonoSingleton<Map>
 		UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.TotalStars, TotalStars.ToString());
 		MapOn = true;
 		PreGameOn = false;
+		// The back button closes the open scroll (Controls.CheckBackButton).
+		UI.Inst.PrevNavPanel = "Map";
 		// The one-time kicker after a promo purchase comes first; ShowPopup waits until it has shown.
 		if (SaveData.ShowKickerOnMapOpen)
 		{

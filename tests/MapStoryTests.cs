@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityStandIn;
 using Xunit;
 
 public class MapStoryTests
@@ -52,6 +53,30 @@ public class MapStoryTests
 		Assert.Equal(3, SaveData.PrevStoryLevel);
 		TestGame.Run("call Map.OpenScroll", "frames 10");
 		Assert.Equal(MapNode.State.Complete, StateOf(Nodes()[3]));
+	}
+
+	// The Android back button: Escape held for one frame.
+	static void Back()
+	{
+		Engine.SetKey(KeyCode.Escape, true);
+		Engine.RunFrames(1);
+		Engine.SetKey(KeyCode.Escape, false);
+		TestGame.Run("wait 1");
+	}
+
+	[Fact]
+	public void BackClosesTheLevelSelectThenTheChapterThenAsksToQuit()
+	{
+		TestGame.Boot(TestGame.NewDir());
+		TestGame.Run("call Map.SelectChapter 0", "wait 2", "call Node00.Selected", "wait 1");
+		Back();
+		Assert.False(Map.Inst.PreGameOn || Levels.LevelSelected);
+		Assert.True(Map.Inst.MapOn);
+		Back();
+		Assert.False(Map.Inst.MapOn);
+		Assert.False(PanelManager.Inst.GetPanel(PanelID.PopupYesNo).gameObject.activeSelf);
+		Back();
+		Assert.Equal("Do you wish to quit the game?", TextField.GetValue(TextField.DataField.PopupYesNoText));
 	}
 
 	[Fact]
