@@ -53,18 +53,4 @@ public class BootTests
 		Assert.True(UnityStandIn.Engine.QuitRequested);
 		Assert.False(RemoteOTA.InitComplete);
 	}
-
-	[Fact]
-	public void BackOnTheMapAsksToQuitAndYesEndsTheRunWithTheSavedValuesKept()
-	{
-		string dir = TestGame.NewDir();
-		TestGame.Boot(dir);
-		SaveData.Coins = 1234;
-		TestGame.Run("back", "frames 30");
-		Assert.Equal("Do you wish to quit the game?", UiHookup<TextField.DataField, UnityEngine.UI.Text, string>.GetValue(TextField.DataField.PopupYesNoText));
-		TestGame.Run("call UI.PopupYes", "frames 1");
-		Assert.True(UnityStandIn.Engine.QuitRequested);
-		TestGame.Boot(dir);
-		Assert.Equal(1234, SaveData.Coins);
-	}
 }

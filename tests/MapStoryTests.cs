@@ -55,19 +55,13 @@ public class MapStoryTests
 		Assert.Equal(MapNode.State.Complete, StateOf(Nodes()[3]));
 	}
 
-	// The Android back button: Escape held for one frame.
-	static void Back()
-	{
-		Engine.SetKey(KeyCode.Escape, true);
-		Engine.RunFrames(1);
-		Engine.SetKey(KeyCode.Escape, false);
-		TestGame.Run("wait 1");
-	}
+	static void Back() { TestGame.Run("back", "wait 1"); }
 
 	[Fact]
-	public void BackClosesTheLevelSelectThenTheChapterThenAsksToQuit()
+	public void BackClosesTheLevelSelectThenTheChapterThenAsksToQuitAndYesEndsTheRunWithTheSavedValuesKept()
 	{
-		TestGame.Boot(TestGame.NewDir());
+		string dir = TestGame.NewDir();
+		TestGame.Boot(dir);
 		TestGame.Run("call Map.SelectChapter 0", "wait 2", "call Node00.Selected", "wait 1");
 		Back();
 		Assert.False(Map.Inst.PreGameOn || Levels.LevelSelected);
@@ -77,6 +71,11 @@ public class MapStoryTests
 		Assert.False(PanelManager.Inst.GetPanel(PanelID.PopupYesNo).gameObject.activeSelf);
 		Back();
 		Assert.Equal("Do you wish to quit the game?", TextField.GetValue(TextField.DataField.PopupYesNoText));
+		SaveData.Coins = 1234;
+		TestGame.Run("call UI.PopupYes", "frames 1");
+		Assert.True(Engine.QuitRequested);
+		TestGame.Boot(dir);
+		Assert.Equal(1234, SaveData.Coins);
 	}
 
 	[Fact]
