@@ -306,6 +306,7 @@ public class Game : MonoSingleton<Game>
 		if (segment is TimeAttackSegment && !(segment is ExplorationSegment))
 			StartTimer(((TimeAttackSegment)segment).timeLimit);
 		MonoSingleton<AdHandler>.Inst.RoundStarted();
+		UpsightJalrovex.LevelStarted(CurrentMapNode.LevelNumber);
 		StartCoroutine(EdUtils.WaitForCondition(() => BlocksSettled && !Board.InitialDrop, () =>
 		{
 			SelectionReady();
@@ -490,6 +491,7 @@ public class Game : MonoSingleton<Game>
 		EndOfRound = EorScreenOn = SelectionLocked = true;
 		StopTimers();
 		HideHint();
+		if (GameStarted) UpsightJalrovex.LevelEnded(UpsightJalrovex.LevelCompletionType.Lost, CurrentMapNode.LevelNumber, Score, 0);
 		AudioController.Play("Lose");
 		UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.Meta_BuffedRetryCost, Store.Inst.buffedRetryCost.ToString());
 		PanelManager.Inst.Transition(PanelID.LevelComplete, "Lose");
@@ -513,6 +515,7 @@ public class Game : MonoSingleton<Game>
 		int level = CurrentMapNode.LevelNumber;
 		bool firstPlay = Levels.Inst.CurrentLevel.IsFirstPlay;
 		if (Score > SaveData.GetHiScore(level)) SaveData.SetHiScore(level, Score);
+		UpsightJalrovex.LevelEnded(UpsightJalrovex.LevelCompletionType.Won, level, Score, CurrentStars);
 		SaveData.Inst.IncrementStory();
 		if (Levels.Inst.CurrentSegment is OrigamiSegment) SaveData.SetCaptured(((OrigamiSegment)Levels.Inst.CurrentSegment).rewardAllyCode);
 		EasterHunt.AwardEggs();
@@ -548,6 +551,7 @@ public class Game : MonoSingleton<Game>
 	/// </summary>
 	public void ReturnToMap()
 	{
+		if (GameStarted && !EndOfRound) UpsightJalrovex.LevelEnded(UpsightJalrovex.LevelCompletionType.Quit, CurrentMapNode.LevelNumber, Score, 0);
 		if (BonusCoins)
 			SaveData.Coins += Mathf.CeilToInt(prevReward.amount * LevelRewards[(int)CurrentRewardContainer].adRewardBonusGold);
 		BonusCoins = GameStarted = Paused = EorScreenOn = LevelPaidFor = false;

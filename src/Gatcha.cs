@@ -77,6 +77,7 @@ public class Gatcha : MonoSingleton<Gatcha>
 	{
 		boxDefinitions = boxDefinitions ?? RemoteOTA.Inst.GetBoxRewards();
 		SetTimerEnd(rarity, DateTime.Now.AddSeconds(boxDefinitions[(int)rarity].unlockTime));
+		UpsightJalrovex.GachaTimerStarted((int)rarity);
 	}
 
 	public void RemoveChestTimerMinutes(Rarity rarity, int minutes)
@@ -172,6 +173,7 @@ public class Gatcha : MonoSingleton<Gatcha>
 			SaveData.AddPendingOrigamiDuplicate(code);
 			SaveData.ApplyPendingCharacterDuplicates();
 			NUF.Inst.CheckXpUpTut();
+			if (CharacterManager.AllyLookup[code].IsReadyForEvo && SaveData.GetPendingCharacterDuplicates(code) == 0) UpsightJalrovex.OrigamiEvolutionReady(code);
 			if (CharacterManager.AllyLookup[code].IsReadyForEvo)
 				NUF.Inst.CheckLevelUpTut();
 		}

@@ -113,6 +113,21 @@ public class ServicesTests
 	}
 
 	[Fact]
+	public void EachRoundsStartAndEndAreReported()
+	{
+		TestGame.Boot(TestGame.NewDir());
+		int seen = Upsight.customEvents.Count;
+		PlayRounds(1, false);
+		TestGame.Run("call Game.SetScore 1000", "call Game.EndRound true", "call Game.RestartRoundWithTransition", "wait 1", "call Game.EndRound false");
+		TestGame.Run("call Game.RestartRoundWithTransition", "wait 1", "call Game.ReturnToMap", "wait 0.5");
+		var levels = Upsight.customEvents.Skip(seen).Where(e => e.name == "level.started" || e.name == "level.end").ToList();
+		Assert.Equal(new[] { "level.started", "Won", "level.started", "Lost", "level.started", "Quit" }, levels.Select(e => e.name == "level.end" ? (string)e.properties["result"] : e.name));
+		Assert.Equal(1000, levels[1].properties["score_earned"]);
+		Assert.Equal(3, levels[1].properties["stars_earned"]);
+		Assert.Equal(3, Upsight.userAttributes["player_lifetime_level_starts"]);
+	}
+
+	[Fact]
 	public void MuteIsKeptAcrossARestart()
 	{
 		string dir = TestGame.NewDir();
