@@ -29,5 +29,10 @@ public class AppFlyer_Init : MonoBehaviour {
 		initialised = true;
 	}
 
+	// AppsFlyer's answer to the request above, sent by name to this object.
+	void didReceiveConversionData(string conversionData){
+		UpsightJalrovex.SetAppConversionData(conversionData);
+	}
+
 
 }

@@ -270,6 +270,26 @@ public class Store : MonoSingleton<Store>
 		Game.BuffedRetry = false;
 	}
 
+	/// <summary>
+	/// The FPPFacebook / FPPFandango panels' claim: the offer of the source the install was
+	/// attributed to, granted once.
+	/// </summary>
+	public void ClaimFppReward()
+	{
+		string source = PlayerPrefs.GetString("RewardSource");
+		if (PlayerPrefs.GetInt("RewardRecieved") != 0 || (source != "Facebook" && source != "Fandango")) return;
+		string ally = source == "Facebook" ? "A08W" : "A08F";
+		SaveData.Coins += 300;
+		SaveData.Gems += 100;
+		SaveData.Swords += 3;
+		if (SaveData.IsCaptured(ally)) SaveData.IncrementAllyLevelProgress(ally);
+		else SaveData.SetCaptured(ally);
+		if (source == "Facebook") UpsightJalrovex.ClaimedFacebook();
+		else UpsightJalrovex.ClaimedFandango();
+		PlayerPrefs.SetInt("RewardRecieved", 1);
+		PanelManager.Inst.Transition(source == "Facebook" ? PanelID.FPPFacebook : PanelID.FPPFandango, "Off");
+	}
+
 	public void BuyEnergyRefill()
 	{
 		if (SaveData.Paper != Game.Inst.energyLimit)

@@ -239,8 +239,17 @@ public class UpsightJalrovex : MonoBehaviour
     private bool callbackRecieved;
 
     /// <summary>
-    /// Waits every frame until callbackRecieved is set elsewhere, then clears it so the next resume
-    /// waits again. Here it is only ever cleared.
+    /// AppsFlyer's answer to the request made on resume, sent by name to this object ("StartUp").
+    /// </summary>
+    private void didReceiveConversionData(string conversionData)
+    {
+        conversionDataCopy = conversionData;
+        callbackRecieved = true;
+    }
+
+    /// <summary>
+    /// Waits every frame until didReceiveConversionData sets callbackRecieved, then clears it so
+    /// the next resume waits again.
     /// </summary>
     public System.Collections.IEnumerator OnAwakeAttributionCheck()
     {

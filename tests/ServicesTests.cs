@@ -128,6 +128,38 @@ public class ServicesTests
 	}
 
 	[Fact]
+	public void FandangoInstallIsOfferedItsRewardOnce()
+	{
+		string dir = TestGame.NewDir();
+		GameObject panel() => PanelManager.Inst.GetPanel(PanelID.FPPFandango).gameObject;
+		AppsFlyer.SetConversionData("{\"af_status\":\"Non-organic\",\"media_source\":\"fandango_int\"}");
+		try
+		{
+			TestGame.Boot(dir);
+			Assert.Equal("Fandango", PlayerPrefs.GetString("RewardSource"));
+			// A resume asks again, with the StartUp object as the receiver.
+			PlayerPrefs.DeleteKey("RewardSource");
+			TestGame.Run("pause", "resume");
+			Assert.Equal("Fandango", PlayerPrefs.GetString("RewardSource"));
+		}
+		finally
+		{
+			AppsFlyer.SetConversionData(null);
+		}
+
+		TestGame.Boot(dir);
+		Assert.True(panel().activeSelf);
+		int seen = Upsight.customEvents.Count, coins = SaveData.Coins, gems = SaveData.Gems, swords = SaveData.Swords;
+		TestGame.Run("call Store.ClaimFppReward", "wait 0.5");
+		Assert.Equal(new[] { coins + 300, gems + 100, swords + 3 }, new[] { SaveData.Coins, SaveData.Gems, SaveData.Swords });
+		Assert.True(SaveData.IsCaptured("A08F"));
+		Assert.Contains(Upsight.customEvents.Skip(seen), e => e.name == "offers.fandango.claim");
+		Assert.False(panel().activeSelf);
+		TestGame.Boot(dir);
+		Assert.False(panel().activeSelf);
+	}
+
+	[Fact]
 	public void MuteIsKeptAcrossARestart()
 	{
 		string dir = TestGame.NewDir();
