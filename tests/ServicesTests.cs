@@ -113,6 +113,53 @@ public class ServicesTests
 	}
 
 	[Fact]
+	public void EachRoundsStartAndEndAreReported()
+	{
+		TestGame.Boot(TestGame.NewDir());
+		int seen = Upsight.customEvents.Count;
+		PlayRounds(1, false);
+		TestGame.Run("call Game.SetScore 1000", "call Game.EndRound true", "call Game.RestartRoundWithTransition", "wait 1", "call Game.EndRound false");
+		TestGame.Run("call Game.RestartRoundWithTransition", "wait 1", "call Game.ReturnToMap", "wait 0.5");
+		var levels = Upsight.customEvents.Skip(seen).Where(e => e.name == "level.started" || e.name == "level.end").ToList();
+		Assert.Equal(new[] { "level.started", "Won", "level.started", "Lost", "level.started", "Quit" }, levels.Select(e => e.name == "level.end" ? (string)e.properties["result"] : e.name));
+		Assert.Equal(1000, levels[1].properties["score_earned"]);
+		Assert.Equal(3, levels[1].properties["stars_earned"]);
+		Assert.Equal(3, Upsight.userAttributes["player_lifetime_level_starts"]);
+	}
+
+	[Fact]
+	public void FandangoInstallIsOfferedItsRewardOnce()
+	{
+		string dir = TestGame.NewDir();
+		GameObject panel() => PanelManager.Inst.GetPanel(PanelID.FPPFandango).gameObject;
+		AppsFlyer.SetConversionData("{\"af_status\":\"Non-organic\",\"media_source\":\"fandango_int\"}");
+		try
+		{
+			TestGame.Boot(dir);
+			Assert.Equal("Fandango", PlayerPrefs.GetString("RewardSource"));
+			// A resume asks again, with the StartUp object as the receiver.
+			PlayerPrefs.DeleteKey("RewardSource");
+			TestGame.Run("pause", "resume");
+			Assert.Equal("Fandango", PlayerPrefs.GetString("RewardSource"));
+		}
+		finally
+		{
+			AppsFlyer.SetConversionData(null);
+		}
+
+		TestGame.Boot(dir);
+		Assert.True(panel().activeSelf);
+		int seen = Upsight.customEvents.Count, coins = SaveData.Coins, gems = SaveData.Gems, swords = SaveData.Swords;
+		TestGame.Run("call Store.ClaimFppReward", "wait 0.5");
+		Assert.Equal(new[] { coins + 300, gems + 100, swords + 3 }, new[] { SaveData.Coins, SaveData.Gems, SaveData.Swords });
+		Assert.True(SaveData.IsCaptured("A08F"));
+		Assert.Contains(Upsight.customEvents.Skip(seen), e => e.name == "offers.fandango.claim");
+		Assert.False(panel().activeSelf);
+		TestGame.Boot(dir);
+		Assert.False(panel().activeSelf);
+	}
+
+	[Fact]
 	public void MuteIsKeptAcrossARestart()
 	{
 		string dir = TestGame.NewDir();
