@@ -129,6 +129,9 @@ public class Traps : MonoSingleton<Traps>
         // Inactive is delayed by a frame so that it is set after the block's animator has
         // processed this frame.
         StartCoroutine(EdUtils.NextFrame(() => trapTile.CurrentBlock.anim.SetBool("Inactive", true)));
+        // The no-move check waits a frame too: the other ice wisps of the volley land in this
+        // frame, and a wipe before them would change the blocks they aim at.
+        StartCoroutine(EdUtils.NextFrame(UpdatePossibleMoves));
         AttackQueue.PendingTrap = false;
     }
 

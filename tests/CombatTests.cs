@@ -180,6 +180,22 @@ public class CombatTests
 	}
 
 	[Fact]
+	public void IceThatLeavesNoMoveWipesTheBoard()
+	{
+		TestGame.Boot(TestGame.NewDir());
+		Play("Node09", 9, "A01F", "A02W");
+		// Ice lands, as the enemy's wisps bring it, on a block of each move left until none is left.
+		int turn = Game.Turn;
+		for (Tile tile; Game.Turn == turn && (tile = Simulator.Inst.possibleMatches.SelectMany(p => p.fromTileMatchPositions.Concat(p.toTileMatchPositions).Append(p.fromTile))
+			.Select(g => Board.Inst.Tiles[g.r][g.c]).FirstOrDefault(Board.IsValidFreezeTile)) != null; Engine.RunFrames(2))
+			Traps.Inst.SpawnFreeze(tile);
+		// The board is wiped, which counts a turn, and refilled with a move.
+		Assert.Equal(turn + 1, Game.Turn);
+		Assert.True(Wait(() => !Board.Wiping));
+		Assert.NotEmpty(Simulator.Inst.possibleMatches);
+	}
+
+	[Fact]
 	public void HealsAreCappedAndTheEnemyAnswersEveryMove()
 	{
 		TestGame.Boot(TestGame.NewDir());
