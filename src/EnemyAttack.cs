@@ -14,6 +14,9 @@ public class EnemyAttack : IAttack
 		while (NUF.Inst.TutorialPanelActive)
 			yield return null;
 		yield return new WaitForSeconds(AttackQueue.Inst.enemyAttackInterval);
+		// A trap's wipe or a cascade may still be running: the enemy swaps on a board at rest.
+		while (Board.Wiping || Board.LoopInProgress || !Game.BlocksSettled)
+			yield return null;
 
 		PossibleMatch move = null;
 		AttackQueue.EnemyTurnSkipped = Enemy.StunnedTurnsLeft > 0;
