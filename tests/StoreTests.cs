@@ -205,7 +205,7 @@ public class StoreTests
 		TestGame.StartLevel("Node00");
 		TestGame.Run("call Game.EndRound true", "call Game.ReturnToMap", "wait 5", "call AdHandler.AcceptSpeedUpFreeBoxOffer", "frames 1");
 		Assert.InRange((start - StoreFreeOrigamiBoxTimer.CountdownStartTime).TotalMinutes, 29.9, 30.1);
-		Assert.StartsWith("3:2", StoreFreeOrigamiBoxTimer.Inst.countdownDisplayText.text);
+		Assert.Matches("^3:(29|30):", StoreFreeOrigamiBoxTimer.Inst.countdownDisplayText.text);
 
 		StoreFreeOrigamiBoxTimer.CountdownStartTime = DateTime.Now.AddHours(-4);
 		TestGame.Run("frames 1");
