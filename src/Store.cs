@@ -277,17 +277,18 @@ public class Store : MonoSingleton<Store>
 	public void ClaimFppReward()
 	{
 		string source = PlayerPrefs.GetString("RewardSource");
-		if (PlayerPrefs.GetInt("RewardRecieved") != 0 || (source != "Facebook" && source != "Fandango")) return;
-		string ally = source == "Facebook" ? "A08W" : "A08F";
+		bool facebook = source == "Facebook";
+		if (PlayerPrefs.GetInt("RewardRecieved") != 0 || (!facebook && source != "Fandango")) return;
+		string ally = facebook ? "A08W" : "A08F";
 		SaveData.Coins += 300;
 		SaveData.Gems += 100;
 		SaveData.Swords += 3;
 		if (SaveData.IsCaptured(ally)) SaveData.IncrementAllyLevelProgress(ally);
 		else SaveData.SetCaptured(ally);
-		if (source == "Facebook") UpsightJalrovex.ClaimedFacebook();
+		if (facebook) UpsightJalrovex.ClaimedFacebook();
 		else UpsightJalrovex.ClaimedFandango();
 		PlayerPrefs.SetInt("RewardRecieved", 1);
-		PanelManager.Inst.Transition(source == "Facebook" ? PanelID.FPPFacebook : PanelID.FPPFandango, "Off");
+		PanelManager.Inst.Transition(facebook ? PanelID.FPPFacebook : PanelID.FPPFandango, "Off");
 	}
 
 	public void BuyEnergyRefill()
