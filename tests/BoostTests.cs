@@ -32,13 +32,6 @@ public class BoostTests
 			}
 	}
 
-	static string Text(TextField.DataField f) { return TextField.GetValue(f); }
-
-	static string Refill()
-	{
-		Panel p = PanelManager.Inst.GetPanel(PanelID.RefillBoosts);
-		return p.gameObject.activeSelf ? p.anim.LastPlayed : "inactive";
-	}
 
 	static int Used() { return AudioController.played.Count(a => a == "Match_Explo"); }
 
@@ -48,14 +41,14 @@ public class BoostTests
 		Start();
 		SaveData.StoryLevel = 3;
 		TestGame.Run("call Boosts.CandleTrigger");
-		Assert.Equal("On", Refill());
+		Assert.Equal("On", TestGame.Screen(PanelID.RefillBoosts));
 		Assert.Equal(1, SaveData.Helmets);
 		SaveData.StoryLevel = 7;
 		TestGame.Run("call Boosts.CandleTrigger");
 		Assert.Equal(0, PlayerPrefs.GetInt("Candles"));
-		Assert.Equal("15", Text(TextField.DataField.LimitLeft));
+		Assert.Equal("15", TextField.GetValue(TextField.DataField.LimitLeft));
 		TestGame.Run("wait 7");
-		Assert.Equal("20", Text(TextField.DataField.LimitLeft));
+		Assert.Equal("20", TextField.GetValue(TextField.DataField.LimitLeft));
 		TestGame.Run("call Boosts.CandleTrigger");
 		Assert.Equal(Boosts.Type.Helmets, Boosts.Inst.CurrentStoreBoost);
 
@@ -90,9 +83,9 @@ public class BoostTests
 		// The bomb and the 12 cells of its pattern; with no cascade the move still counts.
 		Assert.Equal(13, Used());
 		Assert.Equal(2, Game.Turn);
-		Assert.Equal("14", Text(TextField.DataField.LimitLeft));
+		Assert.Equal("14", TextField.GetValue(TextField.DataField.LimitLeft));
 		TestGame.Run("call Boosts.BombBonus");
-		Assert.Equal("On", Refill());
+		Assert.Equal("On", TestGame.Screen(PanelID.RefillBoosts));
 		Assert.Equal(Boosts.Type.Armor, Boosts.Inst.CurrentStoreBoost);
 	}
 
@@ -103,7 +96,7 @@ public class BoostTests
 		Paint();
 		TestGame.Run("call Boosts.SwordBonus");
 		Assert.Equal(0, PlayerPrefs.GetInt("Swords"));
-		Assert.Equal("3", Text(TextField.DataField.SlicesLeft));
+		Assert.Equal("3", TextField.GetValue(TextField.DataField.SlicesLeft));
 		TestGame.Run("call Boosts.SwordBack", "wait 1");
 		Assert.Equal(1, SaveData.Swords);
 		TestGame.Run("call Boosts.SwordBonus");
@@ -114,13 +107,13 @@ public class BoostTests
 			TestGame.Run("wait 2");
 		}
 		Assert.Equal(3, Used());
-		Assert.Equal("0", Text(TextField.DataField.SlicesLeft));
+		Assert.Equal("0", TextField.GetValue(TextField.DataField.SlicesLeft));
 		Assert.False(Controls.SwordPowerUp);
 		Assert.Equal(1, Game.Turn);
 		// One sword a move: the next press waits for a move.
 		TestGame.Run("call Boosts.SwordBonus");
 		Assert.False(Controls.SwordPowerUp);
-		Assert.Equal("inactive", Refill());
+		Assert.Equal("inactive", TestGame.Screen(PanelID.RefillBoosts));
 	}
 
 	[Fact]

@@ -7,17 +7,6 @@ using Xunit;
 
 public class BoxTests
 {
-	static bool IsOn(PanelID id)
-	{
-		Panel panel = PanelManager.Inst.GetPanel(id);
-		return panel.gameObject.activeSelf && panel.anim.LastPlayed == "On";
-	}
-
-	static string Text(TextField.DataField field)
-	{
-		return UiHookup<TextField.DataField, UnityEngine.UI.Text, string>.GetValue(field);
-	}
-
 	static BoxButton Common { get { return Gatcha.Inst.boxButtons[0]; } }
 
 	// The tier (rarity + 1) of each ally captured since the mark, in capture order.
@@ -38,7 +27,7 @@ public class BoxTests
 		TestGame.Boot(dir);
 		TestGame.Run("call Gatcha.AddChest Common", "call Gatcha.AddChest Common", "frames 1");
 		Assert.Equal(2, Gatcha.Inst.GetNumChests(Rarity.Common));
-		Assert.Equal("2", Text(TextField.DataField.NumCommonChests));
+		Assert.Equal("2", TextField.GetValue(TextField.DataField.NumCommonChests));
 		// Locked below the origami story level.
 		Assert.Equal(BoxButtonState.Locked, Common.State);
 		SaveData.StoryLevel = 5;
@@ -66,10 +55,10 @@ public class BoxTests
 		int mark = Upsight.customEvents.Count;
 		TestGame.Run("call Map/Boxes/Common.Pressed", "frames 1");
 		Assert.True(Gatcha.Inst.isCapturing);
-		Assert.True(IsOn(PanelID.PopupOpenGachabox));
+		Assert.Equal("On", TestGame.Screen(PanelID.PopupOpenGachabox));
 		TestGame.Run("wait 10");
 		Assert.False(Gatcha.Inst.isCapturing);
-		Assert.True(IsOn(PanelID.CaptureResults));
+		Assert.Equal("On", TestGame.Screen(PanelID.CaptureResults));
 		Assert.Equal(3, Captures(mark).Count);
 		Assert.Equal(1, Gatcha.Inst.GetNumChests(Rarity.Common));
 		// The next box waits for its own tap.
@@ -83,7 +72,7 @@ public class BoxTests
 		SaveData.Coins = 250;
 		int mark = Upsight.customEvents.Count;
 		TestGame.Run("call PanelManager.Transition Store On", "frames 2", "call UI/Panel_Store/Item_origami_simple.PurchaseItem", "wait 10");
-		Assert.True(IsOn(PanelID.CaptureResults));
+		Assert.Equal("On", TestGame.Screen(PanelID.CaptureResults));
 		Assert.Equal(new[] { "StoreCoins", "StoreCoins", "StoreCoins" }, Sources(mark));
 		Assert.Equal(0, Gatcha.Inst.GetNumChests(Rarity.Common));
 
@@ -112,14 +101,14 @@ public class BoxTests
 		// A01F needs one duplicate for its next level: the second waits until it has evolved.
 		Assert.Equal(1, SaveData.GetAllyLevelProgress("A01F"));
 		Assert.Equal(1, SaveData.GetPendingCharacterDuplicates("A01F"));
-		Assert.Equal("Wave Dragon", Text(TextField.DataField.CapturedAlly_Name));
-		Assert.Equal("Legendary", Text(TextField.DataField.CapturedAlly_Rarity));
+		Assert.Equal("Wave Dragon", TextField.GetValue(TextField.DataField.CapturedAlly_Name));
+		Assert.Equal("Legendary", TextField.GetValue(TextField.DataField.CapturedAlly_Rarity));
 
 		// An ally from the daily store counts as a duplicate too.
 		Gatcha.Inst.Capture("A08F");
 		TestGame.Run("wait 3");
 		Assert.Equal(1, SaveData.GetAllyLevelProgress("A08F"));
-		Assert.Equal("1/2", Text(TextField.DataField.CapturedAlly_LevelProgress));
+		Assert.Equal("1/2", TextField.GetValue(TextField.DataField.CapturedAlly_LevelProgress));
 	}
 
 	[Fact]
@@ -156,21 +145,21 @@ public class BoxTests
 		SaveData.SetCaptured("A04W");
 		// Character select waits for story level 10.
 		TestGame.Run("call CharacterManager.OpenCharSelect 0", "frames 1");
-		Assert.False(IsOn(PanelID.Allies));
+		Assert.NotEqual("On", TestGame.Screen(PanelID.Allies));
 		SaveData.StoryLevel = 10;
 		TestGame.Run("call CharacterManager.OpenCharSelect 0", "frames 1");
-		Assert.True(IsOn(PanelID.Allies));
+		Assert.Equal("On", TestGame.Screen(PanelID.Allies));
 		// Captured allies first, the highest tier of them selected.
 		var list = CharacterManager.Inst.buttonHolder.Cast<Transform>().Select(t => t.GetComponent<UIAllyButton>().AllyVariant.code).ToList();
 		Assert.Equal(new[] { "A01F", "A02W", "A04W" }, list.Take(3).OrderBy(c => c));
 		Assert.Equal(CharacterManager.Inst.NumAllies, UI.Inst.allyScrollSnap.numElements);
 		Assert.Equal("A04W", CharacterManager.Inst.SelectedAlly.code);
-		Assert.Equal("4", Text(TextField.DataField.SelectedAlly_Attack));
+		Assert.Equal("4", TextField.GetValue(TextField.DataField.SelectedAlly_Attack));
 
 		TestGame.Run("call CharacterManager.EquipAlly", "frames 1");
 		Assert.Equal("A04W", SaveData.GetSelectedAllyCode(0));
 		Assert.Equal("A04W", UiHookup<AllyIconField.DataField, UIAllyButton, CharacterVariant>.GetValue(AllyIconField.DataField.Ally1).code);
-		Assert.True(IsOn(PanelID.LevelSelect));
+		Assert.Equal("On", TestGame.Screen(PanelID.LevelSelect));
 
 		// The same ally cannot fill a second slot.
 		TestGame.Run("call CharacterManager.OpenCharSelect 1", "frames 1", "call CharacterManager.EquipAlly");
@@ -197,7 +186,7 @@ public class BoxTests
 
 		TestGame.Run("call CharacterManager.LevelCharacter", "wait 2");
 		Assert.Equal(0, SaveData.GetAllyLevel("A01F"));
-		Assert.True(IsOn(PanelID.StoreCoins));
+		Assert.Equal("On", TestGame.Screen(PanelID.StoreCoins));
 
 		SaveData.Coins = 150;
 		TestGame.Run("call CharacterManager.LevelCharacter", "wait 2");
@@ -207,12 +196,12 @@ public class BoxTests
 		// Both waiting duplicates count toward level 3, which needs two.
 		Assert.Equal(2, SaveData.GetAllyLevelProgress("A01F"));
 		Assert.Equal(0, SaveData.GetPendingCharacterDuplicates("A01F"));
-		Assert.Equal("2", Text(TextField.DataField.SelectedAlly_Level));
+		Assert.Equal("2", TextField.GetValue(TextField.DataField.SelectedAlly_Level));
 
 		SaveData.Coins = 250;
 		TestGame.Run("call CharacterManager.LevelCharacter", "wait 2");
 		Assert.Equal(2, SaveData.GetAllyLevel("A01F"));
 		Assert.Equal(EnableStateSwitch.State.Maxed, UiHookup<EnableStateSwitch.DataField, GameObject, EnableStateSwitch.State>.GetValue(EnableStateSwitch.DataField.AllyEvolvable));
-		Assert.Equal("Level Maxed", Text(TextField.DataField.SelectedAlly_LevelProgress));
+		Assert.Equal("Level Maxed", TextField.GetValue(TextField.DataField.SelectedAlly_LevelProgress));
 	}
 }

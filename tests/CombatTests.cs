@@ -15,9 +15,7 @@ public class CombatTests
 		PlayerPrefs.SetInt("StoryLevel", storyLevel);
 		PlayerPrefs.SetInt("PrevStoryLevel", storyLevel);
 		for (int i = 0; i < allies.Length; i++) SaveData.SetSelectedAlly(i, allies[i]);
-		NUF.Inst.debugSkipNuf = true;
-		TestGame.Run("call Map.SelectChapter 0", "wait 2", "call " + node + ".Selected", "wait 1");
-		for (int i = 0; i < 8 && !Game.GameStarted; i++) TestGame.Run("call Story.Continue", "wait 1");
+		TestGame.PlayThroughStory(node);
 		TestGame.Run("wait 2");
 	}
 

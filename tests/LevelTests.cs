@@ -7,13 +7,9 @@ using Xunit;
 
 public class LevelTests
 {
-	// Selects a node of the first chapter and taps through its story until the round starts; the
-	// in-game tutorial (its own issue) is switched off by the game's debug switch.
 	static void Play(string node)
 	{
-		NUF.Inst.debugSkipNuf = true;
-		TestGame.Run("call Map.SelectChapter 0", "wait 2", "call " + node + ".Selected", "wait 1");
-		for (int i = 0; i < 8 && !Game.GameStarted; i++) TestGame.Run("call Story.Continue", "wait 1");
+		TestGame.PlayThroughStory(node);
 		TestGame.Run("wait 2");
 	}
 
@@ -29,12 +25,6 @@ public class LevelTests
 		Game.Turn = ((TurnAttackSegment)Levels.Inst.CurrentSegment).MatchLimit;
 		Swap();
 		TestGame.Run("wait " + wait);
-	}
-
-	static string Screen(PanelID id)
-	{
-		Panel p = PanelManager.Inst.GetPanel(id);
-		return p.gameObject.activeSelf ? p.anim.LastPlayed : "inactive";
 	}
 
 	static void Back()
@@ -54,7 +44,7 @@ public class LevelTests
 		Game.SetScore(1000);
 		LastMove(15);
 		Assert.True(Board.Inst.BonusesSpawned);
-		Assert.Equal("Win", Screen(PanelID.LevelComplete));
+		Assert.Equal("Win", TestGame.Screen(PanelID.LevelComplete));
 		Assert.Equal(3, SaveData.GetLevelStars(0));
 		Assert.True(SaveData.GetHiScore(0) >= 1000);
 		Assert.Equal(1, SaveData.StoryLevel);
@@ -74,17 +64,17 @@ public class LevelTests
 		TestGame.Boot(TestGame.NewDir());
 		Play("Node00");
 		LastMove(6);
-		Assert.Equal("Lose", Screen(PanelID.LevelComplete));
+		Assert.Equal("Lose", TestGame.Screen(PanelID.LevelComplete));
 		Assert.True(Game.Inst.EndOfRound);
 		Assert.Equal(0, SaveData.GetLevelStars(0));
 		Assert.Equal(0, SaveData.StoryLevel);
 
 		TestGame.Run("call Store.BuyBuffedRetry", "wait 1");
-		Assert.Equal("Lose", Screen(PanelID.LevelComplete));
+		Assert.Equal("Lose", TestGame.Screen(PanelID.LevelComplete));
 		SaveData.Gems = 20;
 		TestGame.Run("call Store.BuyBuffedRetry", "wait 1");
 		Assert.Equal(8, SaveData.Gems);
-		Assert.NotEqual("Lose", Screen(PanelID.LevelComplete));
+		Assert.NotEqual("Lose", TestGame.Screen(PanelID.LevelComplete));
 		Assert.False(Game.Inst.EndOfRound || Game.EorScreenOn || Game.SelectionLocked);
 		Assert.Equal(5, Board.Inst.TurnsLeft);
 		Swap();
@@ -103,7 +93,7 @@ public class LevelTests
 		Assert.InRange(left, 50f, 60f);
 		Back();
 		Assert.True(Game.Paused);
-		Assert.Equal("On", Screen(PanelID.Pause));
+		Assert.Equal("On", TestGame.Screen(PanelID.Pause));
 		TestGame.Run("wait 5");
 		Assert.True(Board.Inst.TimeLeft >= left - 0.1f);
 		Back();
@@ -111,7 +101,7 @@ public class LevelTests
 
 		TestGame.Run("wait 62");
 		Assert.Equal(0f, Board.Inst.TimeLeft);
-		Assert.Equal("Lose", Screen(PanelID.LevelComplete));
+		Assert.Equal("Lose", TestGame.Screen(PanelID.LevelComplete));
 		Assert.Equal(1, SaveData.StoryLevel);
 		SaveData.Helmets = 1;
 		TestGame.Run("call Store.HelmetBuffedRetry", "wait 1");
@@ -138,7 +128,7 @@ public class LevelTests
 		TestGame.Run("touch 6 2 6 3", "wait 3");
 		Assert.True(((OrigamiSegment)Levels.Inst.CurrentSegment).IsWon);
 		TestGame.Run("wait 15");
-		Assert.Equal("Win", Screen(PanelID.LevelComplete));
+		Assert.Equal("Win", TestGame.Screen(PanelID.LevelComplete));
 		Assert.True(SaveData.IsCaptured("A12S"));
 		Assert.Equal(4, SaveData.StoryLevel);
 	}
@@ -156,7 +146,7 @@ public class LevelTests
 		Game.SetScore(400);
 		Assert.Equal(1, Game.CurrentStars);
 		LastMove(15);
-		Assert.Equal("Win", Screen(PanelID.LevelComplete));
+		Assert.Equal("Win", TestGame.Screen(PanelID.LevelComplete));
 		Assert.Equal(3, SaveData.GetLevelStars(0));
 		Assert.Equal(5000, SaveData.GetHiScore(0));
 		Assert.Equal(1, SaveData.StoryLevel);

@@ -12,9 +12,7 @@ public class ModeTests
 	{
 		TestGame.Boot(TestGame.NewDir());
 		SaveData.StoryLevel = SaveData.PrevStoryLevel = level;
-		NUF.Inst.debugSkipNuf = true;
-		TestGame.Run("call Map.SelectChapter 0", "wait 2", "call Node0" + level + ".Selected", "wait 1");
-		for (int i = 0; i < 8 && !Game.GameStarted; i++) TestGame.Run("call Story.Continue", "wait 1");
+		TestGame.PlayThroughStory("Node0" + level);
 		Level data = Levels.Inst.CurrentLevel;
 		data.cascadeChance = 0;
 		Levels.LevelLookup[data.code] = data;
@@ -30,12 +28,6 @@ public class ModeTests
 		string printed = TestGame.Run("touch " + m.fromTile.r + " " + m.fromTile.c + " " + m.toTile.r + " " + m.toTile.c, "wait 2.5");
 		for (int i = 0; i < 10 && Game.SelectionLocked && !Game.Inst.EndOfRound; i++) printed += TestGame.Run("wait 0.5");
 		return printed;
-	}
-
-	static string Screen()
-	{
-		Panel p = PanelManager.Inst.GetPanel(PanelID.LevelComplete);
-		return p.gameObject.activeSelf ? p.anim.LastPlayed : "inactive";
 	}
 
 	[Fact]
@@ -57,7 +49,7 @@ public class ModeTests
 		Assert.InRange(Board.Inst.TimeLeft, left - 1f, left);
 		for (int i = 0; i < 10 && seg.CurrentObstacle != null; i++) Match(Element.Water);
 		TestGame.Run("wait 20");
-		Assert.Equal("Win", Screen());
+		Assert.Equal("Win", TestGame.Screen(PanelID.LevelComplete));
 		Assert.Equal(6, SaveData.StoryLevel);
 	}
 
@@ -76,7 +68,7 @@ public class ModeTests
 		TestGame.Run("wait 10");
 		Assert.True(seg.FogT.localPosition.x > fog);
 		TestGame.Run("wait 20");
-		Assert.Equal("Lose", Screen());
+		Assert.Equal("Lose", TestGame.Screen(PanelID.LevelComplete));
 		Assert.Equal("Fail", Player.Character.characterAnim.LastPlayed);
 		Assert.Equal(UI.Inst.characterPosX, seg.FogT.localPosition.x, 2);
 		Assert.Equal(Player.Character.T.position.x, seg.WashiT.position.x, 2);
@@ -99,7 +91,7 @@ public class ModeTests
 		}
 		Assert.True(seg.IsWon);
 		TestGame.Run("wait 20");
-		Assert.Equal("Win", Screen());
+		Assert.Equal("Win", TestGame.Screen(PanelID.LevelComplete));
 		Assert.Equal(7, SaveData.StoryLevel);
 	}
 
@@ -111,7 +103,7 @@ public class ModeTests
 		Match(Element.Fire);
 		TestGame.Run("wait 5");
 		Assert.False(seg.IsWon);
-		Assert.Equal("Lose", Screen());
+		Assert.Equal("Lose", TestGame.Screen(PanelID.LevelComplete));
 		Assert.Equal("Fail", Player.Character.characterAnim.LastPlayed);
 	}
 
@@ -124,7 +116,7 @@ public class ModeTests
 		Assert.Equal("0", TextField.GetValue(TextField.DataField.MatchesRequiredB));
 		Assert.True(Board.Inst.TimeLeft > 0);
 		TestGame.Run("wait 20");
-		Assert.Equal("Win", Screen());
+		Assert.Equal("Win", TestGame.Screen(PanelID.LevelComplete));
 	}
 
 	[Fact]
@@ -148,7 +140,7 @@ public class ModeTests
 		printed += TestGame.Run("wait 20");
 		Assert.Equal(Element.Empty, seg.CurrentElementRequired);
 		Assert.DoesNotContain("Exception", printed);
-		Assert.Equal("Win", Screen());
+		Assert.Equal("Win", TestGame.Screen(PanelID.LevelComplete));
 		Assert.Equal(9, SaveData.StoryLevel);
 	}
 
@@ -159,7 +151,7 @@ public class ModeTests
 		Assert.InRange(Board.Inst.TimeLeft, 55f, 60f);
 		TestGame.Run("wait 62");
 		Assert.Equal(0, seg.CurrentMember);
-		Assert.Equal("Lose", Screen());
+		Assert.Equal("Lose", TestGame.Screen(PanelID.LevelComplete));
 		Assert.Equal(8, SaveData.StoryLevel);
 	}
 }

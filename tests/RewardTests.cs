@@ -8,7 +8,6 @@ using Xunit;
 
 public class RewardTests
 {
-	static string Text(TextField.DataField f) { return UiHookup<TextField.DataField, UnityEngine.UI.Text, string>.GetValue(f); }
 	static bool Shown(PanelID id) { return PanelManager.Inst.Panels.Any(p => p.id == id && p.gameObject.activeSelf && p.anim.LastPlayed != "Off"); }
 	static string Anim(string path) { return GameObject.Find(path).GetComponent<RewardButton>().anim.LastPlayed; }
 
@@ -145,7 +144,7 @@ public class RewardTests
 		SaveData.Notes = 15;
 		PlayMusic(p => p.TimeLeft < GachaGame.Inst.thresholdForPerfect / 2);
 		Assert.Equal(5, SaveData.Notes);
-		Assert.Equal("100%", Text(TextField.DataField.GachaPercentage));
+		Assert.Equal("100%", TextField.GetValue(TextField.DataField.GachaPercentage));
 		Assert.All(GachaGame.Inst.starAnims, a => Assert.Equal("Complete", a.LastPlayed));
 		Assert.True(Shown(PanelID.MusicResults));
 		Assert.InRange(SaveData.Gems, 5, 10);
@@ -161,7 +160,7 @@ public class RewardTests
 		SaveData.Notes = 20;
 		int paper = SaveData.Paper;
 		PlayMusic(p => p.TimeLeft > 0.5f);
-		Assert.Equal("50%", Text(TextField.DataField.GachaPercentage));
+		Assert.Equal("50%", TextField.GetValue(TextField.DataField.GachaPercentage));
 		// One star pays coins, credited as coins.
 		Assert.InRange(SaveData.Coins, 20, 40);
 		Assert.Equal(paper, SaveData.Paper);
@@ -169,8 +168,8 @@ public class RewardTests
 
 		string log = TestGame.Run("call Store.BuyGatchaGame", "wait 20");
 		Assert.DoesNotContain("Exception", log);
-		Assert.Equal("0%", Text(TextField.DataField.GachaPercentage));
-		Assert.Equal("0", Text(TextField.DataField.GachaReward));
+		Assert.Equal("0%", TextField.GetValue(TextField.DataField.GachaPercentage));
+		Assert.Equal("0", TextField.GetValue(TextField.DataField.GachaReward));
 	}
 
 	[Fact]
@@ -195,13 +194,13 @@ public class RewardTests
 		Reward[] rewards = EffortChest.CurrentRewards.ToArray();
 		Assert.NotEmpty(rewards);
 		Assert.True(Shown(PanelID.LevelComplete));
-		Assert.Equal("REWARD!", Text(TextField.DataField.VictoryText));
+		Assert.Equal("REWARD!", TextField.GetValue(TextField.DataField.VictoryText));
 		TestGame.Run("wait 12");
 		Assert.Equal(coins + rewards.Where(r => r.type == RewardType.Coins).Sum(r => r.amount), SaveData.Coins);
 		Assert.Equal(gems + rewards.Where(r => r.type == RewardType.Gems).Sum(r => r.amount), SaveData.Gems);
 		Assert.Equal(0, EffortChest.Inst.S_Progress);
 		Assert.Equal("Ready", EffortChest.Inst.anim.LastPlayed);
-		Assert.Equal("VICTORY!", Text(TextField.DataField.VictoryText));
+		Assert.Equal("VICTORY!", TextField.GetValue(TextField.DataField.VictoryText));
 		Assert.False(Shown(PanelID.LevelComplete));
 	}
 
@@ -217,7 +216,7 @@ public class RewardTests
 		Assert.NotNull(SpecialEvent.ShaderColor);
 		Assert.True(SpecialEvent.SpriteLookup.ContainsKey(ImageField.DataField.SPECIAL_Gachabox_common));
 		Assert.True(SpecialEvent.BoxLookup.ContainsKey(Rarity.Common));
-		Assert.Equal("Easter Hunt", Text(TextField.DataField.SPECIAL_PopupTitle));
+		Assert.Equal("Easter Hunt", TextField.GetValue(TextField.DataField.SPECIAL_PopupTitle));
 		Assert.Contains("A20M", CharacterManager.AllyLookup.Keys);
 		Assert.True(Shown(PanelID.SpecialEvent));
 

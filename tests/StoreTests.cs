@@ -5,17 +5,6 @@ using Xunit;
 
 public class StoreTests
 {
-	static bool IsOn(PanelID id)
-	{
-		Panel panel = PanelManager.Inst.GetPanel(id);
-		return panel.gameObject.activeSelf && panel.anim.LastPlayed == "On";
-	}
-
-	static string Text(TextField.DataField field)
-	{
-		return UiHookup<TextField.DataField, UnityEngine.UI.Text, string>.GetValue(field);
-	}
-
 	[Fact]
 	public void PaperRefillsOneUnitPerIntervalAcrossARestartUpToTheLimit()
 	{
@@ -27,13 +16,13 @@ public class StoreTests
 		SaveData.LastEnergyDrop = DateTime.Now.AddMinutes(-75);
 		TestGame.Boot(dir);
 		Assert.Equal(3, SaveData.Paper);
-		Assert.StartsWith("14:", Text(TextField.DataField.TimeTilEnergyDrop));
-		Assert.Equal("3/5", Text(TextField.DataField.EnergyAndLimit));
+		Assert.StartsWith("14:", TextField.GetValue(TextField.DataField.TimeTilEnergyDrop));
+		Assert.Equal("3/5", TextField.GetValue(TextField.DataField.EnergyAndLimit));
 
 		SaveData.LastEnergyDrop = DateTime.Now.AddHours(-10);
 		TestGame.Run("frames 1");
 		Assert.Equal(5, SaveData.Paper);
-		Assert.Equal("", Text(TextField.DataField.TimeTilEnergyDrop));
+		Assert.Equal("", TextField.GetValue(TextField.DataField.TimeTilEnergyDrop));
 		// At the cap the clock restarts from now, not from the last unit.
 		Assert.True(DateTime.Now - SaveData.LastEnergyDrop < TimeSpan.FromMinutes(1));
 	}
@@ -44,8 +33,8 @@ public class StoreTests
 		TestGame.Boot(TestGame.NewDir());
 		SaveData.Paper = 0;
 		TestGame.Run("call Map.SelectChapter 0", "call MapNode.Selected", "call Story.Continue", "frames 2");
-		Assert.True(IsOn(PanelID.RefillEnergy));
-		Assert.Equal("10", Text(TextField.DataField.Meta_GemsForEnergyRefill));
+		Assert.Equal("On", TestGame.Screen(PanelID.RefillEnergy));
+		Assert.Equal("10", TextField.GetValue(TextField.DataField.Meta_GemsForEnergyRefill));
 		Assert.Equal(10, SaveData.Gems);
 		Assert.Equal(1, PlayerPrefs.GetInt("MenuTutorialShownOutOfPaper"));
 		Assert.False(Game.GameStarted);
@@ -53,14 +42,14 @@ public class StoreTests
 		TestGame.Run("call Store.BuyEnergyRefill", "frames 1");
 		Assert.Equal(5, SaveData.Paper);
 		Assert.Equal(0, SaveData.Gems);
-		Assert.False(IsOn(PanelID.RefillEnergy));
+		Assert.NotEqual("On", TestGame.Screen(PanelID.RefillEnergy));
 
 		// The gift comes once; without gems the refill sends the player to the gem store.
 		SaveData.Paper = 0;
 		TestGame.Run("wait 1", "call Story.Continue", "call Store.BuyEnergyRefill", "frames 2");
 		Assert.Equal(0, SaveData.Gems);
 		Assert.Equal(0, SaveData.Paper);
-		Assert.True(IsOn(PanelID.StoreGems));
+		Assert.Equal("On", TestGame.Screen(PanelID.StoreGems));
 	}
 
 	[Fact]
@@ -76,7 +65,7 @@ public class StoreTests
 
 		TestGame.Run("call UI/Panel_StoreCoins/Item_coins_500.PurchaseItem", "frames 2");
 		Assert.Equal("Need More Gems", PopupGeneric.instance.header.text);
-		Assert.True(IsOn(PanelID.StoreGems));
+		Assert.Equal("On", TestGame.Screen(PanelID.StoreGems));
 		Assert.Equal(0, SaveData.Coins);
 		Assert.False(StoreItem.Purchasing);
 
@@ -94,13 +83,13 @@ public class StoreTests
 
 		// Boost refill: swords come 1 and 3 for gems, 5 for 400 coins.
 		TestGame.Run("call Boosts.BuyBoost 1", "call Store.BuyBoosts 2", "frames 1");
-		Assert.Equal("400", Text(TextField.DataField.BoostRefillcost3));
+		Assert.Equal("400", TextField.GetValue(TextField.DataField.BoostRefillcost3));
 		Assert.Equal(0, SaveData.Coins);
 		Assert.Equal(6, SaveData.Swords);
 		TestGame.Run("call Boosts.BuyBoost 1", "call Store.BuyBoosts 1", "frames 1");
 		Assert.Equal(6, SaveData.Swords);
 		Assert.Equal(5, SaveData.Gems);
-		Assert.True(IsOn(PanelID.RefillBoosts));
+		Assert.Equal("On", TestGame.Screen(PanelID.RefillBoosts));
 	}
 
 	[Fact]
@@ -142,36 +131,36 @@ public class StoreTests
 		TestGame.Boot(TestGame.NewDir());
 		SaveData.StoryLevel = 5;
 		TestGame.Run("call UI.CheckFppPopup", "frames 1");
-		Assert.True(IsOn(PanelID.FPPPromo0));
+		Assert.Equal("On", TestGame.Screen(PanelID.FPPPromo0));
 		// The starter variant is drawn once by the #StarterPackChances weights.
 		int variant = SaveData.CurrentStarterPackVariant;
 		string id = new[] { "starter_pack", "beetle_pack", "monkey_pack" }[variant];
 		Assert.Equal(id, MonoSingleton<PromoLadder>.Inst.fppStoreItem.productID);
-		Assert.StartsWith("0:19:", Text(TextField.DataField.PromoTimer));
+		Assert.StartsWith("0:19:", TextField.GetValue(TextField.DataField.PromoTimer));
 
 		TestGame.Run("call PromoLadder.HidePopup", "wait 1", "pause", "resume", "pause", "resume", "call Map.SelectChapter 0", "frames 1");
-		Assert.False(IsOn(PanelID.FPPPromo0));
+		Assert.NotEqual("On", TestGame.Screen(PanelID.FPPPromo0));
 		TestGame.Run("pause", "resume", "call Map.SelectChapter 0", "frames 1");
-		Assert.True(IsOn(PanelID.FPPPromo0));
+		Assert.Equal("On", TestGame.Screen(PanelID.FPPPromo0));
 		Assert.Equal(3, SaveData.AppResumes);
 
 		// The third lost round while the timer runs brings the offer back with the defeat text.
 		TestGame.Run("call PromoLadder.HidePopup", "call Game.EndRound false", "call Game.EndRound false", "wait 2");
-		Assert.False(IsOn(PanelID.FPPPromo0));
+		Assert.NotEqual("On", TestGame.Screen(PanelID.FPPPromo0));
 		TestGame.Run("call Game.EndRound false", "wait 2");
-		Assert.True(IsOn(PanelID.FPPPromo0));
-		Assert.Equal("Need a hand?", Text(TextField.DataField.FPPText));
+		Assert.Equal("On", TestGame.Screen(PanelID.FPPPromo0));
+		Assert.Equal("Need a hand?", TextField.GetValue(TextField.DataField.FPPText));
 
 		IAP.SetNextPurchaseResult(true);
 		TestGame.Run("frames 2", "call UI/Panel_FPPPromo0/Item_starter_pack.PurchaseItem 0", "frames 1");
 		Assert.Equal(new[] { 120, 170, 250 }[variant], SaveData.Gems);
 		Assert.Equal(1, SaveData.CurrentPromoLevel);
 		Assert.True(SaveData.FppPurchase);
-		Assert.False(IsOn(PanelID.FPPPromo0));
+		Assert.NotEqual("On", TestGame.Screen(PanelID.FPPPromo0));
 
 		// The next map opening offers the one-time kicker of the pack that was bought.
 		TestGame.Run("wait 8", "call Map.SelectChapter 0", "frames 1");
-		Assert.True(IsOn(PanelID.FPPKicker));
+		Assert.Equal("On", TestGame.Screen(PanelID.FPPKicker));
 		Assert.Equal(id + "_kicker", MonoSingleton<PromoLadder>.Inst.kickerStoreItem.productID);
 		Assert.False(SaveData.ShowKickerOnMapOpen);
 	}

@@ -49,6 +49,22 @@ public static class TestGame
 		return Board.Inst.Tiles;
 	}
 
+	/// <summary>Opens a first-chapter node and taps through its story until the round starts; the
+	/// in-game tutorial (its own issue) is switched off by the game's debug switch.</summary>
+	public static void PlayThroughStory(string node)
+	{
+		NUF.Inst.debugSkipNuf = true;
+		Run("call Map.SelectChapter 0", "wait 2", "call " + node + ".Selected", "wait 1");
+		for (int i = 0; i < 8 && !Game.GameStarted; i++) Run("call Story.Continue", "wait 1");
+	}
+
+	/// <summary>A panel's state: the clip it last played, or "inactive".</summary>
+	public static string Screen(PanelID id)
+	{
+		Panel p = PanelManager.Inst.GetPanel(id);
+		return p.gameObject.activeSelf ? p.anim.LastPlayed : "inactive";
+	}
+
 	/// <summary>Runs host commands, one a line, and returns what they printed.</summary>
 	public static string Run(params string[] lines)
 	{
