@@ -70,7 +70,8 @@ public class AttackQueue : MonoSingleton<AttackQueue> {
 
     //Other Attacks
     public static bool PendingTrap { get; internal set; }
-    public static bool PendingEnemyAttack {get;set;}
+    // The enemy's move is queued or under way: its own round end hands input back.
+    public static bool PendingEnemyAttack { get { return Queue != null && Inst.ContainsEnemyAttack || AttackInProgress && CurrentAttack is EnemyAttack; } }
 
 	void Start (){
 		AttackInProgress = false;

@@ -475,7 +475,7 @@ public partial class Board : MonoSingleton<Board> {
                         SpawnRandomCloud();
                     Traps.CloudDestroyed = CloudSpawned = false;
                 }
-                if(!PlayerMatchMade) {
+                if(!PlayerMatchMade && !AttackQueue.PendingEnemyAttack) {
                     Game.SelectionLocked = false;
                 }
                 Boosts.Inst.TurnAfterBoost = false;

@@ -30,6 +30,7 @@ public class EnemyAttack : IAttack
 			move = ((CombatSegment)Levels.Inst.CurrentSegment).GetEnemyMatch();
 		}
 
+		AttackQueue.AttackInProgress = false;
 		if (move != null)
 		{
 			AttackQueue.EnemyTurn = true;
@@ -41,6 +42,5 @@ public class EnemyAttack : IAttack
 			Board.Inst.SetDarken(DarkenatorType.Board, false);
 			Game.Inst.SelectionReady();
 		}
-		AttackQueue.AttackInProgress = false;
 	}
 }

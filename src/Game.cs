@@ -356,8 +356,9 @@ public class Game : MonoSingleton<Game>
 	public void SelectionReady()
 	{
 		// A bomb trap that went off at the turn's end leaves its tile empty until the board drops
-		// a block in; that drop's own round end opens input.
-		if (MonoSingleton<Board>.Inst.Tiles.Any(row => row.Any(t => !t.CurrentBlock))) return;
+		// a block in; that drop's own round end opens input. While the enemy's move is still to
+		// come, its own round end does.
+		if (MonoSingleton<Board>.Inst.Tiles.Any(row => row.Any(t => !t.CurrentBlock)) || AttackQueue.PendingEnemyAttack) return;
 		SelectionLocked = false;
 		UpdateHint();
 		// A tutorial panel waiting for a match moves on once the board is ready again.

@@ -323,7 +323,8 @@ public class Player : MonoSingleton<Player>
 					Character.characterAnim.SetTrigger("In");
 				
 					Board.Inst.SetDarken(DarkenatorType.Board, false);
-                    Game.Inst.SelectionReady();
+                    // A move made before the ally fell hands input back at its own round end.
+                    if (!Board.PlayerMatchMade) Game.Inst.SelectionReady();
 
                     //RoundStates can hinder the UI value, set it back
                     MonoSingleton<UI>.Inst.playerAbilityBar.NormalisedValue = cache;

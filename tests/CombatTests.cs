@@ -104,6 +104,45 @@ public class CombatTests
 	}
 
 	[Fact]
+	public void InputStaysClosedUntilTheEnemyHasAnsweredTheMoveWhenAnAllyFallsOrTheBoardIsWiped()
+	{
+		Func<bool> answered = () =>
+		{
+			for (int f = 0; f < 1200 && Game.SelectionLocked && !AttackQueue.EnemyTurn; f++) Engine.RunFrames(1);
+			return AttackQueue.EnemyTurn;
+		};
+		// The enemy's last hit is still on its way when the player moves, and it fells the ally; the
+		// next one comes in after the move has played out (1 s) or while it still runs (0.6 s).
+		foreach (float delay in new[] { 1f, 0.6f })
+		{
+			TestGame.Boot(TestGame.NewDir());
+			Play("Node09", 9, "A01F", "A02W");
+			UI.Inst.EorDelay = delay;
+			Player.Health = 1;
+			UI.Inst.enemyAbilityBar.PendingDamage = 1;
+			Game.Inst.EnemyAttack();
+			Move(Element.Fire, false);
+			Assert.True(answered());
+			Assert.True(Wait(() => !Game.SelectionLocked));
+			Assert.Equal("Ember Fox", Player.Character.Variant.name);
+		}
+
+		// A board left with no move is wiped while the enemy's move waits: the wipe's end does not
+		// open input either. A swap made as soon as input opens plays out.
+		Move(Element.Fire, false);
+		Assert.True(Wait(() => AttackQueue.AttackInProgress && AttackQueue.CurrentAttack is EnemyAttack));
+		Board.Inst.Wipe(false, true);
+		Assert.True(answered());
+		Settle();
+		Move(Element.Fire);
+
+		// A stunned enemy skips its move and hands input straight back.
+		Enemy.StunnedTurnsLeft = 1;
+		Move(Element.Fire);
+		Assert.True(AttackQueue.EnemyTurnSkipped);
+	}
+
+	[Fact]
 	public void FullBarFiresTheAllysSpecial()
 	{
 		TestGame.Boot(TestGame.NewDir());
