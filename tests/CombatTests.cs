@@ -44,8 +44,6 @@ public class CombatTests
 		return done();
 	}
 
-	static string Screen() { return PanelManager.Inst.GetPanel(PanelID.LevelComplete).anim.LastPlayed; }
-
 	static TrapBlocker Bomb()
 	{
 		foreach (Tile[] row in Board.Inst.Tiles)
@@ -77,7 +75,7 @@ public class CombatTests
 		}
 		Assert.Equal(new[] { 30, 35, 60 }, healths);
 		Assert.Equal(GameState.GameOver, Game.State);
-		Assert.True(Wait(() => Screen() == "Win"));
+		Assert.True(Wait(() => TestGame.Screen(PanelID.LevelComplete) == "Win"));
 		Assert.Equal(10, SaveData.StoryLevel);
 	}
 
@@ -99,7 +97,7 @@ public class CombatTests
 		UI.Inst.enemyAbilityBar.Fill();
 		Move(Element.Fire);
 		Assert.Equal(GameState.GameOver, Game.State);
-		Assert.True(Wait(() => Screen() == "Lose"));
+		Assert.True(Wait(() => TestGame.Screen(PanelID.LevelComplete) == "Lose"));
 		Assert.Equal(9, SaveData.StoryLevel);
 	}
 
