@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Heyzap;
 using System;
+using System.Globalization;
 using CustomUtils;
 
 public class AdHandler : MonoSingleton<AdHandler>
@@ -176,7 +177,7 @@ public class AdHandler : MonoSingleton<AdHandler>
 			// Columns alternate: column 0 is a label, then each group takes a pair. With 7
 			// columns, (7-1)/2 = 3 groups, and the chances are read from columns 1, 3 and 5.
 			for (int i = 0; i < (chanceArray.Length - 1) / 2; i++)
-				splitGroupList.Add(float.Parse(chanceArray[(i * 2) + 1]));
+				splitGroupList.Add(float.Parse(chanceArray[(i * 2) + 1], CultureInfo.InvariantCulture));
 
 			// The group is rolled only once and saved in PlayerPrefs, so the player stays in it
 			// across sessions.
@@ -220,11 +221,11 @@ public class AdHandler : MonoSingleton<AdHandler>
 
 		InGameGameTriggerMovesThreshold = int.Parse(split[additionalVariableIndex++].Split(',')[(S_SplitGroup * 2) + 1]);
 		InGameGameTriggerTimeThreshold = int.Parse(split[additionalVariableIndex++].Split(',')[(S_SplitGroup * 2) + 1]);
-		InGameGameTriggerHealthThreshold = float.Parse(split[additionalVariableIndex++].Split(',')[(S_SplitGroup * 2) + 1]);
+		InGameGameTriggerHealthThreshold = float.Parse(split[additionalVariableIndex++].Split(',')[(S_SplitGroup * 2) + 1], CultureInfo.InvariantCulture);
 
 		inGameGameMovesReward = int.Parse(split[additionalVariableIndex++].Split(',')[(S_SplitGroup * 2) + 1]);
 		inGameGameTimeReward = int.Parse(split[additionalVariableIndex++].Split(',')[(S_SplitGroup * 2) + 1]);
-		inGameGameHealthPctReward = float.Parse(split[additionalVariableIndex++].Split(',')[(S_SplitGroup * 2) + 1]);
+		inGameGameHealthPctReward = float.Parse(split[additionalVariableIndex++].Split(',')[(S_SplitGroup * 2) + 1], CultureInfo.InvariantCulture);
 
 		// Clears the one-use-per-round lock whenever values are reloaded.
 		lanternUsedThisRound = false;

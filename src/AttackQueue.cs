@@ -112,6 +112,7 @@ public class AttackQueue : MonoSingleton<AttackQueue> {
 	public void ClearQueue (){
         if (queueCoroutine != null) {
             AttackInProgress = false;
+            QueueActive = false;
             StopCoroutine(queueCoroutine);
 
             // Stopping the runner skips its own decrement, so it is done here; the guard keeps the
@@ -134,7 +135,7 @@ public class AttackQueue : MonoSingleton<AttackQueue> {
 
         while (Queue.Count > 0) {
 			CurrentAttack = Queue.Dequeue ();
-			QueueActive = false;
+			QueueActive = true;
 			AttackInProgress = true;
 
 			StartCoroutine (attackCoroutine = CurrentAttack.Trigger ());

@@ -1053,6 +1053,10 @@ public class Block : MonoBehaviour{
       traps.Clouds.Remove(CurrentTrapBlocker);
     }
 
+    if(trapType == TrapBlocker.Type.Lantern){
+      traps.Lanterns.Remove(CurrentTrapBlocker);
+    }
+
     // The clip is played from its start. Lantern, cloud and navigation use "Match" and the rest
     // use "Out".
     if(animate){

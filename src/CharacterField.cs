@@ -131,8 +131,8 @@ public class CharacterField : UiHookup<CharacterField.DataField, Character, Game
   /// frame still end up applied.
   /// </summary>
   public IEnumerator LateShaderUpdate(Character c, float v1, float v2) {
-    currentCharacter.GetComponent<ShareMaterial>().SetShader(v1, v2);
+    c.GetComponent<ShareMaterial>().SetShader(v1, v2);
     yield return new WaitForEndOfFrame();
-    currentCharacter.GetComponent<ShareMaterial>().SetShader(v1, v2);
+    c.GetComponent<ShareMaterial>().SetShader(v1, v2);
   }
 }

@@ -146,7 +146,7 @@ public class CharacterManager : MonoSingleton<CharacterManager>
             int numEvo = int.Parse(numEvoString);
             string newEvoName = Enemy.CharacterPrefab.name.Remove(Enemy.CharacterPrefab.name.Length - 1) 
                 + ((numEvo - 1 + (d_DebugCharEvoCounter += 1)) % 5 + 1);
-            Enemy.CharacterPrefab = RemoteOTA.GetCharacter(variant.prefabName, false);
+            Enemy.CharacterPrefab = RemoteOTA.GetCharacter(newEvoName, false);
         }
         character = Pooling.Instantiate(Enemy.CharacterPrefab, enemySpawnLocators[(int)stageSide])
             .GetComponent<Character>();
@@ -353,7 +353,7 @@ public class CharacterManager : MonoSingleton<CharacterManager>
             if (IsEquipped(button.AllyVariant.code) && ShowTicks)
             {
                 button.equippedState.SetActive(true);
-                if (SaveData.GetSelectedAllyCode(AllyNum) == button.AllyVariant.code)
+                if (SaveData.GetSelectedAllyCode(AllySelection) == button.AllyVariant.code)
                 {
                     EquippedButton = button;
                     // The equipped ally becomes the selected one only when no specific ally was

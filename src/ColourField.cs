@@ -134,13 +134,13 @@ public class ColourField : UiHookup<ColourField.DataField, Graphic, Color?> {
   }
 
   /// <summary>
-  /// Hide and show act on fieldGraphic, which only the Image and Text field types fill.
+  /// Hide and show act on this object, which holds the field's component whatever its type.
   /// </summary>
   public override void HideField() {
-    fieldGraphic.gameObject.SetActive(false);
+    gameObject.SetActive(false);
   }
 
   public override void ShowField() {
-    fieldGraphic.gameObject.SetActive(true);
+    gameObject.SetActive(true);
   }
 }

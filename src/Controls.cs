@@ -277,25 +277,25 @@ public class Controls : MonoSingleton<Controls>
       if(fromTile)
       {
         // Swap the tiles
-        Tile otherTile;
+        Tile otherTile = null;
         // The axis comes from the larger screen delta; a tie picks vertical. Screen y grows upward
         // while row grows downward, hence -1 for positive y.
         if(Mathf.Abs(touchDelta.x) > Mathf.Abs(touchDelta.y))
         {
           int n = fromTile.col + (touchDelta.x > 0 ? 1 : -1);
-          // A swap off the board edge returns early, leaving fromTile and SelectionInProgress set
-          // until the finger lifts.
-          if(n < 0 || n >= Settings.Inst.cols) return;
-          otherTile = Board.Inst.Tiles[fromTile.row][fromTile.col + (touchDelta.x > 0 ? 1 : -1)];
+          // A swap off the board edge leaves otherTile unset, so the drag snaps back.
+          if(n >= 0 && n < Settings.Inst.cols)
+            otherTile = Board.Inst.Tiles[fromTile.row][fromTile.col + (touchDelta.x > 0 ? 1 : -1)];
         }
-        else
+        // A release with no drag has no direction and snaps back as well.
+        else if(touchDelta.y != 0)
         {
           int n = fromTile.row + (touchDelta.y > 0 ? -1 : 1);
-          if(n < 0 || n >= Settings.Inst.rows) return;
-          otherTile = Board.Inst.Tiles[fromTile.row + (touchDelta.y > 0 ? -1 : 1)][fromTile.col];
+          if(n >= 0 && n < Settings.Inst.rows)
+            otherTile = Board.Inst.Tiles[fromTile.row + (touchDelta.y > 0 ? -1 : 1)][fromTile.col];
         }
         // Blocks under a trap blocker or stone cannot be swapped into, so the drag snaps back.
-        if(otherTile && otherTile.CurrentBlock && (otherTile.CurrentBlock.CurrentTrapBlocker || otherTile.CurrentBlock.type == BlockType.Stone))
+        if(!otherTile || otherTile.CurrentBlock && (otherTile.CurrentBlock.CurrentTrapBlocker || otherTile.CurrentBlock.type == BlockType.Stone))
         {
           fromTile.LerpBlock();
           Game.Inst.SelectionReady();

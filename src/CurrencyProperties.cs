@@ -14,7 +14,7 @@ public struct CurrencyProperties {
             // Any currency value without its own case is handled by the Coins branch.
             default:
             case Currency.Coins:
-                return SaveData.Paper;
+                return SaveData.Coins;
             case Currency.Gems:
                 return SaveData.Gems;
             case Currency.Notes:

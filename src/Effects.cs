@@ -148,6 +148,7 @@ public class Effects : MonoSingleton<Effects>
 		}
 		public ChargeWisp(Vector3 position, AbilityBar abilityBar, float positionInMatch, bool enemy = false) {
 			this.enemy = enemy;
+			PositionInMatch = positionInMatch;
 			T = Pooling.Instantiate(JalrovexUtils.Properties(Element.Ability).chargeEffect, new Vector3?(position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth)), null);
 			Trail = T.GetComponent<TrailRenderer>();
 			Trail.materials.ForEach(delegate (Material m) {

@@ -224,9 +224,9 @@ public class Enemy : MonoSingleton<Enemy>
 
     public IEnumerator Heal(int matches)
     {
-        // Waits while wisps are still flying and the blocks have not settled before applying the
+        // Waits while wisps are still flying or the blocks have not settled before applying the
         // heal.
-        while (Effects.Inst.AllActiveWisps.Count > 0 && !Game.BlocksSettled)
+        while (Effects.Inst.AllActiveWisps.Count > 0 || !Game.BlocksSettled)
             yield return null;
 
         // Heal is matches times a percentage of MaxHealth, capped by a percentage cap and the

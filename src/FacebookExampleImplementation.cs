@@ -91,7 +91,7 @@ public class FacebookExampleImplementation : MonoBehaviour {
 		List<FacebookWrapper.FacebookUser> shuffled = new List<FacebookWrapper.FacebookUser>(FacebookWrapper.friends);
 
 		for(int i = 0; i < shuffled.Count; i++) {
-			int swapIndex = UnityEngine.Random.Range(0, shuffled.Count - 1);
+			int swapIndex = UnityEngine.Random.Range(i, shuffled.Count);
 
 			FacebookWrapper.FacebookUser swap = shuffled[swapIndex];
 			shuffled[swapIndex] = shuffled[i];

@@ -167,11 +167,9 @@ public class FacebookJalrovex : MonoBehaviour {
 
 				hasPublisherPermissons = s;
 
-				if (!s)
-				{
-					// Refusing publish permissions also stops later score posting.
-					SaveData.Inst.FacebookRefused = true;
-				}
+				// Refusing publish permissions also stops later score posting; granting them lets it
+				// go on again after an earlier refusal.
+				SaveData.Inst.FacebookRefused = !s;
 			});
 		}
 		else {

@@ -106,13 +106,8 @@ public class GachaGame : MonoSingleton<GachaGame>
 			MonoSingleton<PanelManager>.Inst.Transition(PanelID.CaptureGame, "On");
 		}
 		
+		// Max score is every part of the stages picked below hit perfectly.
 		currentScore = maxScore = 0;
-		// Max score assumes every part in every stage is hit perfectly, while a game plays only
-		// stagesPerGame randomly picked stages, so the percentage and stars are measured against
-		// that total.
-		foreach (var stage in stages)
-			foreach (var part in stage.parts)
-				maxScore += pointsForPerfect;
 
 		// Moving the bar left by its full width hides it; UpdateBar slides it right in proportion
 		// to score.
@@ -128,7 +123,10 @@ public class GachaGame : MonoSingleton<GachaGame>
 		// Stages are picked with repetition allowed, so the same stage can play more than once in
 		// a game.
 		for (int i = 0; i < stagesPerGame; i++)
+		{
 			stageIndicies[i] = UnityEngine.Random.Range(0, stages.Count);
+			maxScore += stages[stageIndicies[i]].parts.Count * pointsForPerfect;
+		}
 
 		StartCoroutine(StartCountDown());
 

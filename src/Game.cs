@@ -255,8 +255,6 @@ public class Game : MonoSingleton<Game>
 	{
 		if (!LevelPaidFor && !PaperDisabled)
 		{
-			// A full bar starts its recharge from now rather than from when it filled up.
-			if (SaveData.Paper >= energyLimit) SaveData.LastEnergyDrop = DateTime.Now;
 			SaveData.Paper = Mathf.Max(0, SaveData.Paper - Levels.Inst.CurrentLevel.energyRequired);
 		}
 		CurrentLevelSegment = 0;

@@ -25,7 +25,8 @@ public class JalrovexSocial : MonoSingleton<JalrovexSocial>
             }
         }
 
-        if (FacebookJalrovex.isLoggedIn && fbUserMapData != null)
+        // The player's own entry is drawn once it has a map node and its picture has loaded.
+        if (FacebookJalrovex.isLoggedIn && fbUserMapData != null && fbUserMapData.mapNode != null && fbUserMapData.ProfilePicture() != null)
         {
             AddProfilePicture(fbUserMapData);
         }
@@ -172,9 +173,13 @@ public class JalrovexSocial : MonoSingleton<JalrovexSocial>
         
         foreach (FacebookJalrovex.FacebookUserMapData data in FacebookJalrovex.instance.DisplayedFriends)
         {
-            // Nulling nodes makes Update skip these entries until the next map load assigns new
-            // nodes.
+            // Nulling nodes, the player's own included, makes Update skip these entries until the
+            // next map load assigns new nodes.
             data.mapNode = null;
+        }
+        if (Inst.fbUserMapData != null)
+        {
+            Inst.fbUserMapData.mapNode = null;
         }
     }
     
@@ -193,6 +198,9 @@ public class JalrovexSocial : MonoSingleton<JalrovexSocial>
             Transform locator = node.transform.FindChild(friendLocators[i]);
             if (locator != null)
             {
+                // Each picture's own material copy goes with it.
+                foreach (MeshRenderer render in locator.GetComponentsInChildren<MeshRenderer>())
+                    Destroy(render.sharedMaterial);
                 UnityUtil.DestroyAllChildren(locator.gameObject);
             }
         }

@@ -121,7 +121,7 @@ public class MapNode : MonoBehaviour
             // with 2 stars it is bump + first star + one interval + the 3-star wait + next-node
             // delay. With 0 stars, (starf - 1) is negative and takes one interval off.
             var starf = SaveData.GetLevelStars(LevelNumber - 1);
-            var delay = UI.Inst.mapBumpDelay + UI.Inst.starDelay + UI.Inst.mapStarInterval * (starf - 1) + UI.Inst.map3StarDelay + UI.Inst.mapNextNodeDelay;
+            var delay = UI.Inst.mapBumpDelay + UI.Inst.mapStarDelay + UI.Inst.mapStarInterval * (starf - 1) + UI.Inst.map3StarDelay + UI.Inst.mapNextNodeDelay;
 
             // Every button in the scene is disabled, and the back button held off, until the
             // unlock sequence ends. Otherwise the player could navigate away mid-animation.

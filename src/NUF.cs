@@ -313,9 +313,9 @@ public class NUF : MonoSingleton<NUF>
         {
             var prevPanel = tutorialSets[Game.CurrentMapNode.LevelNumber].panels[TutorialProgress - 1];
             // A panel that waits for a match, or for an obstacle, is not followed at once. On the
-            // first call the panel is hidden, its darken mask is shown once and the call stops. A
-            // later call, made once the mask is marked shown or the obstacle flag is set, moves
-            // on.
+            // first call the panel is hidden, its darken mask (if it has one) is shown once, the
+            // panel is marked as having shown it and the call stops. A later call, made once the
+            // mask is marked shown or the obstacle flag is set, moves on.
             if ((prevPanel.waitForMatchToContinue && !prevPanel.MaskShown && !PromptGatchaOnReturnToMap) ||
                 (prevPanel.action == TutorialPanel.SpecialAction.ContinueOnObstacle && !ContinueNufOnObstacle))
             {
@@ -325,8 +325,8 @@ public class NUF : MonoSingleton<NUF>
                 if (CurrentDarkenMask && !prevPanel.MaskShown)
                 {
                     CurrentDarkenMask.SetActive(true);
-                    prevPanel.MaskShown = true;
                 }
+                prevPanel.MaskShown = true;
                 // Sets the obstacle flag and starts the character moving. The next continue, when
                 // the obstacle is reached, then passes the check above.
                 if (prevPanel.action == TutorialPanel.SpecialAction.ContinueOnObstacle && !ContinueNufOnObstacle)
@@ -425,7 +425,9 @@ public class NUF : MonoSingleton<NUF>
                     }
                 }
             }
-            ts.panels[TutorialProgress - 1].panel.SetActive(false);
+            // A set with no panels, reached through the gacha prompt, has none to close.
+            if (TutorialProgress > 0)
+                ts.panels[TutorialProgress - 1].panel.SetActive(false);
             TutorialPlaying = false;
             SaveData.TutorialShown(SaveData.StoryLevel);
             // Hints restart on the next frame, after the last panel has closed, so a stale hint
@@ -600,6 +602,8 @@ public class NUF : MonoSingleton<NUF>
             }
             Pooling.Destroy(pointerInst.gameObject);
             pointerInst = null;
+            // A later pointer is not moved onto this one's button.
+            curButtonTransform = null;
         }
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /*
@@ -122,14 +123,14 @@ public class PurchaseHandlerDatabase : MonoSingleton<PurchaseHandlerDatabase>
                 CSVEntry entry       = new CSVEntry();
                 entry.storeCategory  = values[0];
                 entry.quantity       = int.Parse(values[1]);
-                entry.unitCost       = float.Parse(values[2]);
+                entry.unitCost       = float.Parse(values[2], CultureInfo.InvariantCulture);
                 entry.itemName       = values[3];
                 entry.visible        = (0 == int.Parse(values[4])) ? (false) : (true);
                 entry.currencyType   = values[5];
                 entry.costCoins      = int.Parse(values[6]);
                 entry.costGems       = int.Parse(values[7]);
                 entry.factor         = int.Parse(values[8]);
-                entry.tier           = float.Parse(values[9]);
+                entry.tier           = float.Parse(values[9], CultureInfo.InvariantCulture);
                 entry.iapLocalisedPrice = string.Empty; // set this at runtime from Apple's IAP system
                 entry.unlockLevel    = int.Parse(values[10]);
                 entry.description    = values[11];
@@ -175,11 +176,11 @@ public class PurchaseHandlerDatabase : MonoSingleton<PurchaseHandlerDatabase>
                 // Every row in this section replaces the previous object, so only the last row's
                 // timer and four chances are kept.
                 freeOrigamiUnlockValues = new FreeOrigamiUnlockValues();
-                freeOrigamiUnlockValues.timerDuration = float.Parse(values[0]);
-                freeOrigamiUnlockValues.chances[0]    = float.Parse(values[1]);
-                freeOrigamiUnlockValues.chances[1]    = float.Parse(values[2]);
-                freeOrigamiUnlockValues.chances[2]    = float.Parse(values[3]);
-                freeOrigamiUnlockValues.chances[3]    = float.Parse(values[4]);
+                freeOrigamiUnlockValues.timerDuration = float.Parse(values[0], CultureInfo.InvariantCulture);
+                freeOrigamiUnlockValues.chances[0]    = float.Parse(values[1], CultureInfo.InvariantCulture);
+                freeOrigamiUnlockValues.chances[1]    = float.Parse(values[2], CultureInfo.InvariantCulture);
+                freeOrigamiUnlockValues.chances[2]    = float.Parse(values[3], CultureInfo.InvariantCulture);
+                freeOrigamiUnlockValues.chances[3]    = float.Parse(values[4], CultureInfo.InvariantCulture);
             }
             else if(true == thirdPass)
             {
@@ -209,7 +210,7 @@ public class PurchaseHandlerDatabase : MonoSingleton<PurchaseHandlerDatabase>
             {
                 // Starter pack chances are read from column 1 and appended in file order; column 0
                 // is not read.
-                PromoLadder.StarterPackProbabilities.Add(float.Parse(values[1]));
+                PromoLadder.StarterPackProbabilities.Add(float.Parse(values[1], CultureInfo.InvariantCulture));
             }
         }
 

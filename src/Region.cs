@@ -142,6 +142,8 @@ public class Region : MonoBehaviour
         instance = this;
 #if UNITY_ANDROID && !UNITY_EDITOR
         GetAndroidRegion();
+#else
+        S_Region = m_editorRegion;
 #endif
         DetermineRegion();
     }
@@ -220,7 +222,8 @@ public class Region : MonoBehaviour
     {
         get
         {
-            int index = (int)S_Region;
+            // The list starts at US, one after Unknown.
+            int index = (int)S_Region - 1;
             if (index < 0 || index >= ViewTrailerStrings.Length)
                 index = 0;
             return ViewTrailerStrings[index];
@@ -231,7 +234,7 @@ public class Region : MonoBehaviour
     {
         get
         {
-            int index = (int)S_Region;
+            int index = (int)S_Region - 1;
             if (index < 0 || index >= VisitWebsiteStrings.Length)
                 index = 0;
             return VisitWebsiteStrings[index];

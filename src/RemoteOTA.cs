@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
+using System.Globalization;
 using CustomUtils;
 
 using UnityEngine;
@@ -907,8 +908,9 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
             while (!WwwConnection.isDone)
             {
                 // When nothing needs downloading, the bundle loads from cache and neither the
-                // readouts nor the watchdog's progress are updated.
-                if (!SkipDownload && downloadRequired)
+                // readouts nor the watchdog's progress are updated. A single chapter download
+                // shows its progress and errors whatever the overall version says.
+                if (!SkipDownload && (downloadRequired || singleDownload))
                 {
                     if (WwwConnection.error != null)
                     {
@@ -918,6 +920,7 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
                         if (singleDownload)
                         {
                             ChapterDownloadFailed = true;
+                            StopCoroutine(timeoutCr);
                             yield break;
                         }
                         else
@@ -1210,7 +1213,7 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 			{ item.levelBlockers = GetLevelBlockSetup(parts[(int)LevelDataField.LevelBlockers]); }
 			catch
 			{ Debug.LogError("Cannot find level block setup [" + parts[(int)LevelDataField.LevelBlockers] + "]"); }
-			item.cascadeChance = float.Parse(parts[(int)LevelDataField.CascadeChance]);
+			item.cascadeChance = float.Parse(parts[(int)LevelDataField.CascadeChance], CultureInfo.InvariantCulture);
 			item.starScores = new int[3];
 			item.starScores[0] = Int32.Parse(parts[(int)LevelDataField.ScoreFor1Star]);
 			item.starScores[1] = Int32.Parse(parts[(int)LevelDataField.ScoreFor2Stars]);
@@ -1230,10 +1233,10 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 			{
 				List<float> newList = new List<float>();
 				for (int j = 0; j < 4; j++, i++)
-				{ newList.Add(float.Parse(parts[i])); }
+				{ newList.Add(float.Parse(parts[i], CultureInfo.InvariantCulture)); }
 				item.dropChances.Add(newList);
 			}
-            if (item.segmentPrefabs[0].type == LevelSegment.Type.Origami)
+            if (item.segmentPrefabs.Count > 0 && item.segmentPrefabs[0].type == LevelSegment.Type.Origami)
             { item.origamiPlayCost = Int32.Parse(parts[(int)LevelDataField.OrigamiStarCost]); }
             retLookup.Add(item.code, item);
             // Names are collected once each into the shared localisation list, which is created on
@@ -1267,9 +1270,9 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 			{
 				string[] entries = stringSplit[0].Split(',');
 				LSB.elements[j] = new Element[Settings.Inst.cols];
-				bool overridesFire = false;
 				for (int k = 1; k < Settings.Inst.cols + 1; k++)
 				{
+					bool overridesFire = false;
 					switch (entries[k][0])
 					{
 						case 'E': LSB.elements[j][k - 1] = Element.Nature; break;
@@ -1355,8 +1358,8 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
             
             float tmp;
             // Blank or non-numeric shader values become 0 instead of failing.
-            item.eventShaderProptery1 = float.TryParse(parts[(int)AllyDataField.EventShaderProperty1], out tmp) ? tmp : 0f;
-            item.eventShaderProptery2 = float.TryParse(parts[(int)AllyDataField.EventShaderProperty2], out tmp) ? tmp : 0f;
+            item.eventShaderProptery1 = float.TryParse(parts[(int)AllyDataField.EventShaderProperty1], NumberStyles.Float, CultureInfo.InvariantCulture, out tmp) ? tmp : 0f;
+            item.eventShaderProptery2 = float.TryParse(parts[(int)AllyDataField.EventShaderProperty2], NumberStyles.Float, CultureInfo.InvariantCulture, out tmp) ? tmp : 0f;
 
 			item.levels = new List<AllyVariantLevel>();
 			item.levels.Add(GetEvolution(parts, item.element, eventUnlocked));
@@ -1447,8 +1450,8 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 			item.healCap = Int32.Parse(parts[(int)EnemyDataField.HealCap]);
 			item.tier = Int32.Parse(parts[(int)EnemyDataField.Tier]);
             // Enemy shader values must be numeric; unlike allies, a blank value throws here.
-            item.eventShaderProptery1 = float.Parse(parts[(int)EnemyDataField.EventShaderProperty1]);
-            item.eventShaderProptery2 = float.Parse(parts[(int)EnemyDataField.EventShaderProperty2]);
+            item.eventShaderProptery1 = float.Parse(parts[(int)EnemyDataField.EventShaderProperty1], CultureInfo.InvariantCulture);
+            item.eventShaderProptery2 = float.Parse(parts[(int)EnemyDataField.EventShaderProperty2], CultureInfo.InvariantCulture);
 			retLookup.Add(item.code, item);
             if(LocalisationStrings.list == null)
             { LocalisationStrings.list = new List<string>(); }
@@ -1505,10 +1508,10 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 			for (int lim = 11, k = (int)LevelRewardDataField.FirstReward; k < lim + (int)LevelRewardDataField.FirstReward; k++)
 			{
 				LevelReward item = new LevelReward();
-				item.dropChanceFirst = float.Parse(dataFirst[k]);
+				item.dropChanceFirst = float.Parse(dataFirst[k], CultureInfo.InvariantCulture);
 				item.lowerLimitFirst = Int32.Parse(lowerData[k]);
 				item.upperLimitFirst = Int32.Parse(upperData[k]);
-				item.dropChanceReplay = float.Parse(dataFirst[k + lim]);
+				item.dropChanceReplay = float.Parse(dataFirst[k + lim], CultureInfo.InvariantCulture);
 				item.lowerLimitReplay = Int32.Parse(lowerData[k + lim]);
 				item.upperLimitReplay = Int32.Parse(upperData[k + lim]);
 				container.Add(item);
@@ -1532,13 +1535,13 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
             string curKeyId = keySplit[i][0];
             RewardBoxDefinition container = new RewardBoxDefinition();
             container.boxes = new List<RewardBox>();
-            container.unlockTime = float.Parse(keySplit[i][1]);
+            container.unlockTime = float.Parse(keySplit[i][1], CultureInfo.InvariantCulture);
             // Consecutive rows sharing the first-column key form one box definition. Its unlock
             // time comes from the first row of the group.
             for (; i < stringSplit.Count && keySplit[i][0] == curKeyId; i++)
             {
                 RewardBox box = new RewardBox();
-                box.frequency = float.Parse(keySplit[i][3]);
+                box.frequency = float.Parse(keySplit[i][3], CultureInfo.InvariantCulture);
                 box.rewards = new Queue<int>();
                 for (int j = (int)BoxDataField.RewardRarities; j < (int)BoxDataField.RewardRarities + Enum.GetNames(typeof(Rarity)).Length; j++)
                 {
@@ -1565,10 +1568,10 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 			string[] parts = data.TrimEnd('\r').Split(',');
 			if (parts.Length < 2) { break; }
 			ChestRewardCategory category = new ChestRewardCategory();
-			category.PercentageChance = float.Parse(parts[1]);
+			category.PercentageChance = float.Parse(parts[1], CultureInfo.InvariantCulture);
 			category.rewards = new List<ChestReward>();
 			for (int k = 2; k + 2 < parts.Length; k += 3)
-			{ category.rewards.Add(new ChestReward() { dropChance = float.Parse(parts[k]), lowerLimit = Int32.Parse(parts[k + 1]), upperLimit = Int32.Parse(parts[k + 2]) }); }
+			{ category.rewards.Add(new ChestReward() { dropChance = float.Parse(parts[k], CultureInfo.InvariantCulture), lowerLimit = Int32.Parse(parts[k + 1]), upperLimit = Int32.Parse(parts[k + 2]) }); }
 			retList.Add(category);
 		}
 		return retList;
@@ -1582,7 +1585,7 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
         // The first header line holds settings as label/value pairs, with values in columns 1, 3,
         // 5 and 7.
         string[] headerLine = stringSplit[0].Split(',');
-        DailyStore.HoursTilRefresh = float.Parse(headerLine[1]);
+        DailyStore.HoursTilRefresh = float.Parse(headerLine[1], CultureInfo.InvariantCulture);
         DailyStore.RefreshCost = Int32.Parse(headerLine[3]);
         DailyStore.UnlockCost = Int32.Parse(headerLine[5]);
         DailyStore.NumLockedButtons = Int32.Parse(headerLine[7]);
@@ -1602,7 +1605,7 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
             newItem.item.quantity = Int32.Parse(keySplit[i][1]);
             newItem.item.cost = Int32.Parse(keySplit[i][2]);
             
-            newItem.PercentageChance = float.Parse(keySplit[i][3]);
+            newItem.PercentageChance = float.Parse(keySplit[i][3], CultureInfo.InvariantCulture);
             retList.Add(newItem);
             i++;
         }
@@ -1694,7 +1697,7 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 				{
 					int chID = MonoSingleton<Levels>.Inst.LevelToChapter(index);
 					string prefabName = CharacterManager.EnemyLookup[code].prefabName;
-					if (CharacterChapterLookup.ContainsKey(code))
+					if (CharacterChapterLookup.ContainsKey(prefabName))
 					{
 						// An enemy keeps the earliest chapter it appears in.
 						if (CharacterChapterLookup[prefabName] > chID)

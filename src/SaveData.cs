@@ -142,6 +142,9 @@ public class SaveData : MonoSingleton<SaveData>
 		get { return PlayerPrefs.GetInt("CurrencyPaper", 0); }
 		set
 		{
+			// Spent from the cap, the next unit takes the whole charge time from now.
+			if(value < Game.Inst.energyLimit && Paper >= Game.Inst.energyLimit)
+				LastEnergyDrop = System.DateTime.Now;
 			PlayerPrefs.SetInt("CurrencyPaper", value);
 			UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.Paper, PlayerPrefs.GetInt("CurrencyPaper", 0).ToString());
 			UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.EnergyAndLimit, PlayerPrefs.GetInt("CurrencyPaper", 0) + "/" + Game.Inst.energyLimit);
@@ -390,10 +393,11 @@ public class SaveData : MonoSingleton<SaveData>
 		set { PlayerPrefs.SetInt("PropOtaLoaded", value ? 1 : 0); }
 	}
 
+	// The level definitions come in the design bundle, so they are loaded with it.
 	public static bool LevelOtaLoaded
 	{
-		get { return PlayerPrefs.GetInt("PropOtaLoaded", 0) == 1; }
-		set { PlayerPrefs.SetInt("PropOtaLoaded", value ? 1 : 0); }
+		get { return PlayerPrefs.GetInt("DesignOtaLoaded", 0) == 1; }
+		set { PlayerPrefs.SetInt("DesignOtaLoaded", value ? 1 : 0); }
 	}
 
 	public static bool EventOtaLoaded

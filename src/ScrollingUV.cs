@@ -22,12 +22,16 @@ public class ScrollingUV : MonoBehaviour
 
 		// Works on a private copy so scrolling never moves other renderers that share the original
 		// material.
-		mat = (Material)Instantiate( target.material );
+		mat = (Material)Instantiate( target.sharedMaterial );
 		target.material = mat;
 
 		for ( int i = 0; i < targetProperties.Length; i++ ) {
 			scrollValue = mat.GetTextureOffset( targetProperties[i] );
 		}
+	}
+
+	private void OnDestroy() {
+		Destroy( mat );
 	}
 
 	private void FixedUpdate() {

@@ -16,7 +16,7 @@ public class ScrollingUVSharedMaterialGroup : MonoBehaviour
 
 	private void Awake() {
 		if ( shareMaterial == null ) {
-			Debug.LogError( "Could not find renderer for GameObject '" + name + "' (parent '" + transform.parent.name + "')" );
+			Debug.LogError( "Could not find renderer for GameObject '" + name + "' (parent '" + (transform.parent ? transform.parent.name : "none") + "')" );
 			// Disabling stops Update from running, so Update can assume shareMaterial is set.
 			enabled = false;
 			return;

@@ -745,8 +745,8 @@ public class Simulator : MonoSingleton<Simulator>
         {
             var p = possibleMatches[i];
 
-            // With a single match this divides 0 by 0, so iLerp is NaN.
-            var iLerp = i / (possibleMatches.Count - 1.0f);
+            // A single match takes the start of the gradient.
+            var iLerp = i / Mathf.Max(possibleMatches.Count - 1.0f, 1f);
             var d = Board.Inst.TileDistance / 5;
 
             var lineOffset = Vector2.Lerp(new Vector2(-d, d), new Vector2(d, -d), iLerp);

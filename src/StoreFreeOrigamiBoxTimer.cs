@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using DataField;
 using UnityEngine;
 using UnityEngine.UI;
@@ -24,7 +25,7 @@ public class StoreFreeOrigamiBoxTimer : MonoSingleton<StoreFreeOrigamiBoxTimer>
 		set
 		{
 			Inst.countdownStartTime = value;
-			PlayerPrefs.SetString(COUNTDOWN_START_TIME, value.ToString());
+			PlayerPrefs.SetString(COUNTDOWN_START_TIME, value.ToString(CultureInfo.InvariantCulture));
 		}
 	}
 	bool isCountingDown;
@@ -44,7 +45,7 @@ public class StoreFreeOrigamiBoxTimer : MonoSingleton<StoreFreeOrigamiBoxTimer>
 		isCountingDown = PlayerPrefs.GetInt(IS_COUNTING_DOWN, 0) == 1;
 		if (isCountingDown)
 		{
-			countdownStartTime = DateTime.Parse(PlayerPrefs.GetString(COUNTDOWN_START_TIME));
+			countdownStartTime = DateTime.Parse(PlayerPrefs.GetString(COUNTDOWN_START_TIME), CultureInfo.InvariantCulture);
 			UpdateDisplayText();
 		}
 		else

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using CustomUtils;
@@ -108,7 +109,7 @@ public class StoreItem : MonoBehaviour {
 				// A spriteScale such as "1.5" sets the scale to 1.5 on every axis. Text that
 				// float.Parse rejects throws here.
 				if (data.spriteScale != string.Empty) {
-					currencyImage.transform.localScale = CustomUtils.EdUtils.Vec3(float.Parse(data.spriteScale));
+					currencyImage.transform.localScale = CustomUtils.EdUtils.Vec3(float.Parse(data.spriteScale, CultureInfo.InvariantCulture));
 				}
 			}
 
@@ -121,11 +122,10 @@ public class StoreItem : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Fills a cost label that is still blank, for example before FixedUpdate has run. It reads
-	/// data, which is null until the first FixedUpdate finds the product.
+	/// Fills a cost label that is still blank once a FixedUpdate has found the product.
 	/// </summary>
 	public void Update() {
-    if (itemCost && itemCost.text == string.Empty) {
+    if (itemCost && itemCost.text == string.Empty && data != null) {
       itemCost.text = data.iapLocalisedPrice;
     }
     if (itemFullCost && itemFullCost.text == string.Empty && fullPriceData != null) {

@@ -22,7 +22,9 @@ public class StoreSpriteSwapper : MonoBehaviour {
   }
 
   public void OnDestroy() {
-    instance = null;
+    if (instance == this) {
+      instance = null;
+    }
   }
 
   /// <summary>

@@ -159,8 +159,9 @@ public class Story : MonoSingleton<Story>
         PanelManager.Inst.Transition(PanelID.Story, "Off");
 			}));
 
-			// Reset so the next level starts its story from the first node.
+			// Reset so the next level starts its story from the first node, with its own backdrop.
 			elementProgress = 0;
+			bgShown = false;
 			FinishStory();
 		}
 

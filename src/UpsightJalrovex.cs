@@ -22,12 +22,12 @@ public class UpsightJalrovex : MonoBehaviour
         // growing across launches instead of resetting.
         if (!PlayerPrefs.HasKey("install_date"))
         {
-            PlayerPrefs.SetString("install_date", System.DateTime.Now.ToString());
+            PlayerPrefs.SetString("install_date", System.DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
-        // The stored value is written and parsed with the device's current culture, so a culture
-        // change between launches could make this parse throw.
-        var installDate = System.DateTime.Parse(PlayerPrefs.GetString("install_date"));
+        // The stored value is written and parsed in the invariant culture, so a culture change
+        // between launches reads it the same.
+        var installDate = System.DateTime.Parse(PlayerPrefs.GetString("install_date"), System.Globalization.CultureInfo.InvariantCulture);
         // Whole days since install, truncated. For example, 36 hours after install reports 1.
         Upsight.setUserAttributeInt("player_retention_installdays", (System.DateTime.Now - installDate).Days);
 
@@ -652,7 +652,7 @@ public class UpsightJalrovex : MonoBehaviour
 
     public static void ClaimedAdventurePack(int gems, string allyCode, int coins, int blasts)
     {
-        Upsight.recordCustomEvent("offers.starterpack.claim", new Dictionary<string, object>());
+        Upsight.recordCustomEvent("offers.adventurepack.claim", new Dictionary<string, object>());
 
         UpsightJalrovex.OpenChest(UpsightJalrovex.ChestType.Crafted, UpsightJalrovex.OrigamiCaptureSource.AdventurePack);
         UpsightJalrovex.OpenChest(UpsightJalrovex.ChestType.Ornate, UpsightJalrovex.OrigamiCaptureSource.AdventurePack);
@@ -660,7 +660,7 @@ public class UpsightJalrovex : MonoBehaviour
         UpsightJalrovex.GainResources("AdventurePack", UpsightJalrovex.ResourceType.Coins, coins);
         UpsightJalrovex.GainResources("AdventurePack", UpsightJalrovex.ResourceType.Powerup3, blasts);
         UpsightJalrovex.GainResources("AdventurePack", UpsightJalrovex.ResourceType.BoxTier2, 1);
-        UpsightJalrovex.GainResources("LegendaryPack", UpsightJalrovex.ResourceType.BoxTier3, 1);
+        UpsightJalrovex.GainResources("AdventurePack", UpsightJalrovex.ResourceType.BoxTier3, 1);
     }
 
     public static void ClaimedLegendaryPack(int gems, string allyCode, int coins, int helms)
@@ -712,7 +712,7 @@ public class UpsightJalrovex : MonoBehaviour
 	{
 		Upsight.recordCustomEvent("offers." + offerName.ToLower() + "kicker.claim", new Dictionary<string, object>());
 
-		UpsightJalrovex.GainResources("EasterOffer" + offerName, UpsightJalrovex.ResourceType.Gems, gems);
+		UpsightJalrovex.GainResources(offerName + "Kicker", UpsightJalrovex.ResourceType.Gems, gems);
 	}
 
     public static void NewLevelUnlocked(int level)

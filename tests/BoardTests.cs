@@ -61,6 +61,38 @@ public class BoardTests
 		Engine.SetTouch(null);
 	}
 
+	// A finger down on a tile, moved to a world point and lifted there on the tile.
+	static void Lift(Tile from, Vector3 at)
+	{
+		Vector3 o = Camera.main.ScreenToWorldPoint(Vector3.zero), u = Camera.main.ScreenToWorldPoint(Vector3.one) - o;
+		Vector3 a = from.transform.position;
+		Engine.SetTouch(new Vector2((a.x - o.x) / u.x, (a.y - o.y) / u.y));
+		from.TouchDown();
+		Engine.RunSeconds(0.3f);
+		Engine.SetTouch(new Vector2((at.x - o.x) / u.x, (at.y - o.y) / u.y));
+		Engine.RunFrames(1);
+		from.TouchUp();
+		Engine.SetTouch(null);
+		Engine.RunFrames(1);
+	}
+
+	[Fact]
+	public void ATapOrADragOffTheEdgeSwapsNothingAndTheNextTouchPicksATile()
+	{
+		Tile[][] t = Start();
+		string board = Elements();
+		Lift(t[3][3], t[3][3].transform.position);
+		Assert.Equal(board, Elements());
+		Vector3 left = t[3][0].transform.position - t[3][1].transform.position;
+		Lift(t[3][0], t[3][0].transform.position + left * 0.2f);
+		Assert.Equal(board, Elements());
+		Assert.False(Controls.SelectionInProgress);
+		Assert.False(Game.SelectionLocked);
+		PossibleMatch move = Simulator.Inst.possibleMatches[0];
+		TestGame.Run($"touch {move.fromTile.r} {move.fromTile.c} {move.toTile.r} {move.toTile.c}", "wait 3");
+		Assert.Equal(2, Game.Turn);
+	}
+
 	[Fact]
 	public void AMatchingSwapClearsCascadesRefillsAndClosesTheTurn()
 	{

@@ -199,6 +199,7 @@ public class BoostTests
 		AudioController.played.Clear();
 		t[4][0].CurrentBlock.Match(t[4][0]);
 		t[4][6].CurrentBlock.Match(t[4][6]);
+		Assert.Empty(traps.Lanterns);
 		Assert.Equal(Block.State.Matched, t[4][0].CurrentBlock.CurrentState);
 		Assert.Empty(traps.Chains);
 		Assert.Null(t[5][3].CurrentBlock.CurrentTrapBlocker);

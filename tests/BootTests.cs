@@ -1,4 +1,6 @@
 // Issue 2: the game boots from its download server to the map, and its three error paths.
+using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -28,6 +30,29 @@ public class BootTests
 		Assert.Contains("continuing with old data", log);
 		Assert.True(RemoteOTA.InitComplete);
 		Assert.NotEmpty(Levels.LevelLookup);
+	}
+
+	[Fact]
+	public void DesignNumbersAndTheSavedCountdownReadTheSameUnderACommaDecimalLocale()
+	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		try
+		{
+			CultureInfo.CurrentCulture = new CultureInfo("en-US");
+			string dir = TestGame.NewDir();
+			TestGame.Boot(dir);
+			DateTime start = StoreFreeOrigamiBoxTimer.CountdownStartTime;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			Assert.DoesNotContain("Exception", TestGame.Boot(dir));
+			Assert.True(RemoteOTA.InitComplete);
+			Assert.InRange((StoreFreeOrigamiBoxTimer.CountdownStartTime - start).TotalSeconds, -1, 1);
+			Assert.Equal(0.99f, PurchaseHandlerDatabase.GetProductInformation("gems_100").unitCost);
+			Assert.InRange(AdHandler.InGameGameTriggerHealthThreshold, 0.15f, 0.2f);
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	[Fact]

@@ -133,21 +133,25 @@ public class MapStoryTests
 		Assert.Equal(5, SaveData.Paper);
 	}
 
-	[Fact]
-	public void TutorialWaitsForTheMatchThenShowsItsNextPanel()
+	// With its darken mask, and with none: a panel without one waits for the match just the same.
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void TutorialWaitsForTheMatchThenShowsItsNextPanel(bool mask)
 	{
 		TestGame.Boot(TestGame.NewDir());
+		if (!mask) NUF.Inst.tutorialSets[0].panels[0].darkenMask = null;
 		TestGame.Run("call Map.SelectChapter 0", "wait 2", "call Node00.Selected", "wait 1");
 		Tap(4);
 		TestGame.Run("wait 2");
 		Assert.Equal("Swap two blocks to line up three of a kind.", TextField.GetValue(TextField.DataField.NufCustomText));
 		TestGame.Run("call NUF.ContinueTutorial", "wait 1");
 		Assert.Equal(1, NUF.TutorialProgress);
-		Assert.True(NUF.Inst.CurrentDarkenMask.activeSelf);
+		Assert.Equal(mask, NUF.Inst.CurrentDarkenMask && NUF.Inst.CurrentDarkenMask.activeSelf);
 
 		PossibleMatch m = Simulator.Inst.possibleMatches[0];
 		TestGame.Run("touch " + m.fromTile.r + " " + m.fromTile.c + " " + m.toTile.r + " " + m.toTile.c, "wait 4");
-		Assert.False(NUF.Inst.CurrentDarkenMask.activeSelf);
+		Assert.False(NUF.Inst.CurrentDarkenMask && NUF.Inst.CurrentDarkenMask.activeSelf);
 		Assert.Equal("Reach the target score before your moves run out.", TextField.GetValue(TextField.DataField.NufCustomText));
 		Assert.False(SaveData.HasTutorialShown(0));
 		TestGame.Run("call NUF.ContinueTutorial", "wait 1");
@@ -208,7 +212,12 @@ public class MapStoryTests
 			TestGame.Run("call FacebookJalrovex.OnLogInButtonPressed", "frames 2");
 			Assert.Equal("Connection Complete!", PopupGeneric.instance.body.text);
 			Assert.Equal(gems + 10, SaveData.Gems);
-			TestGame.Run("call Map.SelectChapter 0", "wait 1");
+			// The player's own picture goes on the map once it has loaded.
+			me.profilePicture = null;
+			Assert.DoesNotContain("Exception", TestGame.Run("call Map.SelectChapter 0", "wait 1"));
+			Assert.Equal(0, Nodes()[0].transform.Find("Friends/FRIEND_A").childCount);
+			me.profilePicture = new Sprite("me");
+			TestGame.Run("frames 1");
 			Assert.Equal("Ann", Nodes()[1].transform.Find("Friends/FRIEND_A").GetChild(0).name);
 			Assert.Equal("Bo", Nodes()[3].transform.Find("Friends/FRIEND_A").GetChild(0).name);
 			Assert.Equal("Me", Nodes()[0].transform.Find("Friends/FRIEND_A").GetChild(0).name);
@@ -221,6 +230,12 @@ public class MapStoryTests
 			Assert.False(FacebookJalrovex.isLoggedIn);
 			SaveData.StoryLevel = 2;
 			Assert.Equal(new[] { 1 }, FacebookWrapper.postedScores);
+
+			// A later login that grants the permissions posts scores again.
+			FacebookWrapper.SetUser(me, null);
+			TestGame.Run("call FacebookJalrovex.OnLogInButtonPressed", "frames 2");
+			SaveData.StoryLevel = 3;
+			Assert.Equal(new[] { 1, 3 }, FacebookWrapper.postedScores);
 		}
 		finally
 		{

@@ -151,6 +151,12 @@ public class RewardTests
 		TestGame.Run("call GachaGame.Close");
 		Assert.True(Map.Inst.anim.gameObject.activeSelf);
 		Assert.False(GachaGame.Inst.gatchaObj.activeSelf);
+
+		// A game of fewer stages than there are is measured against the stages it played.
+		GachaGame.Inst.stagesPerGame = 1;
+		SaveData.Notes = 10;
+		PlayMusic(p => p.TimeLeft < GachaGame.Inst.thresholdForPerfect / 2);
+		Assert.Equal("100%", TextField.GetValue(TextField.DataField.GachaPercentage));
 	}
 
 	[Fact]

@@ -25,6 +25,14 @@ public class StoreTests
 		Assert.Equal("", TextField.GetValue(TextField.DataField.TimeTilEnergyDrop));
 		// At the cap the clock restarts from now, not from the last unit.
 		Assert.True(DateTime.Now - SaveData.LastEnergyDrop < TimeSpan.FromMinutes(1));
+
+		// After hours at the cap, a unit spent takes the whole interval to come back.
+		SaveData.LastEnergyDrop = DateTime.Now.AddHours(-10);
+		TestGame.Run("frames 1");
+		SaveData.Paper = 4;
+		TestGame.Run("frames 1");
+		Assert.Equal(4, SaveData.Paper);
+		Assert.StartsWith("29:", TextField.GetValue(TextField.DataField.TimeTilEnergyDrop));
 	}
 
 	[Fact]
@@ -62,6 +70,14 @@ public class StoreTests
 		Assert.Equal("20", coinPile.itemCost.text);
 		Assert.Equal("500", coinPile.itemQuantity.text);
 		Assert.Equal("100", sword.itemCost.text);
+
+		// An item whose product the database does not hold yet leaves its blank cost label alone.
+		coinPile.productID = "coins_later";
+		coinPile.itemCost.text = "";
+		Assert.DoesNotContain("Exception", TestGame.Run("frames 2"));
+		Assert.Equal("", coinPile.itemCost.text);
+		coinPile.productID = "coins_500";
+		TestGame.Run("frames 1");
 
 		TestGame.Run("call UI/Panel_StoreCoins/Item_coins_500.PurchaseItem", "frames 2");
 		Assert.Equal("Need More Gems", PopupGeneric.instance.header.text);
