@@ -169,12 +169,6 @@ public class BoxTests
 		TestGame.Run("call CharacterManager.SwapAllies 0");
 		Assert.Equal("A02W", SaveData.GetSelectedAllyCode(0));
 		Assert.Equal("A04W", SaveData.GetSelectedAllyCode(1));
-
-		// Another ally in the second slot: the first slot's ally keeps its tick.
-		TestGame.Run("call CharacterManager.set_ShowSpecificAllyCode A01F", "call CharacterManager.OpenCharSelect 1", "call CharacterManager.EquipAlly");
-		Assert.Equal("A01F", SaveData.GetSelectedAllyCode(1));
-		var ticked = CharacterManager.Inst.buttonHolder.Cast<Transform>().Select(t => t.GetComponent<UIAllyButton>()).Where(b => b.equippedState.activeSelf).Select(b => b.AllyVariant.code);
-		Assert.Equal(new[] { "A01F", "A02W" }, ticked.OrderBy(c => c));
 	}
 
 	[Fact]

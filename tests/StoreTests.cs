@@ -1,5 +1,6 @@
 // Issue 8: energy, the store, purchases and the promo offers.
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -139,6 +140,13 @@ public class StoreTests
 		TestGame.Run("call UI/Panel_StoreGems/Item_gems_100.PurchaseItem", "frames 2");
 		Assert.Equal(100, SaveData.Gems);
 		Assert.Equal("Purchase Unsuccessful", PopupGeneric.instance.body.text);
+
+		// A paid pack is reported as its own claim.
+		IAP.SetNextPurchaseResult(true);
+		int seen = Upsight.customEvents.Count;
+		TestGame.Run("call PanelManager.Transition Store On", "frames 2", "call UI/Panel_Store/Item_adventure_pack.PurchaseItem", "frames 2");
+		Assert.Equal("Adventure Pack Purchased.", PopupGeneric.instance.body.text);
+		Assert.Equal(new[] { "offers.adventurepack.claim" }, Upsight.customEvents.Skip(seen).Select(e => e.name).Where(n => n.StartsWith("offers.")));
 	}
 
 	[Fact]
