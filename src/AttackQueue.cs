@@ -175,9 +175,8 @@ public class AttackQueue : MonoSingleton<AttackQueue> {
 
         Queue.Clear ();
 		
-        if (final) {
-			QueueActive = false;
-        }
+        // No runner is left processing, whether or not the monitor goes on.
+        QueueActive = false;
         // Resets the runner count because the stopped coroutines never decrement it.
         d_queues = 0;
     }
