@@ -374,7 +374,7 @@ public static class GameHost
 	}
 
 	// Where the main camera shows a world point (the inverse of its ScreenToWorldPoint).
-	static Vector2 ToScreen(Vector3 world)
+	public static Vector2 ToScreen(Vector3 world)
 	{
 		Camera cam = Camera.main;
 		Vector3 o = cam.ScreenToWorldPoint(Vector3.zero), x = cam.ScreenToWorldPoint(Vector3.right) - o, y = cam.ScreenToWorldPoint(Vector3.up) - o;

@@ -51,12 +51,11 @@ public class BoardTests
 	// A fast drag: the finger passes the neighbour, so Controls.Update swaps before a tile is entered.
 	static void Flick(Tile from, Tile to)
 	{
-		Vector3 o = Camera.main.ScreenToWorldPoint(Vector3.zero), u = Camera.main.ScreenToWorldPoint(Vector3.one) - o;
 		Vector3 a = from.transform.position, b = a + (to.transform.position - a) * 1.5f;
-		Engine.SetTouch(new Vector2((a.x - o.x) / u.x, (a.y - o.y) / u.y));
+		Engine.SetTouch(GameHost.ToScreen(a));
 		from.TouchDown();
 		Engine.RunSeconds(0.3f);
-		Engine.SetTouch(new Vector2((b.x - o.x) / u.x, (b.y - o.y) / u.y));
+		Engine.SetTouch(GameHost.ToScreen(b));
 		Engine.RunFrames(2);
 		Engine.SetTouch(null);
 	}
@@ -64,12 +63,10 @@ public class BoardTests
 	// A finger down on a tile, moved to a world point and lifted there on the tile.
 	static void Lift(Tile from, Vector3 at)
 	{
-		Vector3 o = Camera.main.ScreenToWorldPoint(Vector3.zero), u = Camera.main.ScreenToWorldPoint(Vector3.one) - o;
-		Vector3 a = from.transform.position;
-		Engine.SetTouch(new Vector2((a.x - o.x) / u.x, (a.y - o.y) / u.y));
+		Engine.SetTouch(GameHost.ToScreen(from.transform.position));
 		from.TouchDown();
 		Engine.RunSeconds(0.3f);
-		Engine.SetTouch(new Vector2((at.x - o.x) / u.x, (at.y - o.y) / u.y));
+		Engine.SetTouch(GameHost.ToScreen(at));
 		Engine.RunFrames(1);
 		from.TouchUp();
 		Engine.SetTouch(null);
