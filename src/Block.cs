@@ -262,11 +262,9 @@ public class Block : MonoBehaviour{
       }
     }
 
-    var gameInst = MonoSingleton<Game>.Inst;
-
     // The Match trigger is deferred until the animator is active. The animator object can be
     // hidden while a trap covers the block, and RemoveTrapBlocker and Remove switch it back on.
-    gameInst.StartCoroutine(CustomUtils.EdUtils.WaitForCondition(() => anim.isActiveAndEnabled,
+    MonoSingleton<Game>.Inst.StartCoroutine(CustomUtils.EdUtils.WaitForCondition(() => anim.isActiveAndEnabled,
                                                                  () => anim.SetTrigger("Match")));
 
     if(effect == MatchEffect.RipVertical || effect == MatchEffect.RipHorizontal){
@@ -536,12 +534,9 @@ public class Block : MonoBehaviour{
           var segment =
               (OrigamiSegment)MonoSingleton<Levels>.Inst.CurrentSegment;
 
-          var seg =
-              (OrigamiSegment)MonoSingleton<Levels>.Inst.CurrentSegment;
-
           // successfulMatches counts every origami block, even while the segment is not ready for
           // a match.
-          var col = ++seg.successfulMatches;
+          ++segment.successfulMatches;
 
           if(segment.ReadyForMatch){
             segment.RegisterMatch();
@@ -593,14 +588,11 @@ public class Block : MonoBehaviour{
         break;
     }
 
-    var gameInstance = MonoSingleton<Game>.Inst;
-    var boardInstance = MonoSingleton<Board>.Inst;
-
     switch (type){
       case BlockType.Bomb:
         // Only one popup is shown at a time. The shared flag is cleared after 1.25 s. "On" is
         // reset before "Off" so that a queued "On" cannot replay after the text hides.
-        if(!UI.PopupActive && !boardInstance.BonusesSpawned &&
+        if(!UI.PopupActive && !boardInst.BonusesSpawned &&
            !AttackQueue.EnemyTurn){
           UI.PopupActive = true;
           
@@ -611,7 +603,7 @@ public class Block : MonoBehaviour{
             MonoSingleton<UI>.Inst.bombText.SetActive(true);
           }
 
-          gameInstance.StartCoroutine(CustomUtils.EdUtils.Delay(1.25f, () => {
+          gameInst.StartCoroutine(CustomUtils.EdUtils.Delay(1.25f, () => {
             MonoSingleton<UI>.Inst.bombText.GetComponent<Animator>().
                               ResetTrigger("On");
 
@@ -625,9 +617,9 @@ public class Block : MonoBehaviour{
         // Pattern offsets are relative to this tile, and each group fires after its own delay. For
         // example, offset (-1,0) on row 0 falls off the board and is skipped. Matchability is
         // checked now, and the tile is read again when the delay ends.
-        for (var i = 0; i < gameInstance.bombPattern.Length; i++){
-          for (var j = 0; j < gameInstance.bombPattern[i].positions.Length; j++){
-            var p = gameInstance.bombPattern[i].positions[j];
+        for (var i = 0; i < gameInst.bombPattern.Length; i++){
+          for (var j = 0; j < gameInst.bombPattern[i].positions.Length; j++){
+            var p = gameInst.bombPattern[i].positions[j];
 
             var newPos = p + new CustomUtils.GridPos(CurrentTile.row,
                                                      CurrentTile.col);
@@ -636,39 +628,36 @@ public class Block : MonoBehaviour{
                MonoSingleton<Settings>.Inst.rows ||
                newPos.c < 0 || newPos.c >=
                MonoSingleton<Settings>.Inst.cols ||
-               !CustomUtils.EdUtils.GetItem(boardInstance.Tiles, newPos).
+               !CustomUtils.EdUtils.GetItem(boardInst.Tiles, newPos).
                            IsSpecialBlockMatchable){
               continue;
             }
 
             // This coroutine runs on the block, so Unity stops it if this GameObject is
             // deactivated before the delay ends.
-            StartCoroutine(DelayedMatch(gameInstance.bombPattern[i].delay,
+            StartCoroutine(DelayedMatch(gameInst.bombPattern[i].delay,
                                         newPos));
           }
         }
 
         AudioController.Play("Bomb");
 
-        var bombBoardInst = MonoSingleton<Board>.Inst;
-
         // The character cheer and the darkened backdrop appear only in segments other than combat,
         // exploration and origami, and only before bonuses.
-        if(!bombBoardInst.BonusesSpawned && MonoSingleton<Levels>.Inst.CurrentSegment.type
+        if(!boardInst.BonusesSpawned && MonoSingleton<Levels>.Inst.CurrentSegment.type
            != LevelSegment.Type.Combat &&
            MonoSingleton<Levels>.Inst.CurrentSegment.type !=
            LevelSegment.Type.Exploration && MonoSingleton<Levels>.Inst.CurrentSegment.type
            != LevelSegment.Type.Origami){
-          var player = Player.Character;
-          player.characterAnim.SetTrigger("Match5");
+          Player.Character.characterAnim.SetTrigger("Match5");
 
-          bombBoardInst.SetDarken(DarkenatorType.Enviro, true, true);
+          boardInst.SetDarken(DarkenatorType.Enviro, true, true);
         }
 
         break;
 
       case BlockType.Horizontal:
-        if(!UI.PopupActive && !boardInstance.BonusesSpawned &&
+        if(!UI.PopupActive && !boardInst.BonusesSpawned &&
            !AttackQueue.EnemyTurn){
           UI.PopupActive = true;
           
@@ -679,7 +668,7 @@ public class Block : MonoBehaviour{
             MonoSingleton<UI>.Inst.cascadeText.SetActive(true);
           }
 
-          gameInstance.StartCoroutine(CustomUtils.EdUtils.Delay(1.25f, () => {
+          gameInst.StartCoroutine(CustomUtils.EdUtils.Delay(1.25f, () => {
             MonoSingleton<UI>.Inst.cascadeText.GetComponent<Animator>().
                               ResetTrigger("On");
 
@@ -692,7 +681,7 @@ public class Block : MonoBehaviour{
         // The sweep includes this block's own tile, which is skipped because this block is already
         // Used.
         for (var j = 0; j < MonoSingleton<Settings>.Inst.cols; j++){
-          targetTile = boardInstance.Tiles[CurrentTile.row][j];
+          targetTile = boardInst.Tiles[CurrentTile.row][j];
 
           if(targetTile.CurrentBlock &&
              targetTile.IsSpecialBlockMatchable){
@@ -704,23 +693,20 @@ public class Block : MonoBehaviour{
 
         MonoSingleton<Effects>.Inst.SpawnSlashHorizontal(CurrentTile.row);
 
-        var horBoardInst = MonoSingleton<Board>.Inst;
-
-        if(!horBoardInst.BonusesSpawned && MonoSingleton<Levels>.Inst.CurrentSegment.type
+        if(!boardInst.BonusesSpawned && MonoSingleton<Levels>.Inst.CurrentSegment.type
            != LevelSegment.Type.Combat &&
            MonoSingleton<Levels>.Inst.CurrentSegment.type !=
            LevelSegment.Type.Exploration && MonoSingleton<Levels>.Inst.CurrentSegment.type
            != LevelSegment.Type.Origami){
-          var player = Player.Character;
-          player.characterAnim.SetTrigger("Match4");
+          Player.Character.characterAnim.SetTrigger("Match4");
 
-          horBoardInst.SetDarken(DarkenatorType.Enviro, true, true);
+          boardInst.SetDarken(DarkenatorType.Enviro, true, true);
         }
 
         break;
 
       case BlockType.Vertical:
-        if(!UI.PopupActive && !boardInstance.BonusesSpawned &&
+        if(!UI.PopupActive && !boardInst.BonusesSpawned &&
            !AttackQueue.EnemyTurn){
           UI.PopupActive = true;
           
@@ -731,7 +717,7 @@ public class Block : MonoBehaviour{
             MonoSingleton<UI>.Inst.cascadeText.SetActive(true);
           }
 
-          gameInstance.StartCoroutine(CustomUtils.EdUtils.Delay(1.25f, () => {
+          gameInst.StartCoroutine(CustomUtils.EdUtils.Delay(1.25f, () => {
             MonoSingleton<UI>.Inst.cascadeText.GetComponent<Animator>().
                               ResetTrigger("On");
 
@@ -743,7 +729,7 @@ public class Block : MonoBehaviour{
         }
 
         for (var i = 0; i < MonoSingleton<Settings>.Inst.rows; i++){
-          targetTile = boardInstance.Tiles[i][CurrentTile.col];
+          targetTile = boardInst.Tiles[i][CurrentTile.col];
 
           if(targetTile.CurrentBlock &&
              targetTile.IsSpecialBlockMatchable){
@@ -755,17 +741,14 @@ public class Block : MonoBehaviour{
 
         MonoSingleton<Effects>.Inst.SpawnSlashVertical(CurrentTile.col);
 
-        var votBoardInst = MonoSingleton<Board>.Inst;
-
-        if(!votBoardInst.BonusesSpawned && MonoSingleton<Levels>.Inst.CurrentSegment.type
+        if(!boardInst.BonusesSpawned && MonoSingleton<Levels>.Inst.CurrentSegment.type
            != LevelSegment.Type.Combat &&
            MonoSingleton<Levels>.Inst.CurrentSegment.type !=
            LevelSegment.Type.Exploration && MonoSingleton<Levels>.Inst.CurrentSegment.type
            != LevelSegment.Type.Origami){
-          var player = Player.Character;
-          player.characterAnim.SetTrigger("Match4");
+          Player.Character.characterAnim.SetTrigger("Match4");
 
-          votBoardInst.SetDarken(DarkenatorType.Enviro, true, true);
+          boardInst.SetDarken(DarkenatorType.Enviro, true, true);
         }
 
         break;
@@ -785,7 +768,7 @@ public class Block : MonoBehaviour{
 
         // This runs on Game, so the sweep still fires after this block is removed. The tile row
         // and column are read when it fires.
-        gameInstance.StartCoroutine(CustomUtils.EdUtils.Delay(gameInstance.lBlockDelay,
+        gameInst.StartCoroutine(CustomUtils.EdUtils.Delay(gameInst.lBlockDelay,
                                      () => {
                                        var settings = MonoSingleton<Settings>.Inst;
 
@@ -793,7 +776,7 @@ public class Block : MonoBehaviour{
                                        var c = CurrentTile.col - 1;
 
                                        while (r >= 0 && c >= 0){
-                                         var targTile = boardInstance.Tiles[r][c];
+                                         var targTile = boardInst.Tiles[r][c];
 
                                          if(targTile.CurrentBlock &&
                                             targTile.IsSpecialBlockMatchable){
@@ -811,7 +794,7 @@ public class Block : MonoBehaviour{
 
                                        while (r < settings.rows &&
                                               c >= 0){
-                                         var targTile = boardInstance.
+                                         var targTile = boardInst.
                                                                       Tiles[r][c];
 
                                          if(targTile.CurrentBlock &&
@@ -829,7 +812,7 @@ public class Block : MonoBehaviour{
                                        c = CurrentTile.col + 1;
 
                                        while (r >= 0 && c < settings.cols){
-                                         var targTile = boardInstance.
+                                         var targTile = boardInst.
                                                                       Tiles[r][c];
 
                                          if(targTile.CurrentBlock &&
@@ -848,7 +831,7 @@ public class Block : MonoBehaviour{
 
                                        while (r < settings.rows &&
                                               c < settings.cols){
-                                         var targTile = boardInstance.
+                                         var targTile = boardInst.
                                                                       Tiles[r][c];
 
                                          if(targTile.CurrentBlock &&
@@ -878,7 +861,7 @@ public class Block : MonoBehaviour{
 
         Game.PendingExplosions++;
 
-        gameInstance.StartCoroutine(CustomUtils.EdUtils.Delay(gameInstance.tBlockDelay,
+        gameInst.StartCoroutine(CustomUtils.EdUtils.Delay(gameInst.tBlockDelay,
                                      () => {
                                        var settings = MonoSingleton<Settings>.Inst;
 
@@ -886,7 +869,7 @@ public class Block : MonoBehaviour{
                                          for (var j = 0;
                                               j < settings.cols;
                                               j++){
-                                           var targTile = boardInstance.
+                                           var targTile = boardInst.
                                                                         Tiles[CurrentTile.
                                                                           row -
                                                                           1][j];
@@ -906,7 +889,7 @@ public class Block : MonoBehaviour{
                                          for (var j = 0;
                                               j < settings.cols;
                                               j++){
-                                           var targTile = boardInstance.
+                                           var targTile = boardInst.
                                                                         Tiles[CurrentTile.
                                                                           row +
                                                                           1][j];
@@ -925,7 +908,7 @@ public class Block : MonoBehaviour{
                                          for (var i = 0;
                                               i < settings.rows;
                                               i++){
-                                           var targTile = boardInstance.
+                                           var targTile = boardInst.
                                                                         Tiles[i][
                                                   CurrentTile.col - 1];
 
@@ -944,7 +927,7 @@ public class Block : MonoBehaviour{
                                          for (var i = 0;
                                               i < settings.rows;
                                               i++){
-                                           var targTile = boardInstance.
+                                           var targTile = boardInst.
                                                                         Tiles[i][
                                                   CurrentTile.col + 1];
 
@@ -1139,9 +1122,7 @@ public class Block : MonoBehaviour{
   private void StartCooldown(){
     matchable = false;
 
-    var gameInst = MonoSingleton<Game>.Inst;
-
-    gameInst.StartCoroutine(
+    MonoSingleton<Game>.Inst.StartCoroutine(
         CustomUtils.EdUtils.NextFrame(() => matchable = true));
   }
 

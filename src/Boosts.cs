@@ -71,8 +71,7 @@ public class Boosts : MonoSingleton<Boosts>{
         // Row i binds to fields named "...1", "...2" and so on; Enum.Parse throws if the cost list
         // has more entries than those DataField members.
         for (int i=0; i<Store.BoostPurchaseCosts[(int)type].items.Length; i++) {
-            string bi = "BoostCurrency" + (i + 1);
-            UiHookup<ImageField.DataField, Image, Sprite>.UpdateUiElement((ImageField.DataField)Enum.Parse (typeof (ImageField.DataField), bi),
+            UiHookup<ImageField.DataField, Image, Sprite>.UpdateUiElement((ImageField.DataField)Enum.Parse (typeof (ImageField.DataField), "BoostCurrency" + (i + 1)),
                 MonoSingleton<UI>.Inst.currencyIcons [(int)Store.BoostPurchaseCosts [(int)type].items[i].currency]);
             UiHookup<TextField.DataField, Text, string>.UpdateUiElement ((TextField.DataField)Enum.Parse (typeof (TextField.DataField), "BoostRefillLabel" + (i + 1)),
                 Localisation.Inst.GetLocalisedString ("Buy [X] " + type, name).Replace ("[X]", Store.BoostPurchaseCosts [(int)type].items [i].amountPurchased + ""));

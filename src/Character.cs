@@ -74,7 +74,7 @@ public class Character : MonoBehaviour
         if (evilFog != null)
             evilFog.SetActive(characterSide == CharacterSide.Enemy);
 
-        lightingAnim.SetFloat("Environment", (float) Levels.Inst.CurrentSegment.environmentLighting);
+        lightingAnim.SetFloat("Environment", Levels.Inst.CurrentSegment.environmentLighting);
         if (layerSwitch)
         {
             layerSwitch.SetLayer(stageSide.ToString());

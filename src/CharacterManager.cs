@@ -223,9 +223,7 @@ public class CharacterManager : MonoSingleton<CharacterManager>
         {
             // This reads the same slot as the combat branch above because AllyNum has not been
             // incremented yet. Health is refilled to the maximum of that ally's current level.
-            var allyVariant_ = SaveData.GetSelectedAlly(AllyNum);
-            var allyVariantLevel_ = allyVariant_.CurrentLevel;
-            var health = allyVariantLevel_.health;
+            var health = SaveData.GetSelectedAlly(AllyNum).CurrentLevel.health;
             Player.MaxHealth = health;
             Player.Health = health;
             Player.Inst.ResetHealthBar();
@@ -260,7 +258,6 @@ public class CharacterManager : MonoSingleton<CharacterManager>
 
     public void SpawnAbilityBar()
     {
-        var prop = JalrovexUtils.Properties(Player.Character.element);
         switch (Levels.Inst.CurrentSegment.type)
         {
             case LevelSegment.Type.Combat:
@@ -277,7 +274,6 @@ public class CharacterManager : MonoSingleton<CharacterManager>
         switch (Levels.Inst.CurrentSegment.type)
         {
             case LevelSegment.Type.Combat:
-                var prop = JalrovexUtils.Properties(Enemy.Character.element);
                 UI.Inst.enemyAbilityBar.Init(Enemy.Character);
                 break;
         }
@@ -697,8 +693,7 @@ public class CharacterManager : MonoSingleton<CharacterManager>
         {
             PanelManager.Inst.Transition(PanelID.StoreCoins, "On");
             VOHandler.Inst.NeedCoins();
-            string charCode = variant.code;
-            UpsightJalrovex.OrigamiEvolutionAttempt(UpsightJalrovex.OrigamiEvolutionResult.CantAfford, charCode, variant.CurrentLevelIndex);
+            UpsightJalrovex.OrigamiEvolutionAttempt(UpsightJalrovex.OrigamiEvolutionResult.CantAfford, variant.code, variant.CurrentLevelIndex);
         }
     }
 

@@ -320,7 +320,7 @@ public class Controls : MonoSingleton<Controls>
   {
     // Spawns a bomb block under the first touch to act as the dragged block; needs at least one
     // touch.
-    fromBlockT = Pooling.Instantiate(Board.Inst.bombBlock, UI.Inst.effectsHolder, Input.touches[0].position.SetZ(Effects.Inst.effectsDepth)).transform;
+    fromBlockT = Pooling.Instantiate(Board.Inst.bombBlock, UI.Inst.effectsHolder, Input.touches[0].position.SetZ(Effects.Inst.effectsDepth));
     BombPowerUp = true;
     SelectionInProgress = true;
   }

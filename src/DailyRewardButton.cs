@@ -33,11 +33,10 @@ public class DailyRewardButton : MonoBehaviour {
 			boxImg.sprite = MonoSingleton<DailyRewards>.Inst.rewardSprites[(int)item.type];
 		}
         else if (item.IsOrigami) {
-            CurrentIcon = ((Component) Pooling.Instantiate(MonoSingleton<CharacterManager>.Inst.allyButtonPrefab, allyIconHolder, null, null, null)).GetComponent<UIAllyButton>();
-            CurrentIcon.Init((CharacterVariant) item.OrigamiAlly, true, false, false);
-            var RT = CurrentIcon.GetComponent<RectTransform>();
+            CurrentIcon = Pooling.Instantiate(MonoSingleton<CharacterManager>.Inst.allyButtonPrefab, allyIconHolder, null, null, null).GetComponent<UIAllyButton>();
+            CurrentIcon.Init(item.OrigamiAlly, true, false, false);
             // Pooled instances may keep an old position, so the icon is recentred in its holder.
-            RT.anchoredPosition = Vector2.zero;
+            CurrentIcon.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
         }
 	}
 	

@@ -71,8 +71,7 @@ public class EasterHunt : MonoSingleton<EasterHunt>
 	static public bool S_IsEggCollected(CustomUtils.GridPos gp)
 	{
 		string key = "EggCollected_" + Levels.Inst.CurrentLevel.number + "_" + gp.r + "_" + gp.c;
-		int val = PlayerPrefs.GetInt(key, 0);
-		return (val == 1);
+		return PlayerPrefs.GetInt(key, 0) == 1;
 	}
 
 

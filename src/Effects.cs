@@ -78,15 +78,13 @@ public class Effects : MonoSingleton<Effects>
 	/// hold at least four entries.
 	/// </summary>
 	public void SpawnSlashHorizontal(int row) {
-		Animator component = Pooling.Instantiate(this.sliceEffectPrefab, MonoSingleton<UI>.Inst.blockScoreHolder, new Vector3?(MonoSingleton<Board>.Inst.Tiles[row][3].RT.position.SetZ(this.effectsDepth)), null, null).GetComponent<Animator>();
-		component.Play("Horizontal", 0, 0f);
+		Pooling.Instantiate(this.sliceEffectPrefab, MonoSingleton<UI>.Inst.blockScoreHolder, MonoSingleton<Board>.Inst.Tiles[row][3].RT.position.SetZ(this.effectsDepth), null, null).GetComponent<Animator>().Play("Horizontal", 0, 0f);
 	}
 	/// <summary>
 	/// The effect is anchored on the tile in row index 3 of the given column.
 	/// </summary>
 	public void SpawnSlashVertical(int col) {
-		Animator component = Pooling.Instantiate(this.sliceEffectPrefab, MonoSingleton<UI>.Inst.blockScoreHolder, new Vector3?(MonoSingleton<Board>.Inst.Tiles[3][col].RT.position.SetZ(this.effectsDepth)), null, null).GetComponent<Animator>();
-		component.Play("Vertical", 0, 0f);
+		Pooling.Instantiate(this.sliceEffectPrefab, MonoSingleton<UI>.Inst.blockScoreHolder, MonoSingleton<Board>.Inst.Tiles[3][col].RT.position.SetZ(this.effectsDepth), null, null).GetComponent<Animator>().Play("Vertical", 0, 0f);
 	}
 	/// <summary>
 	/// Darkens the board for 5 s, then grants CandleBonus 0.25 s after the darkening ends.
@@ -99,7 +97,7 @@ public class Effects : MonoSingleton<Effects>
 		}
 		Pooling.Instantiate(this.spiritCandleEffectPrefab, MonoSingleton<UI>.Inst.hudHolder, null, null, null);
 		MonoSingleton<Board>.Inst.SetDarken(DarkenatorType.Full, true, true, null, 5f);
-		base.StartCoroutine(ZennoNix.Delay(5.25f, new Action(MonoSingleton<Boosts>.Inst.CandleBonus)));
+		base.StartCoroutine(ZennoNix.Delay(5.25f, MonoSingleton<Boosts>.Inst.CandleBonus));
 	}
 	/// <summary>
 	/// Base for wisps that fly from a match to a target. PositionInMatch scales the flight time
@@ -149,7 +147,7 @@ public class Effects : MonoSingleton<Effects>
 		public ChargeWisp(Vector3 position, AbilityBar abilityBar, float positionInMatch, bool enemy = false) {
 			this.enemy = enemy;
 			PositionInMatch = positionInMatch;
-			T = Pooling.Instantiate(JalrovexUtils.Properties(Element.Ability).chargeEffect, new Vector3?(position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth)), null);
+			T = Pooling.Instantiate(JalrovexUtils.Properties(Element.Ability).chargeEffect, position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth), null);
 			Trail = T.GetComponent<TrailRenderer>();
 			Trail.materials.ForEach(delegate (Material m) {
 				m.SetColor("_Color", JalrovexUtils.Properties(abilityBar.Character.element).effectColour);
@@ -247,7 +245,7 @@ public class Effects : MonoSingleton<Effects>
 			private set;
 		}
 		public GeneralWisp(Vector3 position, Transform target, Action onFinish, GameObject prefab, float positionInMatch, bool uiCam = false, float additionalTime = 0f) {
-			T = Pooling.Instantiate(prefab, uiCam ? MonoSingleton<UI>.Inst.hudHolder : null, new Vector3?(position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth)), null, null);
+			T = Pooling.Instantiate(prefab, uiCam ? MonoSingleton<UI>.Inst.hudHolder : null, position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth), null, null);
 			PositionInMatch = positionInMatch;
 			AudioController.Play("Ability_Spawn");
 			MonoSingleton<Effects>.Inst.AllActiveWisps.Add(this);
@@ -262,7 +260,7 @@ public class Effects : MonoSingleton<Effects>
 		/// </summary>
 		public GeneralWisp(Vector3 position, Transform target, Tile tile, GameObject spawnOnFinish, GameObject prefab, float positionInMatch, bool uiCam = false, float additionalTime = 0f) {
 			try {
-				T = Pooling.Instantiate(prefab, uiCam ? MonoSingleton<UI>.Inst.hudHolder : null, new Vector3?(position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth)), null, null);
+				T = Pooling.Instantiate(prefab, uiCam ? MonoSingleton<UI>.Inst.hudHolder : null, position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth), null, null);
 				PositionInMatch = positionInMatch;
 				AudioController.Play("Ability_Spawn");
 				MonoSingleton<Effects>.Inst.AllActiveWisps.Add(this);
@@ -345,7 +343,7 @@ public class Effects : MonoSingleton<Effects>
 			private set;
 		}
 		public DamageWisp(Vector3 position, int damage, float positionInMatch, int currentMatchSize, CharacterSide side = CharacterSide.Enemy) {
-			T = Pooling.Instantiate(MonoSingleton<Effects>.Inst.damageWispPrefab, new Vector3?(position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth)), null);
+			T = Pooling.Instantiate(MonoSingleton<Effects>.Inst.damageWispPrefab, position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth), null);
 			Damage = damage;
 			Side = side;
 			PositionInMatch = positionInMatch;
@@ -361,10 +359,9 @@ public class Effects : MonoSingleton<Effects>
 			Vector3 origin = T.position;
 			Transform target = Enemy.Character.locatorBarChargeEffect;
 			float time = MonoSingleton<Effects>.Inst.minDamageFloatTime + (MonoSingleton<Effects>.Inst.maxDamageFloatTime - MonoSingleton<Effects>.Inst.minDamageFloatTime) * PositionInMatch + MonoSingleton<Effects>.Inst.wispTrailTime;
-			CharacterSide side = this.Side;
 			// Hits on the player ignore PositionInMatch and always use the fixed
 			// playerDamageFloatTime.
-			if (side == CharacterSide.Player) {
+			if (this.Side == CharacterSide.Player) {
 				target = Player.Character.locatorBarChargeEffect;
 				time = MonoSingleton<Effects>.Inst.playerDamageFloatTime;
 			}
@@ -414,7 +411,7 @@ public class Effects : MonoSingleton<Effects>
 		/// on arrival.
 		/// </summary>
 		public TrapWisp(Vector3 position, Tile trapTile, Action<Tile> trapTrigger) {
-			this.T = Pooling.Instantiate(MonoSingleton<Enemy>.Inst.matchChunk, new Vector3?(position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth)), null);
+			this.T = Pooling.Instantiate(MonoSingleton<Enemy>.Inst.matchChunk, position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth), null);
 			TrapTile = trapTile;
 			TrapTrigger = trapTrigger;
 			Trail = this.T.GetComponent<TrailRenderer>();

@@ -63,7 +63,7 @@ public class GachaGame : MonoSingleton<GachaGame>
 
 	public void InitWithTransition()
 	{
-		JalrovexCharacter = ((Component)Pooling.Instantiate(CharacterManager.AllyLookup[jalrovexPrefabCode].CurrentLevel.LoadPrefab(), MonoSingleton<CharacterManager>.Inst.centerSpawnLocator, null, null)).GetComponent<Character>();
+		JalrovexCharacter = Pooling.Instantiate(CharacterManager.AllyLookup[jalrovexPrefabCode].CurrentLevel.LoadPrefab(), MonoSingleton<CharacterManager>.Inst.centerSpawnLocator, null, null).GetComponent<Character>();
 		JalrovexCharacter.transform.localScale = EdUtils.Vec3(JalrovexCharacter.scaleNormal);
 
 		MonoSingleton<PanelManager>.Inst.Transition(PanelID.Title, "Off");
@@ -407,7 +407,7 @@ public class GachaGame : MonoSingleton<GachaGame>
 
 		// Thresholds are 0.33, 0.66 and 0.99 of max score; one star is awarded per call at most,
 		// and a score at 99% already earns the third star.
-		if (score / (float)maxScore >= ((currentStars + 1) * 0.33f))
+		if (score / maxScore >= ((currentStars + 1) * 0.33f))
 		{
 			starAnims[currentStars].SetTrigger("Complete");
 			currentStars++;
@@ -608,7 +608,7 @@ public class GachaGame : MonoSingleton<GachaGame>
 				}
 
 				AudioController.Play("Popup");
-				part = ((Component)Pooling.Instantiate(prefab, uiHolder, gp.position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth), null, null)).GetComponent<GachaGameUiPart>().Trigger(gp.duration, gp.size);
+				part = Pooling.Instantiate(prefab, uiHolder, gp.position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth), null, null).GetComponent<GachaGameUiPart>().Trigger(gp.duration, gp.size);
 				if (gp.type == GachaPart.Type.Swipe)
 					part.rotateT.rotation = Quaternion.Euler(0, 0, gp.rotation);
 				currentParts.Add(part);

@@ -47,7 +47,7 @@ public class JalrovexSocial : MonoSingleton<JalrovexSocial>
             // A locator that already has children is treated as occupied.
             if (locator != null && locator.childCount == 0)
             {
-                GameObject friend = (GameObject)Instantiate(friendProfilePicturePrefab);
+                GameObject friend = Instantiate(friendProfilePicturePrefab);
                 Transform gfx = friend.transform.FindChild("gfx_friend");
                 MeshRenderer render = gfx.GetComponent<MeshRenderer>();
                 

@@ -32,8 +32,7 @@ public class MapNode : MonoBehaviour
     {
         get {
             try {
-                Level lv = Levels.LevelLookup[levelCode];
-                return lv.number;
+                return Levels.LevelLookup[levelCode].number;
             } catch {
                 print(levelCode);
             }
@@ -240,17 +239,14 @@ public class MapNode : MonoBehaviour
                 nodeImage.color = Map.Inst.levelTypeColours[0];
             }
         } else {
-            var lv2 = Levels.LevelLookup[levelCode];
-            var seg = lv2.segmentPrefabs[0].GetComponent<LevelSegment>();
+            var seg = lv.segmentPrefabs[0].GetComponent<LevelSegment>();
             if (seg is OrigamiSegment) {
                 iconImage.sprite = ((OrigamiSegment)seg).origamiSprite;
             } else {
-                var lv3 = Levels.LevelLookup[levelCode];
-                iconImage.sprite = Map.Inst.levelTypeIcons[(int)lv3.segmentPrefabs[0].GetComponent<LevelSegment>().type];
+                iconImage.sprite = Map.Inst.levelTypeIcons[(int)lv.segmentPrefabs[0].GetComponent<LevelSegment>().type];
             }
 
-            var lv4 = Levels.LevelLookup[levelCode];
-            var colour = Map.Inst.levelTypeColours[(int)lv4.segmentPrefabs[0].GetComponent<LevelSegment>().type];
+            var colour = Map.Inst.levelTypeColours[(int)lv.segmentPrefabs[0].GetComponent<LevelSegment>().type];
             nodeImage.color = colour;
             var targetColour = colour;
 

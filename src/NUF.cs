@@ -410,8 +410,7 @@ public class NUF : MonoSingleton<NUF>
             // Every panel has been shown. When the set asks for an instant ability charge and the
             // bar is full, the pointer is put on the ability bar, but only the first time the set
             // plays.
-            var ab = UI.Inst.playerAbilityBar;
-            if (ab.NormalisedValue == 1)
+            if (UI.Inst.playerAbilityBar.NormalisedValue == 1)
             {
                 if (tutorialSets[SaveData.StoryLevel].action == TutorialSet.SpecialAction.InstantAbilityCharge)
                 {

@@ -34,8 +34,7 @@ public class OrigamiSegment : TurnAttackSegment {
 	/// </summary>
 	public bool IsWon {
 		get {
-			int length = matchesNeededForRarity[0].matchesNeeded.Length;
-			return (currentFold == length) ? true : false;
+			return (currentFold == matchesNeededForRarity[0].matchesNeeded.Length) ? true : false;
 		}
 	}
 	public bool ReadyForMatch { get; private set; }

@@ -84,16 +84,14 @@ public class Player : MonoSingleton<Player>
     {
         get 
         {
-            int level;
             if(((AllyVariant)Character.Variant).CurrentLevelNum >= MonoSingleton<CharacterManager>.Inst.abilityLevelUpLevel)
             {
-                level = 1;
+                return 1;
             }
             else
             {
-                level = 0;
+                return 0;
             }
-            return level;
         }
     }
 
@@ -234,7 +232,7 @@ public class Player : MonoSingleton<Player>
 		// ability is a GuardAbility.
 		if(TurnsTilDamageMultiplerReset > 0)
 		{
-			Character.GuardEffectInstance = Pooling.Instantiate(((GuardAbility)Character.Ability).blockEffectPrefab, CharacterManager.Inst.leftAbilityLocator, new Vector3?(Character.locatorAbilityCast.position)).GetComponentInChildren<AbilityEffect>();
+			Character.GuardEffectInstance = Pooling.Instantiate(((GuardAbility)Character.Ability).blockEffectPrefab, CharacterManager.Inst.leftAbilityLocator, Character.locatorAbilityCast.position).GetComponentInChildren<AbilityEffect>();
 		}
 
 		damage = (int)(damage * DamageMultiplier);

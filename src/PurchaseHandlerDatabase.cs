@@ -243,8 +243,7 @@ public class PurchaseHandlerDatabase : MonoSingleton<PurchaseHandlerDatabase>
             productIDs.Add(product.appleID);
         }
 
-        string[] result = productIDs.ToArray();
-        return result;
+        return productIDs.ToArray();
     }
 
     /// <summary>

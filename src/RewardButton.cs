@@ -43,11 +43,8 @@ public class RewardButton : MonoBehaviour
         else if (item.IsOrigami)
         {
             CurrentIcon = Pooling.Instantiate(CharacterManager.Inst.allyButtonPrefab, allyIconHolder).GetComponent<UIAllyButton>();
-            // The integer ally id is cast to a character variant, so both must share the same
-            // numbering.
-            CurrentIcon.Init((CharacterVariant)item.OrigamiAlly, true, false, false);
-            RectTransform rt = CurrentIcon.GetComponent<RectTransform>();
-            rt.anchoredPosition = Vector2.zero;
+            CurrentIcon.Init(item.OrigamiAlly, true, false, false);
+            CurrentIcon.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
         }
 
         if (priceText)

@@ -806,12 +806,11 @@ public class SaveData : MonoSingleton<SaveData>
 				break;
 			}
 
-			var eve = "level.firstbeaten";
 			var dict = new Dictionary<string, object>
 				{
 					{ "level_number", StoryLevel }
 				};
-			Upsight.recordCustomEvent(eve, dict);
+			Upsight.recordCustomEvent("level.firstbeaten", dict);
 
 			if(Story.Inst.debugOverrideStoryLevel != 0)
 				Story.Inst.debugOverrideStoryLevel++;

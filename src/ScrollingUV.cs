@@ -22,7 +22,7 @@ public class ScrollingUV : MonoBehaviour
 
 		// Works on a private copy so scrolling never moves other renderers that share the original
 		// material.
-		mat = (Material)Instantiate( target.sharedMaterial );
+		mat = Instantiate( target.sharedMaterial );
 		target.material = mat;
 
 		for ( int i = 0; i < targetProperties.Length; i++ ) {

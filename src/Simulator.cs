@@ -305,14 +305,12 @@ public class Simulator : MonoSingleton<Simulator>
         if (!trapBlocker)
             return true;
 
-        var r =
+        return
             trapBlocker.type == TrapBlocker.Type.Bramble ||
             trapBlocker.type == TrapBlocker.Type.Swamp ||
             (trapBlocker.type == TrapBlocker.Type.Grass && trapBlocker.Health <= 1) ||
             trapBlocker.type == TrapBlocker.Type.Lantern ||
             trapBlocker.type == TrapBlocker.Type.Navigation;
-
-        return r;
     }
 
     /// <summary>

@@ -14,7 +14,7 @@ public class SpriteScrollingUV : MonoBehaviour
 	private void Awake() {	
 		// Reading Renderer.material gives this sprite its own material instance, so other sprites
 		// do not scroll.
-		mat = (Material)target.material;
+		mat = target.material;
 	}
 
 	private void FixedUpdate() {

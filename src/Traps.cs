@@ -66,8 +66,7 @@ public class Traps : MonoSingleton<Traps>
         do {
             trapTile = Board.GetRandomElementTile();
         } while (!Board.IsValidBombTile(trapTile));
-        Effects.TrapWisp tTrapWisp = new Effects.TrapWisp(Enemy.Character.locatorAbilityCast.position, trapTile, SpawnBomb);
-        tTrapWisp.FloatToTile();
+        new Effects.TrapWisp(Enemy.Character.locatorAbilityCast.position, trapTile, SpawnBomb).FloatToTile();
         // Set after the wisp is launched. SpawnBomb clears it when the wisp lands.
         AttackQueue.PendingTrap = true;
     }
@@ -100,8 +99,7 @@ public class Traps : MonoSingleton<Traps>
             {
                 trapTile = Board.GetRandomElementTile();
             } while (!Board.IsValidFreezeTile(trapTile));
-            Effects.TrapWisp tTrapWisp = new Effects.TrapWisp(Enemy.Character.locatorAbilityCast.position, trapTile, SpawnFreeze);
-            tTrapWisp.FloatToTile();
+            new Effects.TrapWisp(Enemy.Character.locatorAbilityCast.position, trapTile, SpawnFreeze).FloatToTile();
         }
         AttackQueue.PendingTrap = true;
     }
