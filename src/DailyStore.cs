@@ -190,10 +190,10 @@ public class DailyStore : MonoSingleton<DailyStore>
     private bool IsValidAlly(string allyCode, int rarityNum, int num)
     {
         AllyVariant ally = CharacterManager.AllyLookup[allyCode];
-        // Unlocking by story level applies only to rarity 0; other rarities must already be
+        // Unlocking by story level applies only to Common allies; other rarities must already be
         // captured.
         return (ally.rarity == rarityNum) && (ally.name != "Jalrovex") && (!ally.IsFullyEvolved) && (!ally.IsFullyCollected) // Ally is correct rarity, is not Jalrovex, and is neither fully evolved nor fully collected
-            && (((SaveData.StoryLevel >= ally.unlockStoryLevel) && rarityNum == 0) || SaveData.IsCaptured(allyCode)) // The ally has been unlocked through progression or capture.
+            && (((SaveData.StoryLevel >= ally.unlockStoryLevel) && rarityNum == (int)Rarity.Common) || SaveData.IsCaptured(allyCode)) // The ally has been unlocked through progression or capture.
             && !CharacterAlreadyInStore(allyCode, num);
     }
 

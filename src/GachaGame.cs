@@ -451,7 +451,7 @@ public class GachaGame : MonoSingleton<GachaGame>
 		switch (reward.currency)
 		{
 			case Currency.Coins:
-				MonoSingleton<Map>.Inst.uiElementAnims[1].SetTrigger("PaperGlow");
+				MonoSingleton<Map>.Inst.uiElementAnims[(int)Map.UiElement.MainCurrency].SetTrigger("PaperGlow");
 				prev = SaveData.Coins;
 				yield return StartCoroutine(EdUtils.TimerLoop(fillCurve.Duration(), f =>
 				{
@@ -465,7 +465,7 @@ public class GachaGame : MonoSingleton<GachaGame>
 				}, false));
 				break;
 			case Currency.Gems:
-				MonoSingleton<Map>.Inst.uiElementAnims[1].SetTrigger("GemGlow");
+				MonoSingleton<Map>.Inst.uiElementAnims[(int)Map.UiElement.MainCurrency].SetTrigger("GemGlow");
 				prev = SaveData.Gems;
 				yield return StartCoroutine(EdUtils.TimerLoop(fillCurve.Duration(), f =>
 				{

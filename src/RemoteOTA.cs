@@ -1532,16 +1532,16 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
         for (int i = 0; i < keySplit.Count; )
         {
             if (keySplit[i].Length < 2) { break; }
-            string curKeyId = keySplit[i][0];
+            string curKeyId = keySplit[i][(int)BoxDataField.BoxType];
             RewardBoxDefinition container = new RewardBoxDefinition();
             container.boxes = new List<RewardBox>();
-            container.unlockTime = float.Parse(keySplit[i][1], CultureInfo.InvariantCulture);
+            container.unlockTime = float.Parse(keySplit[i][(int)BoxDataField.UnlockTime], CultureInfo.InvariantCulture);
             // Consecutive rows sharing the first-column key form one box definition. Its unlock
             // time comes from the first row of the group.
-            for (; i < stringSplit.Count && keySplit[i][0] == curKeyId; i++)
+            for (; i < stringSplit.Count && keySplit[i][(int)BoxDataField.BoxType] == curKeyId; i++)
             {
                 RewardBox box = new RewardBox();
-                box.frequency = float.Parse(keySplit[i][3], CultureInfo.InvariantCulture);
+                box.frequency = float.Parse(keySplit[i][(int)BoxDataField.Frequency], CultureInfo.InvariantCulture);
                 box.rewards = new Queue<int>();
                 for (int j = (int)BoxDataField.RewardRarities; j < (int)BoxDataField.RewardRarities + Enum.GetNames(typeof(Rarity)).Length; j++)
                 {

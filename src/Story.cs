@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using CustomUtils; // is used
+using CustomUtils;
 
 /// <summary>
 /// Drives the pre-level dialogue scene: each Continue call either opens the scene, plays the next
