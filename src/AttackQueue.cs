@@ -124,8 +124,8 @@ public class AttackQueue : MonoSingleton<AttackQueue> {
 		Queue.Clear ();
 	}
 
-	public void EnqueueAttack (IAttack IAttack){
-		Queue.Enqueue (IAttack);
+	public void EnqueueAttack (IAttack attack){
+		Queue.Enqueue (attack);
 	}
 
 	IEnumerator StartAttackQueue (){

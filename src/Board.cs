@@ -60,7 +60,7 @@ public partial class Board : MonoSingleton<Board> {
     private Tile fullTileAbove, specialTile;
     public static Tile TileSwapped1 { get; set; }
     public static Tile TileSwapped2 { get; set; }
-    private Block tileCache;
+    private Block blockCache;
     public static Dictionary<Element, BlockGroup> BlockGroups { get; private set; }
     private GameObject bonusBlock;
     private Match newMatch;
@@ -999,8 +999,8 @@ public partial class Board : MonoSingleton<Board> {
 
 		// Outside the initial fill, once the tutorial is over, a random roll against the level's
 		// cascadeChance chooses a cascade-friendly set of new blocks.
-		var cascadeChance = UnityEngine.Random.Range(0f, 1f);
-		bool doCascade = cascadeChance <= Levels.Inst.CurrentLevel.cascadeChance;
+		var cascadeRoll = UnityEngine.Random.Range(0f, 1f);
+		bool doCascade = cascadeRoll <= Levels.Inst.CurrentLevel.cascadeChance;
         Element[][] crunchedBlocks;
         if (initialDrop) {
             if (Levels.Inst.CurrentLevel.levelBlocks != null)
@@ -1121,10 +1121,10 @@ public partial class Board : MonoSingleton<Board> {
     public void SwapBlocks(Tile fromTile, Tile toTile) {
         if (!fromTile || !toTile) return;
         // Both tiles must already hold blocks, because each moved block is given its new tile.
-        tileCache = toTile.CurrentBlock;
+        blockCache = toTile.CurrentBlock;
         toTile.CurrentBlock = fromTile.CurrentBlock;
         toTile.CurrentBlock.CurrentTile = toTile;
-        fromTile.CurrentBlock = tileCache;
+        fromTile.CurrentBlock = blockCache;
         fromTile.CurrentBlock.CurrentTile = fromTile;
     }
     public void Wipe(bool initialDrop, bool respawnTraps) {
@@ -1303,8 +1303,8 @@ public partial class Board : MonoSingleton<Board> {
                     return;
             }
         }
-        var originPos = Simulator.Inst.GetRandomOrigamiBlockPosition();
-        Tile tile = Tiles.GetItem(originPos);
+        var origamiPos = Simulator.Inst.GetRandomOrigamiBlockPosition();
+        Tile tile = Tiles.GetItem(origamiPos);
         tile.CurrentBlock.SpawnOnRemove = ((OrigamiSegment) (Levels.Inst.CurrentSegment)).block;
         tile.DisconnectBlock(false);
     }

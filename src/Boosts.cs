@@ -34,11 +34,11 @@ public class Boosts : MonoSingleton<Boosts>{
     public bool TurnAfterSwordBoost { get; set; }
     public bool SwordUsedThisTurn { get; set; }
     public bool BoostStoreOpen {
-        get => _bso;
-        set => _bso = value;
+        get => _boostStoreOpen;
+        set => _boostStoreOpen = value;
     }
 
-    bool _bso;
+    bool _boostStoreOpen;
 
     #region Helm
     public bool HelmActive { get; private set; }
@@ -157,8 +157,8 @@ public class Boosts : MonoSingleton<Boosts>{
             // Game.Turn counts turns used, so subtracting gives extra moves.
             int newTurn = prevTurn - extraMoves;
             StartCoroutine (ZennoNix.TimerLoop (ZennoNix.Duration (bonusAddCurve), f => {
-                int currentMoves = (int)Mathf.Lerp (prevTurn, newTurn, bonusAddCurve.Evaluate (f * ZennoNix.Duration (bonusAddCurve)));
-                Game.Turn = currentMoves;
+                int currentTurn = (int)Mathf.Lerp (prevTurn, newTurn, bonusAddCurve.Evaluate (f * ZennoNix.Duration (bonusAddCurve)));
+                Game.Turn = currentTurn;
                 UiHookup<TextField.DataField, Text, string>.UpdateUiElement (TextField.DataField.LimitLeft, Board.Inst.TurnsLeft + "");
             }, () => {
                 Game.Turn = newTurn;

@@ -442,10 +442,10 @@ public class CharacterManager : MonoSingleton<CharacterManager>
     {
         // This swaps slot firstAlly with slot firstAlly + 1. Both must be valid slots, so with the
         // three slots used elsewhere firstAlly can only be 0 or 1.
-        var secondCode = SaveData.GetSelectedAllyCode(firstAlly);
+        var firstCode = SaveData.GetSelectedAllyCode(firstAlly);
 
         SaveData.SetSelectedAlly(firstAlly, SaveData.GetSelectedAllyCode(firstAlly + 1));
-        SaveData.SetSelectedAlly(firstAlly + 1, secondCode);
+        SaveData.SetSelectedAlly(firstAlly + 1, firstCode);
         UI.Inst.DisplayPregameAlly();
     }
 

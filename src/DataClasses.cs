@@ -23,8 +23,8 @@ public class AllyVariant : CharacterVariant{
 		get=>SaveData.GetAllyLevel(code);
 		set{
 			// Modulo wraps rather than clamps: with 5 levels, setting 5 stores 0.
-			int clampedLevel = value % levels.Count;
-			SaveData.SetAllyLevel(code, clampedLevel);
+			int wrappedLevel = value % levels.Count;
+			SaveData.SetAllyLevel(code, wrappedLevel);
 			CharacterManager.Inst.RefreshAllAllyStats ();
 			CharacterManager.Inst.RefreshSelectedAllyStats ();
 		}

@@ -168,7 +168,7 @@ public class Effects : MonoSingleton<Effects>
 			// The y component lies in [0,1], so the exit point never drops below the origin. If
 			// both random values come out zero, normalized yields zero and the wisp gets no
 			// offset.
-			Vector3 exitDirection = origin + new Vector3(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(0f, 1f)).normalized * UnityEngine.Random.Range(MonoSingleton<Effects>.Inst.minChargeFloatDist, MonoSingleton<Effects>.Inst.maxChargeFloatDist);
+			Vector3 exitPoint = origin + new Vector3(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(0f, 1f)).normalized * UnityEngine.Random.Range(MonoSingleton<Effects>.Inst.minChargeFloatDist, MonoSingleton<Effects>.Inst.maxChargeFloatDist);
 			// With blockMovementTime 0.5 and wispTrailTime 0.25, the multiplier is 1.5. The curve
 			// then reaches the target early, and because Vector3.Lerp clamps t at 1, the wisp
 			// holds on the target for the rest of the timer.
@@ -176,7 +176,7 @@ public class Effects : MonoSingleton<Effects>
 			// Duration is min + (max − min) × PositionInMatch + trail. For example, 0.4 + 0.4 ×
 			// 0.5 + 0.2 gives 0.8 s.
 			MonoSingleton<Effects>.Inst.StartCoroutine(ZennoNix.TimerLoop(MonoSingleton<Effects>.Inst.minChargeFloatTime + (MonoSingleton<Effects>.Inst.maxChargeFloatTime - MonoSingleton<Effects>.Inst.minChargeFloatTime) * PositionInMatch + MonoSingleton<Effects>.Inst.wispTrailTime, delegate (float f) {
-				T.position = Vector3.Lerp(origin, Vector3.Lerp(exitDirection, target.position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth), MonoSingleton<Effects>.Inst.chargeSpeedOverTime.Evaluate(f) * speedMultiplier), MonoSingleton<Effects>.Inst.chargeSpeedOverTime.Evaluate(f) * speedMultiplier);
+				T.position = Vector3.Lerp(origin, Vector3.Lerp(exitPoint, target.position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth), MonoSingleton<Effects>.Inst.chargeSpeedOverTime.Evaluate(f) * speedMultiplier), MonoSingleton<Effects>.Inst.chargeSpeedOverTime.Evaluate(f) * speedMultiplier);
 			}, delegate {
 				if (enemy) {
 					MonoSingleton<UI>.Inst.enemyAbilityBar.Add(1f);
@@ -277,7 +277,7 @@ public class Effects : MonoSingleton<Effects>
 		}
 		public void FloatToTarget() {
 			Vector3 origin = T.position;
-			Vector3 exitDirection = origin + new Vector3(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(0f, 1f)).normalized * UnityEngine.Random.Range(MonoSingleton<Effects>.Inst.minChargeFloatDist, MonoSingleton<Effects>.Inst.maxChargeFloatDist);
+			Vector3 exitPoint = origin + new Vector3(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(0f, 1f)).normalized * UnityEngine.Random.Range(MonoSingleton<Effects>.Inst.minChargeFloatDist, MonoSingleton<Effects>.Inst.maxChargeFloatDist);
 			// AdditionalTime is added after the positional term. When bonuses are spawned, the
 			// whole total is divided by bonusBlockSpeedMultiplier, so a multiplier of 2 halves it.
 			float time = MonoSingleton<Effects>.Inst.minGeneralWispFloatTime + (MonoSingleton<Effects>.Inst.maxGeneralWispFloatTime - MonoSingleton<Effects>.Inst.minGeneralWispFloatTime) * PositionInMatch + MonoSingleton<Effects>.Inst.wispTrailTime + AdditionalTime;
@@ -285,7 +285,7 @@ public class Effects : MonoSingleton<Effects>
 				time /= MonoSingleton<Board>.Inst.bonusBlockSpeedMultiplier;
 			}
 			MonoSingleton<Effects>.Inst.StartCoroutine(ZennoNix.TimerLoop(time, delegate (float f) {
-				T.position = Vector3.Lerp(origin, Vector3.Lerp(exitDirection, Target.position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth), MonoSingleton<Effects>.Inst.chargeSpeedOverTime.Evaluate(f)), MonoSingleton<Effects>.Inst.chargeSpeedOverTime.Evaluate(f));
+				T.position = Vector3.Lerp(origin, Vector3.Lerp(exitPoint, Target.position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth), MonoSingleton<Effects>.Inst.chargeSpeedOverTime.Evaluate(f)), MonoSingleton<Effects>.Inst.chargeSpeedOverTime.Evaluate(f));
 			}, delegate {
 				if (this.OnFinish != null) {
 					this.OnFinish();
@@ -365,10 +365,10 @@ public class Effects : MonoSingleton<Effects>
 				target = Player.Character.locatorBarChargeEffect;
 				time = MonoSingleton<Effects>.Inst.playerDamageFloatTime;
 			}
-			Vector3 exitDirection = origin + new Vector3(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(0f, 1f)).normalized * UnityEngine.Random.Range(MonoSingleton<Effects>.Inst.minDamageFloatDist, MonoSingleton<Effects>.Inst.maxDamageFloatDist);
+			Vector3 exitPoint = origin + new Vector3(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(0f, 1f)).normalized * UnityEngine.Random.Range(MonoSingleton<Effects>.Inst.minDamageFloatDist, MonoSingleton<Effects>.Inst.maxDamageFloatDist);
 			float speedMultiplier = (MonoSingleton<Game>.Inst.blockMovementTime + MonoSingleton<Effects>.Inst.wispTrailTime) / MonoSingleton<Game>.Inst.blockMovementTime;
 			MonoSingleton<Effects>.Inst.StartCoroutine(ZennoNix.TimerLoop(time, delegate (float f) {
-				T.position = Vector3.Lerp(origin, Vector3.Lerp(exitDirection, target.position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth), MonoSingleton<Effects>.Inst.damageSpeedOverTime.Evaluate(f) * speedMultiplier), MonoSingleton<Effects>.Inst.damageSpeedOverTime.Evaluate(f) * speedMultiplier);
+				T.position = Vector3.Lerp(origin, Vector3.Lerp(exitPoint, target.position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth), MonoSingleton<Effects>.Inst.damageSpeedOverTime.Evaluate(f) * speedMultiplier), MonoSingleton<Effects>.Inst.damageSpeedOverTime.Evaluate(f) * speedMultiplier);
 			}, delegate {
 				// Damage applies on arrival, before the trail-settle phase, not when the object is
 				// destroyed.
@@ -423,12 +423,12 @@ public class Effects : MonoSingleton<Effects>
 			Transform target = TrapTile.RT;
 			// The y range is [0,-1], so the exit point bends downward toward the board, unlike the
 			// upward bend of the other wisps.
-			Vector3 exitDirection = origin + new Vector3(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(0f, -1f)).normalized * UnityEngine.Random.Range(MonoSingleton<Effects>.Inst.minDamageFloatDist, MonoSingleton<Effects>.Inst.maxDamageFloatDist);
+			Vector3 exitPoint = origin + new Vector3(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(0f, -1f)).normalized * UnityEngine.Random.Range(MonoSingleton<Effects>.Inst.minDamageFloatDist, MonoSingleton<Effects>.Inst.maxDamageFloatDist);
 			float speedMultiplier = (MonoSingleton<Game>.Inst.blockMovementTime + MonoSingleton<Effects>.Inst.wispTrailTime) / MonoSingleton<Game>.Inst.blockMovementTime;
 			// Flight time is fixed at trapWispTime plus trail time and does not depend on the
 			// wisp's position in the match.
 			MonoSingleton<Effects>.Inst.StartCoroutine(ZennoNix.TimerLoop(MonoSingleton<Effects>.Inst.trapWispTime + MonoSingleton<Effects>.Inst.wispTrailTime, delegate (float f) {
-				T.position = Vector3.Lerp(origin, Vector3.Lerp(exitDirection, target.position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth), MonoSingleton<Effects>.Inst.damageSpeedOverTime.Evaluate(f) * speedMultiplier), MonoSingleton<Effects>.Inst.damageSpeedOverTime.Evaluate(f) * speedMultiplier);
+				T.position = Vector3.Lerp(origin, Vector3.Lerp(exitPoint, target.position.SetZ(MonoSingleton<Effects>.Inst.effectsDepth), MonoSingleton<Effects>.Inst.damageSpeedOverTime.Evaluate(f) * speedMultiplier), MonoSingleton<Effects>.Inst.damageSpeedOverTime.Evaluate(f) * speedMultiplier);
 			}, delegate {
 				this.TrapTrigger(this.TrapTile);
 				MonoSingleton<Effects>.Inst.StartCoroutine(ZennoNix.TimerLoop(Trail.time, delegate (float f) {

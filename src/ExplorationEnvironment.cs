@@ -195,7 +195,7 @@ public class ExplorationEnvironment : MonoBehaviour
     public void StartFogMovement()
     {
         // The fog moves over the obstacle's time allowance and pauses with the game.
-        MovementCoroutine = EdUtils.PausableTimerLoop(Segment.TimeLeftAtNextObstacle, ScrollAtObstacle, unpausedUpdate: () => Game.Paused);
+        MovementCoroutine = EdUtils.PausableTimerLoop(Segment.TimeLeftAtNextObstacle, ScrollAtObstacle, isPaused: () => Game.Paused);
         StartCoroutine(MovementCoroutine);
     }
 

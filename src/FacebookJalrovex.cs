@@ -161,15 +161,15 @@ public class FacebookJalrovex : MonoBehaviour {
 				loggingInFromPrompt = false;
 			}
 
-			facebook.GetPublishPermissions( s => { 
+			facebook.GetPublishPermissions( granted => { 
 
-				UnityEngine.Debug.Log("[facebook_jalrovex] publish permissions aquired: " + s);
+				UnityEngine.Debug.Log("[facebook_jalrovex] publish permissions aquired: " + granted);
 
-				hasPublisherPermissons = s;
+				hasPublisherPermissons = granted;
 
 				// Refusing publish permissions also stops later score posting; granting them lets it
 				// go on again after an earlier refusal.
-				SaveData.Inst.FacebookRefused = !s;
+				SaveData.Inst.FacebookRefused = !granted;
 			});
 		}
 		else {

@@ -222,13 +222,13 @@ public class GachaGame : MonoSingleton<GachaGame>
 			Vector2 partPos = part.touchStartPoint.position;
 			// Projects the touch to the part's distance from the camera so it can be compared with
 			// the part in world space.
-			Vector2 lastTouchPos = GetTouchPos((part.touchStartPoint.position - MonoSingleton<UI>.Inst.cam.transform.position).magnitude, false);
+			Vector2 touchPos = GetTouchPos((part.touchStartPoint.position - MonoSingleton<UI>.Inst.cam.transform.position).magnitude, false);
 
-			Debug.DrawLine((Vector3)lastTouchPos + Vector3.forward, (Vector3)partPos + Vector3.forward, Color.red);
+			Debug.DrawLine((Vector3)touchPos + Vector3.forward, (Vector3)partPos + Vector3.forward, Color.red);
 
 			// The first active part within touchDist wins; parts are checked in the order they
 			// spawned.
-			if ((lastTouchPos - partPos).magnitude < part.touchDist)
+			if ((touchPos - partPos).magnitude < part.touchDist)
 			{
 				if (part.type == GachaPart.Type.Swipe)
 					part.anim.SetTrigger("Active");

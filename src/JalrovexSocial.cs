@@ -127,11 +127,11 @@ public class JalrovexSocial : MonoSingleton<JalrovexSocial>
         // remove existing displayed friends that don't match new map category
         for (int o = 0; o < FacebookJalrovex.instance.DisplayedFriends.Count; o++)
         {
-            bool find = false;
-            for (int d = 0; d < displayFriends.Count && !find; d++)
+            bool found = false;
+            for (int d = 0; d < displayFriends.Count && !found; d++)
                 if (FacebookJalrovex.instance.DisplayedFriends[o] == displayFriends[d])
-                    find = true;
-            if (!find)
+                    found = true;
+            if (!found)
                 FacebookJalrovex.instance.DisplayedFriends[o].user.profilePicture = null;
         }
         

@@ -118,9 +118,9 @@ public class MapNode : MonoBehaviour
 
             // The delay waits out the previous node's star sequence in ShowStars. For example,
             // with 2 stars it is bump + first star + one interval + the 3-star wait + next-node
-            // delay. With 0 stars, (starf - 1) is negative and takes one interval off.
-            var starf = SaveData.GetLevelStars(LevelNumber - 1);
-            var delay = UI.Inst.mapBumpDelay + UI.Inst.mapStarDelay + UI.Inst.mapStarInterval * (starf - 1) + UI.Inst.map3StarDelay + UI.Inst.mapNextNodeDelay;
+            // delay. With 0 stars, (prevLevelStars - 1) is negative and takes one interval off.
+            var prevLevelStars = SaveData.GetLevelStars(LevelNumber - 1);
+            var delay = UI.Inst.mapBumpDelay + UI.Inst.mapStarDelay + UI.Inst.mapStarInterval * (prevLevelStars - 1) + UI.Inst.map3StarDelay + UI.Inst.mapNextNodeDelay;
 
             // Every button in the scene is disabled, and the back button held off, until the
             // unlock sequence ends. Otherwise the player could navigate away mid-animation.
@@ -154,9 +154,9 @@ public class MapNode : MonoBehaviour
                 Game.Inst.StartCoroutine(EdUtils.Delay(1, () => {
                     // A single | is used rather than || so every check runs and can show its own
                     // popup. Auto-select is skipped if any of them showed one.
-                    var overlayFlag = NUF.Inst.CheckOrigamiTut() | NUF.Inst.CheckStoreTut(true) | UI.Inst.CheckRatingPopup() | UI.Inst.CheckFppPopup();
+                    var popupShown = NUF.Inst.CheckOrigamiTut() | NUF.Inst.CheckStoreTut(true) | UI.Inst.CheckRatingPopup() | UI.Inst.CheckFppPopup();
                     // Only the first ten story levels open their pre-play screen automatically.
-                    if (SaveData.StoryLevel <= 9 && !overlayFlag && !Levels.LevelSelected) {
+                    if (SaveData.StoryLevel <= 9 && !popupShown && !Levels.LevelSelected) {
                         Selected();
                     }
 

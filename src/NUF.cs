@@ -792,14 +792,14 @@ public class NUF : MonoSingleton<NUF>
             yield return null;
         AllySelectOpened = false;
         ShowMenuTutorial(allyAssignPanels[1], null);
-        var uiab = FindObjectOfType<UIAllyButton>();
+        var allyButton = FindObjectOfType<UIAllyButton>();
         SceneButtons = FindObjectsOfType(typeof(Button)) as Button[];
         foreach (var b in SceneButtons)
-            b.enabled = (b == uiab.button || b.tag == "NufButton");
+            b.enabled = (b == allyButton.button || b.tag == "NufButton");
         Game.Inst.StartCoroutine(EdUtils.NextFrame(() =>
         {
             pointerInst = Pooling.Instantiate(pointerPrefab, pointerHolder);
-            pointerInst.position = uiab.button.transform.position;
+            pointerInst.position = allyButton.button.transform.position;
         }));
         while (!AllyIconSelected)
             yield return null;
@@ -1123,21 +1123,21 @@ public class NUF : MonoSingleton<NUF>
     /// </summary>
     public List<MenuTutorialPanel> GetAllMenuTutPanels()
     {
-        var listy = new List<MenuTutorialPanel>();
-        listy.AddRange(origamiUnlockPanels);
-        listy.AddRange(allyAssignPanels);
-        listy.AddRange(ally2TutPanels);
-        listy.AddRange(bossTutPanels);
-        listy.AddRange(storeTutUnlockPanels);
-        listy.AddRange(allyStatPanels);
-        listy.AddRange(elementalPanels);
-        listy.AddRange(outOfPaperPanels);
-        listy.AddRange(gatchaTimerEndedPanels);
-        listy.AddRange(xpUpPanels);
-        listy.AddRange(levelUpPanels);
-        listy.AddRange(ornatePanels);
-        listy.AddRange(epicPanels);
-        return listy;
+        var allPanels = new List<MenuTutorialPanel>();
+        allPanels.AddRange(origamiUnlockPanels);
+        allPanels.AddRange(allyAssignPanels);
+        allPanels.AddRange(ally2TutPanels);
+        allPanels.AddRange(bossTutPanels);
+        allPanels.AddRange(storeTutUnlockPanels);
+        allPanels.AddRange(allyStatPanels);
+        allPanels.AddRange(elementalPanels);
+        allPanels.AddRange(outOfPaperPanels);
+        allPanels.AddRange(gatchaTimerEndedPanels);
+        allPanels.AddRange(xpUpPanels);
+        allPanels.AddRange(levelUpPanels);
+        allPanels.AddRange(ornatePanels);
+        allPanels.AddRange(epicPanels);
+        return allPanels;
     }
 
     public void CloseAllNuf()

@@ -78,9 +78,9 @@ public class PurchaseHandlerDatabase : MonoSingleton<PurchaseHandlerDatabase>
         // product rows come first, then rows after #OrigamiTimerDuration, #BoostPrices,
         // #EnergyDisabled and #StarterPackChances in that order. A section marker seen out of
         // order moves later rows into whichever section the flags now select, not the one named.
-        foreach (string c in databaseCSV.text.Split('\n'))
+        foreach (string line in databaseCSV.text.Split('\n'))
         {
-            string[] values = c.Trim().Split(',');
+            string[] values = line.Trim().Split(',');
 
             for(int i = 0; i < values.Length; ++i)
             {

@@ -1272,14 +1272,14 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 				LSB.elements[j] = new Element[Settings.Inst.cols];
 				for (int k = 1; k < Settings.Inst.cols + 1; k++)
 				{
-					bool overridesFire = false;
+					bool eggAllowed = false;
 					switch (entries[k][0])
 					{
 						case 'E': LSB.elements[j][k - 1] = Element.Nature; break;
-						case 'F': LSB.elements[j][k - 1] = Element.Fire; overridesFire = true; break;
+						case 'F': LSB.elements[j][k - 1] = Element.Fire; eggAllowed = true; break;
 						case 'M': LSB.elements[j][k - 1] = Element.Moon; break;
-						case 'S': LSB.elements[j][k - 1] = Element.Sun; overridesFire = true; break;
-						case 'W': LSB.elements[j][k - 1] = Element.Water; overridesFire = true; break;
+						case 'S': LSB.elements[j][k - 1] = Element.Sun; eggAllowed = true; break;
+						case 'W': LSB.elements[j][k - 1] = Element.Water; eggAllowed = true; break;
 						case 'A': LSB.elements[j][k - 1] = Element.Attack; break;
 						case 'B': LSB.elements[j][k - 1] = Element.Ability; break;
 						case 'H': LSB.elements[j][k - 1] = Element.Heal; break;
@@ -1299,7 +1299,7 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 					// A '*' after the code marks an egg, allowed only on Fire, Sun and Water
 					// blocks; other blocks are logged and get no egg.
 					if (entries[k].Length > 1 && entries[k][1] == '*')  //egg block
-					{ if (overridesFire) { LSB.eggBlocks.Add(new CustomUtils.GridPos(j, k - 1)); } else { Debug.LogError("Invalid egg assignment to " + LSB.elements[j][k - 1] + " block at [" + j + "," + (k - 1) + "] in block set definition for [" + name + "]!"); } }
+					{ if (eggAllowed) { LSB.eggBlocks.Add(new CustomUtils.GridPos(j, k - 1)); } else { Debug.LogError("Invalid egg assignment to " + LSB.elements[j][k - 1] + " block at [" + j + "," + (k - 1) + "] in block set definition for [" + name + "]!"); } }
 				}
 				stringSplit.RemoveAt(0);
 			}
@@ -1322,12 +1322,12 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 			// that ally.
 			if (parts.Length < Enum.GetValues(typeof(AllyDataField)).Length) { break; }
 
-			string autoCode = parts[(int)AllyDataField.Code];
+			string allyCode = parts[(int)AllyDataField.Code];
 
 			string eventCode = parts[(int)AllyDataField.EventCode].Trim();
 			// Event allies are kept only while their event is current or the player has already
 			// captured them. Otherwise the ally and all its continuation rows are skipped.
-			if (!SaveData.IsCaptured(autoCode) && eventCode != string.Empty && eventCode != SpecialEvent.EventCode)
+			if (!SaveData.IsCaptured(allyCode) && eventCode != string.Empty && eventCode != SpecialEvent.EventCode)
 			{
 				// Event has expired or is not current so skip it
 				while (j + 1 < stringSplit.Count
@@ -1339,7 +1339,7 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 			
 			bool eventUnlocked = (eventCode != string.Empty);
 			AllyVariant item = new AllyVariant();
-			item.code = autoCode;
+			item.code = allyCode;
 			item.name = parts[(int)AllyDataField.Name];
 
 			// Unknown element letters fall back to Nature.
@@ -1499,7 +1499,7 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 		for (int i = 0; i < Enum.GetNames(typeof(RewardContainer)).Length; i++)
 		{
 			// there are going to be three lines per starting data, but we don't know how to read the first 2, so just join them all
-			string[] dataFirst = stringSplit[i * 3].TrimEnd('\r').Split(',');
+			string[] dropChanceData = stringSplit[i * 3].TrimEnd('\r').Split(',');
 			string[] lowerData = stringSplit[i * 3 + 1].TrimEnd('\r').Split(',');
 			string[] upperData = stringSplit[i * 3 + 2].TrimEnd('\r').Split(',');
 			List<LevelReward> container = new List<LevelReward>();
@@ -1508,10 +1508,10 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
 			for (int lim = 11, k = (int)LevelRewardDataField.FirstReward; k < lim + (int)LevelRewardDataField.FirstReward; k++)
 			{
 				LevelReward item = new LevelReward();
-				item.dropChanceFirst = float.Parse(dataFirst[k], CultureInfo.InvariantCulture);
+				item.dropChanceFirst = float.Parse(dropChanceData[k], CultureInfo.InvariantCulture);
 				item.lowerLimitFirst = Int32.Parse(lowerData[k]);
 				item.upperLimitFirst = Int32.Parse(upperData[k]);
-				item.dropChanceReplay = float.Parse(dataFirst[k + lim], CultureInfo.InvariantCulture);
+				item.dropChanceReplay = float.Parse(dropChanceData[k + lim], CultureInfo.InvariantCulture);
 				item.lowerLimitReplay = Int32.Parse(lowerData[k + lim]);
 				item.upperLimitReplay = Int32.Parse(upperData[k + lim]);
 				container.Add(item);
@@ -1724,22 +1724,22 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
         {
             if (reward.IsOrigami)
             {
-                foreach (AllyVariantLevel variant in CharacterManager.AllyLookup[reward.OrigamiCode].levels)
+                foreach (AllyVariantLevel allyLevel in CharacterManager.AllyLookup[reward.OrigamiCode].levels)
                 {
-                    if (CharacterChapterLookup.ContainsKey(variant.prefabName))
+                    if (CharacterChapterLookup.ContainsKey(allyLevel.prefabName))
                     {
-                        if (CharacterChapterLookup[variant.prefabName] > 0)
+                        if (CharacterChapterLookup[allyLevel.prefabName] > 0)
                         {
-                            CharacterChapterLookup[variant.prefabName] = 0;
-                            CharacterIconChapterLookup[variant.iconName] = 0;
+                            CharacterChapterLookup[allyLevel.prefabName] = 0;
+                            CharacterIconChapterLookup[allyLevel.iconName] = 0;
                         }
                     }
                     else
                     {
-                        if (!CharacterChapterLookup.ContainsKey(variant.prefabName))
-                        { CharacterChapterLookup.Add(variant.prefabName, 0); }
-                        if (!CharacterIconChapterLookup.ContainsKey(variant.iconName))
-                        { CharacterIconChapterLookup.Add(variant.iconName, 0); }
+                        if (!CharacterChapterLookup.ContainsKey(allyLevel.prefabName))
+                        { CharacterChapterLookup.Add(allyLevel.prefabName, 0); }
+                        if (!CharacterIconChapterLookup.ContainsKey(allyLevel.iconName))
+                        { CharacterIconChapterLookup.Add(allyLevel.iconName, 0); }
                     }
                 }
             }
@@ -1811,8 +1811,8 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
         BlockSetupList = blockSetupList;
         // Block sets must be parsed before levels, which look up their block setup by name.
         Board.BlockSetupLookup = GetBlockSets();
-        foreach (Level thing in GetLevels().Values)
-        { retVal.Add(thing.name); }
+        foreach (Level level in GetLevels().Values)
+        { retVal.Add(level.name); }
         return retVal;
     }
 
@@ -1820,8 +1820,8 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
     {
         List<string> retVal = new List<string>();
         AllyList = allyList;
-        foreach (AllyVariant thing in GetAllies().Values)
-        { retVal.Add(thing.name); }
+        foreach (AllyVariant ally in GetAllies().Values)
+        { retVal.Add(ally.name); }
         return retVal;
     }
 
@@ -1829,8 +1829,8 @@ public class RemoteOTA : MonoSingleton<RemoteOTA>
     {
         List<string> retVal = new List<string>();
         EnemyList = enemyList;
-        foreach (EnemyVariant thing in GetEnemies().Values)
-        { retVal.Add(thing.name); }
+        foreach (EnemyVariant enemy in GetEnemies().Values)
+        { retVal.Add(enemy.name); }
         return retVal;
     }
     #endregion

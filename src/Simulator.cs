@@ -390,8 +390,8 @@ public class Simulator : MonoSingleton<Simulator>
 
     public Element[][] CrunchBlockSet(List<GridPos> navigationTiles = null, Element[][] specifiedBlocks = null)
     {
-        var miscBlocks = navigationTiles != null;
-        var theOtherStuff = specifiedBlocks != null;
+        var hasNavigationTiles = navigationTiles != null;
+        var hasSpecifiedBlocks = specifiedBlocks != null;
 
         newBlockPositions = new List<GridPos>();
 
@@ -418,9 +418,9 @@ public class Simulator : MonoSingleton<Simulator>
                     // fill the remaining non-empty cells.
                     if (Board.Inst.Tiles[i][j].CurrentBlock && !Board.Wiping && Board.Inst.Tiles[i][j].CurrentBlock.element != Element.Any)
                         newBlocks[i][j] = Board.Inst.Tiles[i][j].CurrentBlock.element;
-                    else if (miscBlocks && navigationTiles.Contains(new GridPos(i, j)))
+                    else if (hasNavigationTiles && navigationTiles.Contains(new GridPos(i, j)))
                         newBlocks[i][j] = Element.Sun;
-                    else if (theOtherStuff && specifiedBlocks[i][j] != Element.Empty)
+                    else if (hasSpecifiedBlocks && specifiedBlocks[i][j] != Element.Empty)
                         newBlocks[i][j] = specifiedBlocks[i][j];
                     else
                     {
@@ -443,7 +443,7 @@ public class Simulator : MonoSingleton<Simulator>
         // any run may be picked. This loop has no upper bound.
         if (!NUF.Inst.TutorialFinished && mainSwapPositions.Count > 0)
         {
-            var newBlocksWereNeeded = new Dictionary<GridPos, Element>();
+            var recolouredCells = new Dictionary<GridPos, Element>();
 
             var ls = new List<GridPos>(mainSwapPositions);
             var ls2 = new List<GridPos>(allSwapPositions);
@@ -459,29 +459,29 @@ public class Simulator : MonoSingleton<Simulator>
 
                 // Only the last element chosen for a cell is kept, so a cell recoloured several
                 // times is rebuilt once.
-                if (newBlocksWereNeeded.ContainsKey(cp))
-                    newBlocksWereNeeded[cp] = el;
+                if (recolouredCells.ContainsKey(cp))
+                    recolouredCells[cp] = el;
                 else
-                    newBlocksWereNeeded.Add(cp, el);
+                    recolouredCells.Add(cp, el);
 
                 newBlocks[cp.r][cp.c] = el;
                 watchdog++;
             }
 
-            foreach (var key in newBlocksWereNeeded.Keys)
-                Debug.Log("Swapping " + key + " to " + newBlocksWereNeeded[key]);
+            foreach (var key in recolouredCells.Keys)
+                Debug.Log("Swapping " + key + " to " + recolouredCells[key]);
 
             // The repaired cells are pushed onto the live board: a block is created if the tile is
             // empty, otherwise the existing block is replaced with the matching prefab.
-            foreach (var key in newBlocksWereNeeded.Keys)
+            foreach (var key in recolouredCells.Keys)
             {
                 var tile = Board.Inst.Tiles[key.r][key.c];
                 try
                 {
                     if (!tile.CurrentBlock)
-                        tile.CurrentBlock = UI.Inst.blockHolder.Instantiate(Board.Inst.blockObjects[(int)newBlocksWereNeeded[key]].regular, tile.RT.position).GetComponent<Block>();
+                        tile.CurrentBlock = UI.Inst.blockHolder.Instantiate(Board.Inst.blockObjects[(int)recolouredCells[key]].regular, tile.RT.position).GetComponent<Block>();
                     else
-                        tile.CurrentBlock = tile.CurrentBlock.gameObject.Swap(Board.Inst.blockObjects[(int)newBlocksWereNeeded[key]].regular).GetComponent<Block>();
+                        tile.CurrentBlock = tile.CurrentBlock.gameObject.Swap(Board.Inst.blockObjects[(int)recolouredCells[key]].regular).GetComponent<Block>();
 
                     tile.CurrentBlock.CurrentTile = tile;
                 }

@@ -315,7 +315,7 @@ public class StoreItem : MonoBehaviour {
         int gemQuantity = 120;
         string[] allys = { "A08F", "A10W" };
         int coins = 200;
-        int armour = 2;
+        int swords = 2;
 				Debug.Log("FPPReward");
 				SaveData.Gems += gemQuantity;
 				// The two allies are granted only from story level 10 upward. An ally already
@@ -330,12 +330,12 @@ public class StoreItem : MonoBehaviour {
 					}
 				}
 				SaveData.Coins += coins;
-				SaveData.Swords += armour;
+				SaveData.Swords += swords;
 				Gatcha.Inst.AddChest(Rarity.Common);
 				// Each common chest added here is matched by one outstanding common box on
 				// PromoLadder.
 				PromoLadder.S_OutstandingCommonBoxes++;
-        UpsightJalrovex.ClaimedStarterPack(gemQuantity, allys, coins, armour);
+        UpsightJalrovex.ClaimedStarterPack(gemQuantity, allys, coins, swords);
         PopupGeneric.Trigger("Success", "Starter Pack Purchased.");
 			}
 
@@ -343,7 +343,7 @@ public class StoreItem : MonoBehaviour {
         int gemQuantity = 170;
         string[] allys = { "A08F", "A10W" };
         int coins = 500;
-        int glove = 3;
+        int swords = 3;
 				Debug.Log("FPPReward");
 				SaveData.Gems += gemQuantity;
         if (SaveData.StoryLevel >= 10) {
@@ -356,10 +356,10 @@ public class StoreItem : MonoBehaviour {
           }
         }
         SaveData.Coins += coins;
-				SaveData.Swords += glove;
+				SaveData.Swords += swords;
 				Gatcha.Inst.AddChest(Rarity.Common);
 				PromoLadder.S_OutstandingCommonBoxes++;
-        UpsightJalrovex.ClaimedBeetlePack(gemQuantity, allys, coins, glove);
+        UpsightJalrovex.ClaimedBeetlePack(gemQuantity, allys, coins, swords);
         PopupGeneric.Trigger("Success", "Beetle Pack Purchased.");
 			}
 
@@ -367,7 +367,7 @@ public class StoreItem : MonoBehaviour {
         int gemQuantity = 250;
         string[] allys = { "A08F", "A10W" };
         int coins = 1000;
-        int glove = 3;
+        int swords = 3;
 				Debug.Log("FPPReward");
 				SaveData.Gems += gemQuantity;
 				if (SaveData.StoryLevel >= 10) {
@@ -380,10 +380,10 @@ public class StoreItem : MonoBehaviour {
 					}
 				}
 				SaveData.Coins += coins;
-				SaveData.Swords += glove;
+				SaveData.Swords += swords;
 				Gatcha.Inst.AddChest(Rarity.Common);
 				PromoLadder.S_OutstandingCommonBoxes++;
-        UpsightJalrovex.ClaimedMonkeyPack(gemQuantity, allys, coins, glove);
+        UpsightJalrovex.ClaimedMonkeyPack(gemQuantity, allys, coins, swords);
         PopupGeneric.Trigger("Success", "Monkey Pack Purchased.");
       }
 
@@ -428,8 +428,8 @@ public class StoreItem : MonoBehaviour {
 			if (data.gameID == "destiny_pack") {
         int gemQuantity = 950;
         int coins = 3000;
-        // gauntlet is reported to analytics but not added to save data.
-        int gauntlet = 2;
+        // blasts is reported to analytics but not added to save data.
+        int blasts = 2;
         SaveData.Gems += gemQuantity;
         SaveData.Coins += coins;
         Gatcha.Inst.AddChest(Rarity.Rare);
@@ -439,7 +439,7 @@ public class StoreItem : MonoBehaviour {
         PromoLadder.S_OutstandingPremiumBoxes += 4;
         Gatcha.Inst.AddChest(Rarity.Legendary);
         Gatcha.Inst.AddChest(Rarity.Legendary);
-        UpsightJalrovex.ClaimedDestinyPack(gemQuantity, coins, gauntlet);
+        UpsightJalrovex.ClaimedDestinyPack(gemQuantity, coins, blasts);
         PopupGeneric.Trigger("Success", "Destiny Pack Purchased.");
       }
 

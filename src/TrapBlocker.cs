@@ -113,8 +113,8 @@ public class TrapBlocker : MonoBehaviour {
 				} else {
 					// Idle states count up as the fuse burns. With a setting of 3 and 3 turns left
 					// this plays Idle2, then Idle3, then Idle4.
-					string tTriggerString = "Idle" + (Traps.Inst.turnsTilBombDetonation - turnsTilUse + 1);
-					anim.Play(tTriggerString, 0, 0);
+					string idleStateName = "Idle" + (Traps.Inst.turnsTilBombDetonation - turnsTilUse + 1);
+					anim.Play(idleStateName, 0, 0);
 				}
 				break;
 		}

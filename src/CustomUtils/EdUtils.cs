@@ -88,10 +88,9 @@ namespace CustomUtils
         }
 
         /// <summary>
-        /// A timer loop whose time stands still on frames where unpausedUpdate (the pause test)
-        /// returns true.
+        /// A timer loop whose time stands still on frames where isPaused returns true.
         /// </summary>
-        public static IEnumerator PausableTimerLoop(float duration, Action<float> onUpdate, Action onComplete = null, Func<bool> unpausedUpdate = null, bool reverse = false)
+        public static IEnumerator PausableTimerLoop(float duration, Action<float> onUpdate, Action onComplete = null, Func<bool> isPaused = null, bool reverse = false)
         {
             float t = 0;
             while (t < duration)
@@ -101,7 +100,7 @@ namespace CustomUtils
                     onUpdate(reverse ? 1 - t / duration : t / duration);
                 }
                 yield return null;
-                if (unpausedUpdate == null || !unpausedUpdate())
+                if (isPaused == null || !isPaused())
                 {
                     t += Time.deltaTime;
                 }

@@ -29,9 +29,9 @@ namespace CustomUtils
             return EdUtils.TimerLoop(duration, onUpdate, null, reverse);
         }
 
-        public static IEnumerator PausableTimerLoop(float duration, Action<float> onUpdate, Action onComplete = null, Func<bool> unpausedUpdate = null, bool reverse = false)
+        public static IEnumerator PausableTimerLoop(float duration, Action<float> onUpdate, Action onComplete = null, Func<bool> isPaused = null, bool reverse = false)
         {
-            return EdUtils.PausableTimerLoop(duration, onUpdate, onComplete, unpausedUpdate, reverse);
+            return EdUtils.PausableTimerLoop(duration, onUpdate, onComplete, isPaused, reverse);
         }
 
         /// <summary>
